@@ -1,0 +1,58 @@
+using AN.Drivers.Variable.Interfaces;
+using AN.Drivers.Variable.Interfaces.Enums;
+using AN.Drivers.Variable.Interfaces.Exceptions.DeviceErrors;
+using AN.Drivers.Variable.Interfaces.Extensions;
+using AN.Drivers.Variable.Internal.Commands.BaseCommands;
+using AN.Drivers.Variable.Internal.Commands.CommandData;
+
+namespace AN.Drivers.Variable.Internal.Commands
+{
+    /// <summary>
+    ///     Get settings command class.
+    /// </summary>
+    internal class GetSettingsCommand : SingleCommand<SettingsCommandData>
+    {
+        /// <summary>
+        /// Reads the device settings in one request and reply.
+        /// </summary>
+        public override bool HasMultilineResponse => false;
+
+        public override string CommandDescription => "This command requests settings from the device.";
+
+        public override DriverCommand DriverCommand => DriverCommand.GetSettings;
+
+        /// <summary>
+        ///     Gets the command data to be send.
+        /// </summary>
+        /// <returns>Data to be send.</returns>
+        protected override BaseCommandData GetCommandData()
+        {
+            // The request carries only the command name "settings".
+            return new BaseCommandData("settings");
+        }
+
+        /// <summary>
+        ///     Initializes a new instance of the get settings command class.
+        /// </summary>
+#pragma warning disable CS1572 // XML comment has a param tag, but there is no parameter by that name
+        /// <param name="connection">The connection to execute on.</param>
+#pragma warning restore CS1572 // XML comment has a param tag, but there is no parameter by that name
+        public GetSettingsCommand(IVariableConnection connection) : base(connection, 2)
+        { }
+
+        /// <summary>
+        ///     Sets the result when the actual command execution is successful. The command will return the device settings.
+        /// </summary>
+        /// <param name="jsonResponse">The un-deserialized response.</param>
+        /// <returns>
+        ///     Returns true.
+        /// </returns>
+        protected override bool SetResult(string[] jsonResponse)
+        {
+            // Error replies throw here, before the reply is deserialized as settings.
+            ThrowIfErrorResponse(jsonResponse);
+            Result = BaseCommandData.DeserializeOneLine<SettingsCommandData>(jsonResponse);
+            return true;
+        }
+    }
+}

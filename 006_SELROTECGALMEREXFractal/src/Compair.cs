@@ -1,0 +1,817 @@
+using System;
+using System.Collections.Generic;
+using SELROTEC.GALMEREX.Fractal.Helper;
+
+namespace SELROTEC.GALMEREX.Fractal {
+	/// <summary>
+	/// This contains various functions to compare things, like delta's and such.
+	/// </summary>
+	public struct Compair<T> : IEqualityComparer<Compair<T>> where T : Coordinate {
+		/// <summary>
+		/// Scale applied to every difference this struct returns. It starts at 1 and is changed
+		/// only by the operators below, so a plain comparison reports raw sample minus reference.
+		/// </summary>
+		private double Multiplier;
+		private readonly T reference;
+		private readonly T sample;
+
+		/// <summary>
+		/// Both coordinates must share one CMF. Every formula below subtracts their components
+		/// directly, which only makes sense under the same observer.
+		/// </summary>
+		public Compair(T sample, T reference) {
+			if (sample == null)
+				throw new ArgumentNullException("sample");
+			if (reference == null)
+				throw new ArgumentNullException("reference");
+			if (sample.CMF != reference.CMF)
+				throw new ArgumentException("Sample and reference must have identical CMF.");
+			Multiplier = 1;
+			this.reference = reference;
+			this.sample = sample;
+		}
+
+		/// <summary>
+		/// Each component difference is sample minus reference, times the current scale.
+		/// </summary>
+		public double this[int index] {
+			get {
+				return Multiplier * (sample[index] - reference[index]);
+			}
+		}
+
+		public double d0 {
+			get {
+				return Multiplier * (sample.c0 - reference.c0);
+			}
+		}
+
+		public double d1 {
+			get {
+				return Multiplier * (sample.c1 - reference.c1);
+			}
+		}
+
+		public double d2 {
+			get {
+				return Multiplier * (sample.c2 - reference.c2);
+			}
+		}
+
+		/// <summary>
+		/// The struct is copied, so only the returned value carries the new scale and the operand
+		/// keeps its own. Scales compose: (d * 2) / 4 leaves a Multiplier of 0.5.
+		/// </summary>
+		public static Compair<T> operator *(Compair<T> delta, double m) {
+			Compair<T> compair = delta;
+			compair.Multiplier *= m;
+			return compair;
+		}
+
+		public static Compair<T> operator *(double m, Compair<T> delta) {
+			Compair<T> compair = delta;
+			compair.Multiplier *= m;
+			return compair;
+		}
+
+		public static Compair<T> operator /(Compair<T> delta, double m) {
+			Compair<T> compair = delta;
+			compair.Multiplier /= m;
+			return compair;
+		}
+
+		/// <summary>
+		/// Negation flips the scale rather than swapping sample and reference. Signed results
+		/// change sign, while the sum of squares and Norm do not.
+		/// </summary>
+		public static Compair<T> operator -(Compair<T> delta) {
+			Compair<T> compair = delta;
+			compair.Multiplier = -compair.Multiplier;
+			return compair;
+		}
+
+		/// <summary>
+		/// Returns -1, 0 or 1. When both hues are equal the signed hue difference built from this
+		/// is 0, even if a and b differ.
+		/// </summary>
+		private static double sign(double a) {
+			return a.CompareTo(0);
+		}
+
+		private static double sqr(double a) {
+			return a * a;
+		}
+
+		/// <summary>
+		/// Plain unscaled sum of squared component differences. If either argument is null, the
+		/// exception is reported as an ArgumentNullException that names the argument.
+		/// </summary>
+		private static double ss(Coordinate sample, Coordinate reference) {
+			try {
+				return (sample.c0 - reference.c0) * (sample.c0 - reference.c0)
+					+ (sample.c1 - reference.c1) * (sample.c1 - reference.c1)
+				    + (sample.c2 - reference.c2) * (sample.c2 - reference.c2);
+			} catch (Exception ex) {
+				if (sample == null)
+					throw new ArgumentNullException("sample", ex);
+				if (reference == null)
+					throw new ArgumentNullException("reference", ex);
+				throw ex;
+			}
+		}
+
+		public double dHab() {
+			return Multiplier * dHabX();
+		}
+
+		/// <summary>
+		/// Hue difference derived without any hue angle arithmetic: dH² = da² + db² - dC². For
+		/// example, da 3, db 4 and dC 3 give sqrt(25 - 9) = 4. The sign is taken from the raw hue
+		/// difference. Max(0, …) keeps rounding from producing the square root of a small negative
+		/// number.
+		/// </summary>
+		private double dHabX() {
+			Lab local1 = sample.Lab;
+			Lab local2 = reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			double local5 = local1.a - local2.a;
+			double local6 = local1.b - local2.b;
+			double local7 = local3.C - local4.C;
+			return sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
+		}
+
+		/// <summary>
+		/// The same hue decomposition in u,v. Chroma is the hypotenuse of u and v, and the sign
+		/// comes from the Atan2 angle difference in radians.
+		/// </summary>
+		public double dHuv() {
+			Luv local1 = this.reference.Luv;
+			Luv local2 = sample.Luv;
+			double local3 = local2.u - local1.u;
+			double local4 = local2.v - local1.v;
+			double local5 = Conversions.Hypotenuse(local2.u, local2.v);
+			double local6 = Conversions.Hypotenuse(local1.u, local1.v);
+			double local7 = Math.Atan2(local2.v, local2.u);
+			double local8 = Math.Atan2(local1.v, local1.u);
+			double local9 = local5 - local6;
+			return sign(local7 - local8) * Multiplier * Math.Sqrt(Math.Max(0.0, local3 * local3 + local4 * local4 - local9 * local9));
+		}
+
+		public double dEab() {
+			// Only the sample's type is tested. When it is already Lab, the stored coordinates are
+			// differenced directly with no conversion.
+			if (sample is Lab)
+				return Multiplier * Math.Sqrt(ss(sample, reference));
+			else
+				return Multiplier * Math.Sqrt(ss(sample.Lab, reference.Lab));
+		}
+
+		public double HunterdEab() {
+			if (sample is HunterLab)
+				return Multiplier * Math.Sqrt(ss(sample, reference));
+			else
+				return Multiplier * Math.Sqrt(ss(sample.HunterLab, reference.HunterLab));
+		}
+
+		public double dEuv() {
+			if (sample is Luv)
+				return Multiplier * Math.Sqrt(ss(sample, reference));
+			else
+				return Multiplier * Math.Sqrt(ss(sample.Luv, reference.Luv));
+		}
+
+		public double dEuvw() {
+			if (sample is UVW)
+				return Multiplier * Math.Sqrt(ss(sample, reference));
+			else
+				return Multiplier * Math.Sqrt(ss(sample.UVW, reference.UVW));
+		}
+
+		public double dEcmc(LCHweights w) {
+			double local1;
+			double local2;
+			double local3;
+			dLCH(w, out local1, out local2, out local3);
+			double local4 = Multiplier * w.w * Math.Sqrt(local1 * local1 + local2 * local2 + local3 * local3);
+			return local4;
+		}
+
+		/// <summary>
+		/// The weighting terms are built from the reference alone, so swapping sample and reference
+		/// can change the result. Each component is divided by its scaling term and its weight. All
+		/// three values are unscaled; callers apply the Multiplier.
+		/// </summary>
+		private void dLCH(LCHweights w, out double dL, out double dC, out double dH) {
+			Lab local1 = sample.Lab;
+			Lab local2 = reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			CmcScaling local5 = new CmcScaling(local2.L, local2.a, local2.b, local4.C);
+			dL = local1.L - local2.L;
+			double local6 = local1.a - local2.a;
+			double local7 = local1.b - local2.b;
+			dC = local3.C - local4.C;
+			dH = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local6 * local6 + local7 * local7 - dC * dC));
+			dL = dL / (local5.Sl * w.l);
+			dC = dC / (local5.Sc * w.c);
+			dH = dH / (local5.Sh * w.h);
+		}
+
+		public double dE2000(LCHweights w) {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			// 6.103515625E+09 is 25^7. This step gives G = 0.5·(1 - sqrt(C̄^7 / (C̄^7 + 25^7))). G
+			// is near 0.5 for neutral colours and falls toward 0 as mean chroma grows.
+			double local5 = (local3.C + local4.C) / 2.0;
+			double local6 = local5 * local5;
+			local6 *= local6 * local6;
+			local6 *= local5;
+			local6 /= local6 + 6.103515625E+09;
+			local6 = 0.5 - 0.5 * Math.Sqrt(local6);
+			// Only a is stretched by (1 + G) before the colours are converted back to LCh. L and b
+			// stay as measured.
+			LCh local7 = new Lab(local2.L, local2.a * (1.0 + local6), local2.b, local2.CMF).LCh;
+			LCh local8 = new Lab(local1.L, local1.a * (1.0 + local6), local1.b, local1.CMF).LCh;
+			double local9 = local8.L - local7.L;
+			double local10 = local8.C - local7.C;
+			double local11 = local8.h - local7.h;
+			double local12 = local8.C * local7.C;
+			double local13 = local7.h + local8.h;
+			// The mean hue is halved only when both chromas are non-zero. If the hues lie more
+			// than 180° apart, the mean is moved by 180° so it falls between them on the short
+			// arc.
+			if (local12 != 0.0) {
+				local13 *= 0.5;
+				if (Math.Abs(local11) > 180.0) {
+					if (local13 < 180.0)
+						local13 += 180.0;
+					else
+						local13 -= 180.0;
+				}
+			}
+			// A zero chroma leaves the hue undefined, so the hue difference is forced to 0.
+			// Otherwise it is wrapped into -180..180. For example, 350 - 10 = 340 becomes -20.
+			if (local12 == 0.0) {
+				local11 = 0.0;
+			} else if (local11 > 180.0) {
+				local11 -= 360.0;
+			} else if (local11 < -180.0) {
+				local11 += 360.0;
+			}
+			// Converts the angle difference into a metric hue difference: 2·sqrt(C1·C2)·sin(dh/2),
+			// with degrees turned into radians.
+			local11 = 2.0 * Math.Sqrt(local12) * Math.Sin(local11 * 0.017453292519943295 / 2.0);
+			LCh local14 = new LCh((local7.L + local8.L) / 2.0, (local7.C + local8.C) / 2.0, local13, reference.CMF);
+			double local15 = 1.0 - 0.17 * Math.Cos((local14.h - 30.0) * 0.017453292519943295) + 0.24 * Math.Cos(2.0 * local14.h * 0.017453292519943295) + 0.32 * Math.Cos((3.0 * local14.h + 6.0) * 0.017453292519943295) - 0.2 * Math.Cos((4.0 * local14.h - 63.0) * 0.017453292519943295);
+			double local16 = (local14.L - 50.0) * (local14.L - 50.0);
+			local16 = 1.0 + 0.015 * local16 / Math.Sqrt(20.0 + local16);
+			double local17 = 1.0 + 0.045 * local14.C;
+			double local18 = 1.0 + 0.015 * local14.C * local15;
+			double local19 = local14.C * local14.C;
+			local19 *= local19 * local19;
+			local19 *= local14.C;
+			// The same C^7 / (C^7 + 25^7) ratio as above, now from the mean primed chroma. It sets
+			// the size of the rotation term.
+			local19 = 2.0 * Math.Sqrt(local19 / (local19 + 6.103515625E+09));
+			double local20 = (local14.h - 275.0) / 25.0 * ((local14.h - 275.0) / 25.0);
+			local20 = 30.0 * Math.Exp(-local20);
+			// The rotation term couples the chroma and hue differences. It peaks where the mean
+			// hue is near 275°, through the Gaussian in local20.
+			double local21 = -Math.Sin(2.0 * local20 * 0.017453292519943295) * local19;
+			double local22 = local9 / (w.l * local16);
+			double local23 = local10 / (w.c * local17);
+			double local24 = local11 / (w.h * local18);
+			return Multiplier * w.w * Math.Sqrt((local22 * local22 + local23 * local23 + local24 * local24) + (local21 * local23 * local24));
+		}
+
+		public double BFD(LCHweights w) {
+			double local1 = Math.Log(2.718281828459045);
+			Lab local2 = sample.Lab;
+			Lab local3 = reference.Lab;
+			double local4 = local2.L;
+			double local5 = local2.a;
+			double local6 = local2.b;
+			double local7 = local3.L;
+			double local8 = local3.a;
+			double local9 = local3.b;
+			double local10;
+			// Both branches turn L into a Y-like value. Above the break point the cube law is
+			// used, below it the linear segment. The two give nearly the same value at the break.
+			if (local4 > 7.996969) {
+				local10 = Math.Pow((local4 + 16.0) / 116.0, 3.0) * 100.0;
+			} else {
+				local10 = 100.0 * (local4 / 903.3);
+			}
+			double local11 = 54.6 * (local1 * Math.Log(local10 + 1.5)) - 9.6;
+			double local12;
+			if (local7 > 7.996969) {
+				local12 = Math.Pow((local7 + 16.0) / 116.0, 3.0) * 100.0;
+			} else {
+				local12 = 100.0 * (local7 / 903.3);
+			}
+			double local13 = 54.6 * (local1 * Math.Log(local12 + 1.5)) - 9.6;
+			double local15 = Math.Sqrt(local5 * local5 + local6 * local6);
+			double local16 = Math.Sqrt(local8 * local8 + local9 * local9);
+			double local17 = local13 - local11;
+			double local18 = local16 - local15;
+			double local19 = sqr(local7 - local4) + sqr(local8 - local5) + sqr(local9 - local6);
+			// Hue difference by removing dL² and dC² from the total squared difference, clamped at
+			// zero.
+			double local20 = Math.Sqrt(Math.Max(0.0, local19 - sqr(local7 - local4) - local18 * local18));
+			double local21 = (local15 + local16) / 2.0;
+			LCh local22 = sample as LCh ?? local2.LCh;
+			LCh local23 = this.reference as LCh ?? local3.LCh;
+			double local24 = local22.h;
+			double local25 = local23.h;
+			double local26 = (local24 + local25) / 2.0;
+			double local27 = 0.035 * local21 / (1.0 + 0.00365 * local21) + 0.521;
+			double local28 = local21 * local21 * (local21 * local21);
+			double local29 = Math.Sqrt(local28 / (local28 + 14000.0));
+			double local30 = 0.627 + 0.055 * Math.Cos((local26 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local26 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local26 - 32.0) * 0.017453292519943295) - 0.049 * Math.Cos((4.0 * local26 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local26 - 103.0) * 0.017453292519943295);
+			double local31 = local27 * (local29 * local30 + 1.0 - local29);
+			double local32 = 0.26 + 0.055 * Math.Cos((local26 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local26 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local26 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local26 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local26 + 280.0) * 0.017453292519943295);
+			local21 = local21 * local21 * local21;
+			local21 = local21 * local21;
+			// local21 has become the mean chroma to the sixth power. This gives sqrt(C^6 / (C^6 +
+			// 7E+07)), the weight of the rotation term.
+			double local33 = Math.Sqrt(local21 / (local21 + 7E+07));
+			double local34 = local32 * local33;
+			return Multiplier * w.w * Math.Sqrt(sqr(local17 / w.l) + sqr(local18 / (local27 * w.c)) + sqr(local20 / (local31 * w.h)) + local34 * (local18 / local27) * (local20 / local31));
+		}
+
+		public double BFD2(LCHweights w) {
+			Lab local1 = sample.Lab;
+			Lab local2 = reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			double local5;
+			if (local2.L > 7.996969) {
+				local5 = Math.Pow((local2.L + 16.0) / 116.0, 3.0) * 100.0;
+			} else {
+				local5 = 100.0 * (local2.L / 903.3);
+			}
+			double local6;
+			if (local1.L > 7.996969) {
+				local6 = Math.Pow((local1.L + 16) / 116, 3) * 100;
+			} else {
+				local6 = 100 * (local1.L / 903.3);
+			}
+			double local7 = 54.6 * Math.Log10(local6 + 1.5) - 9.6;
+			double local8 = 54.6 * Math.Log10(local5 + 1.5) - 9.6 - local7;
+			double local9 = local2.a - local1.a;
+			double local10 = local2.b - local1.b;
+			double local11 = local4.C - local3.C;
+			double local12 = sign(local4.h - local3.h) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
+			double local13 = (local4.L + local3.L) / 2.0;
+			double local14 = (local4.C + local3.C) / 2.0;
+			double local15 = (local4.h + local3.h) / 2.0;
+			double local16 = 0.627 + 0.055 * Math.Cos((local15 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local15 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local15 - 32.0) * 0.017453292519943295) - 0.049 * Math.Cos((4.0 * local15 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local15 - 103.0) * 0.017453292519943295);
+			double local17 = 0.26 + 0.055 * Math.Cos((local15 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local15 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local15 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local15 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local15 + 280.0) * 0.017453292519943295);
+			double local18 = 0.75 + 0.001 * local13 + sqr(0.009 * local13);
+			double local19 = 0.78 * local14 / (19.0 + 0.07 * local14);
+			double local20 = local14 * local14;
+			local20 *= local20;
+			local20 = Math.Sqrt(local20 / (local20 + 14000.0));
+			double local21 = local19 * (local20 * local16 + 1.0 - local20);
+			double local22 = local14 * local14 * local14;
+			double local23 = local22 * local22;
+			double local24 = Math.Sqrt(local23 / (local23 + 7.0E+07));
+			double local25 = local17 * local24;
+			return Multiplier * w.w * Math.Sqrt(sqr(local8 / (local18 * w.l)) + sqr(local11 / (local19 * w.c)) + sqr(local12 / local21) / w.h + local25 * local11 * local12 / (local19 * local21));
+		}
+
+		public double LCD(LCHweights w) {
+			LCh local1 = sample.LCh;
+			LCh local2 = this.reference.LCh;
+			Lab local3 = sample as Lab ?? local1.Lab;
+			Lab local4 = this.reference as Lab ?? local2.Lab;
+			double local5 = 360.0 * local2.h / Math.PI;
+			double local6 = 1.0;
+			// Hue-dependent factors apply only when the reference chroma is above 4. At or below 4
+			// both factors are 1.
+			double local7 = ((local2.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(local5) - 0.16 * Math.Cos(2.0 * local5 + 250.0) - 0.05 * Math.Cos(3.0 * local5) - 0.03 * Math.Cos(4.0 * local5)));
+			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos(local5 + 60.0) + 0.12 * Math.Cos(2.0 * local5) + 0.12 * Math.Cos(3.0 * local5) - 0.07 - Math.Cos(4.0 * local5 - 45.0)));
+			double local9 = 30.0 * Math.Exp(-sqr((local5 - 275.0) / 25.0));
+			double local10 = 1.0 * local6;
+			double local17 = (1.0 + 0.045 * local2.C) * local7;
+			double local18 = (1.0 + 0.015 * local2.C) * local8;
+			double local19 = (-local2.C) / Faster.Cube(2.0 + 0.07 * local2.C) * Math.Sin(2.0 * local9);
+			double local11 = local3.L - local4.L;
+			double local12 = local3.a - local4.a;
+			double local13 = local3.b - local4.b;
+			double local14 = local1.C - local2.C;
+			double local15 = sign(local1.h - local2.h) * Math.Sqrt(Math.Max(0.0, local12 * local12 + local13 * local13 - local14 * local14));
+			return Multiplier * w.w * Math.Sqrt(local11 * local11 / (local10 * local10 * w.l * w.l) + (local14 * local14 / (local17 * local17) + local15 * local15 / (local18 * local18) + local19 * local14 * local15) / (w.c * w.h));
+		}
+
+		private double dEnbs(double k) {
+			Yxy local1 = this.reference.Yxy;
+			Yxy local2 = sample.Yxy;
+			// Both colours are mapped from chromaticity x,y to two opponent coordinates. local4
+			// and local6 hold reference minus sample in each.
+			double local3 = (2.4266 * local2.x - 1.3631 * local2.y - 0.3214) / (1.0 * local2.x + 2.2633 * local2.y + 1.1054);
+			double local4 = (2.4266 * local1.x - 1.3631 * local1.y - 0.3214) / (1.0 * local1.x + 2.2633 * local1.y + 1.1054) - local3;
+			double local5 = (0.571 * local2.x - 1.2447 * local2.y - 0.5708) / (1.0 * local2.x + 2.2633 * local2.y + 1.1054);
+			double local6 = (0.571 * local1.x - 1.2447 * local1.y - 0.5708) / (1.0 * local1.x + 2.2633 * local1.y + 1.1054) - local5;
+			double local7 = (local2.Ybig + local1.Ybig) / 2.0;
+			double local8 = Math.Sqrt(local2.Ybig) - Math.Sqrt(local1.Ybig);
+			double local9 = 221.0 * Math.Pow(local7, 0.25) * Math.Sqrt(local4 * local4 + local6 * local6);
+			// A lightness factor below 1 that approaches 1 as mean Y grows. At a mean Y of 2.5 it
+			// is 0.5.
+			double local10 = local7 / (local7 + 2.5);
+			double local11 = local10 * Math.Sqrt(local9 * local9 + k * k * local8);
+			return local11;
+		}
+
+		public double dE94(LCHweights w) {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			double local5 = 1.0 + 0.045 * local4.C;
+			double local6 = 1.0 + 0.015 * local4.C;
+			double local7 = local1.L - local2.L;
+			double local8 = local1.a - local2.a;
+			double local9 = local1.b - local2.b;
+			double local10 = local3.C - local4.C;
+			double local11 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local8 * local8 + local9 * local9 - local10 * local10));
+			local7 = local7 / (1.0 * w.l);
+			local10 = local10 / (local5 * w.c);
+			local11 = local11 / (local6 * w.h);
+			return Multiplier * w.w * Math.Sqrt(local7 * local7 + local10 * local10 + local11 * local11);
+		}
+
+		public double dE99() {
+			if (sample is Lab9)
+				return Multiplier * 1.0 * Math.Sqrt(ss(sample, reference));
+			else
+				return Multiplier * 1.0 * Math.Sqrt(ss(sample.Lab9, reference.Lab9));
+		}
+
+		public double dE99b() {
+			double a1, b1, c1;
+			Conversions.Lab2Lab9b(sample.Lab, out a1, out b1, out c1);
+			double a2, b2, c2;
+			Conversions.Lab2Lab9b(reference.Lab, out a2, out b2, out c2);
+			double dL = (a1 - a2) / 1.0;
+			double da = b1 - b2;
+			double db = c1 - c2;
+			return Multiplier * 1.0 * Math.Sqrt(dL * dL + da * da + db * db);
+		}
+
+		public double dE99c() {
+			double A1 = 0.0;
+			double B1 = 0.0;
+			double C1 = 0.0;
+			Conversions.XYZ2Lab9c(sample.XYZ, out A1, out B1, out C1);
+			double A1ref = 0.0;
+			double B1ref = 0.0;
+			double C1ref = 0.0;
+			Conversions.XYZ2Lab9c(reference.XYZ, out A1ref, out B1ref, out C1ref);
+			double dA = (A1 - A1ref) / 1.0;
+			double dB = B1 - B1ref;
+			double dC = C1 - C1ref;
+			return Multiplier * 1.0 * Math.Sqrt(dA * dA + dB * dB + dC * dC);
+		}
+
+		public double dE99d() {
+			double A1 = 0.0;
+			double B1 = 0.0;
+			double C1 = 0.0;
+			Conversions.XYZ2Lab9d(sample.XYZ, out A1, out B1, out C1);
+			double A1ref = 0.0;
+			double B1ref = 0.0;
+			double C1ref = 0.0;
+			Conversions.XYZ2Lab9d(reference.XYZ, out A1ref, out B1ref, out C1ref);
+			double dA = (A1 - A1ref) / 1.0;
+			double dB = B1 - B1ref;
+			double dC = C1 - C1ref;
+			return Multiplier * 1.0 * Math.Sqrt(dA * dA + dB * dB + dC * dC);
+		}
+
+		public double dE99o() {
+			double a1, b1, c1;
+			Conversions.Lab2Lab9o(sample.Lab, out a1, out b1, out c1);
+			double a2, b2, c2;
+			Conversions.Lab2Lab9o(reference.Lab, out a2, out b2, out c2);
+			double dL = a1 - a2;
+			double da = b1 - b2;
+			double db = c1 - c2;
+			return Multiplier * Math.Sqrt(dL * dL + da * da + db * db);
+		}
+
+		public double LABJNDS() {
+			Yxy local1 = sample.Yxy;
+			Yxy local2 = this.reference.Yxy;
+			double local3;
+			double local4;
+			Conversions.Yxy2Yab(local1, out local3, out local4);
+			double local5;
+			double local6;
+			Conversions.Yxy2Yab(local2, out local5, out local6);
+			double local7 = local3 - local5;
+			double dB = local4 - local6;
+			double local8 = (local1.Ybig + local2.Ybig) / 2.0;
+			double local9 = local1.Ybig - local2.Ybig;
+			// The Y difference and the opponent differences are weighted by mean Y. The whole is
+			// divided by a term that grows with mean Y, so the same raw difference counts less on
+			// light colours.
+			return Multiplier * 1.5 * Math.Sqrt(local9 * local9 + Faster.Sqr(1.0 * local7 * local8) + Faster.Sqr(1.8 * dB * local8)) / (0.017 + 0.0058 * Faster.Pow(local8, 1U));
+		}
+
+		public double dEc(Geometry geometry) {
+			return DIN6175(geometry.AspecularAngle, 1.0, 1.0, 1.0, 1.0, 1.0);
+		}
+
+		public double dEp(Geometry geometry) {
+			return DIN6175(geometry.AspecularAngle, 2.0, 1.2, 1.2, 1.8, 1.2);
+		}
+
+		/// <summary>
+		/// gamma is the aspecular angle and divides every tolerance, so it must be non-zero.
+		/// Smaller angles give wider tolerances.
+		/// </summary>
+		private double DIN6175(double gamma, double gl, double ga, double gb, double gc, double gh) {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			double local5 = Math.Sqrt(local4.L * local3.L);
+			double local6 = Math.Sqrt(local4.C * local3.C);
+			double dL = 0.15 * Math.Sqrt(local5) + 31.5 / gamma;
+			// Chroma and hue tolerances never fall below 0.7, whatever the lightness and chroma.
+			double local7 = Math.Max(0.7, 0.48 * Math.Sqrt(local6) - 0.35 * Math.Sqrt(local5) + 42.0 / gamma);
+			double dH = Math.Max(0.7, 0.14 * Math.Sqrt(local6) - 0.2 * Math.Sqrt(local5) + 21.0 / gamma + 0.7);
+			double local8 = 0.7;
+			double local9 = 0.7;
+			double local10 = 10.0 + 8.0 / (1.0 + Math.Exp(27.0 - local5));
+			// A logistic weight in the range 0..1. For low chroma it moves toward the a,b form,
+			// and for high chroma toward the C,h form. The crossover chroma local10 rises from 10
+			// to 18 as lightness passes about 27.
+			double local11 = 1.0 / (1.0 + Math.Exp(local6 - local10));
+			double local12 = local1.L - local2.L;
+			double local13 = local1.a - local2.a;
+			double local14 = local1.b - local2.b;
+			double local15 = local3.C - local4.C;
+			double local16 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local13 * local13 + local14 * local14 - local15 * local15));
+			double local17 = Math.Sqrt(Faster.Sqr(local12 / (gl * dL)) + Faster.Sqr(local13 / (ga * local8)) + Faster.Sqr(local14 / (gb * local9)));
+			double local18 = Math.Sqrt(Faster.Sqr(local12 / (gl * dL)) + Faster.Sqr(local15 / (gc * local7)) + Faster.Sqr(local16 / (gh * dH)));
+			return local11 * local17 + (1.0 - local11) * local18;
+		}
+
+		public double dUCS() {
+			double local1;
+			double local2;
+			double local3;
+			double local4;
+			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
+			double local5;
+			double local6;
+			double local7;
+			double local8;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
+			double local9 = local1 - local5;
+			double local10 = local2 - local6;
+			double local11 = local3 - local7;
+			// The lightness difference counts twice in the squared sum. The Multiplier is not
+			// applied, so the result is never negative.
+			return Math.Sqrt(Math.Max(0.0, 2.0 * local9 * local9 + local10 * local10 + local11 * local11));
+		}
+
+		public double dEgp() {
+			double local1;
+			double local2;
+			double local3;
+			double local4;
+			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
+			double local5;
+			double local6;
+			double local7;
+			double local8;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
+			double local9 = (local1 - local5) * (local1 - local5) + (local3 - local7) * (local3 - local7) + (local2 - local6) * (local2 - local6);
+			double local10 = 10.0 * (local1 - local5);
+			double local11 = 10.0 * (local4 - local8);
+			// This is the squared total difference with the lightness and chroma parts removed,
+			// all on a ×10 scale. Unlike the other hue terms, it is not clamped at zero or
+			// square-rooted before scaling.
+			double local12 = 100.0 * local9 - local10 * local10 - local11 * local11;
+			double local13 = 2.499 + 0.007 * (10.0 * (local1 + local5) / 2.0);
+			double local14 = 1.235 + 0.058 * (10.0 * (local4 + local8) / 2.0);
+			double local15 = 1.392 + 0.017 * (10.0 * (local4 + local8) / 2.0);
+			local10 /= local13;
+			local11 /= local14;
+			local12 /= local15;
+			return Math.Sqrt(local10 * local10 + local11 * local11 + local12 * local12);
+		}
+
+		public double dEgpE() {
+			double local1;
+			double local2;
+			double local3;
+			double local4;
+			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
+			double local5;
+			double local6;
+			double local7;
+			double local8;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
+			double local9 = Math.Atan2(-local2, local3);
+			// Lightness and chroma are compressed logarithmically. The hue angle from Atan2 then
+			// rebuilds two opponent coordinates, so the distance is taken in the compressed space.
+			double local10 = Math.Log(1.0 + 10.0 * local1 * 0.015 / 2.89) / 0.015;
+			double local11 = Math.Log(1.0 + 10.0 * local4 * 0.05 / 1.256) / 0.05;
+			double local12 = -local11 * Math.Cos(local9);
+			double local13 = local11 * Math.Sin(local9);
+			double local14 = Math.Atan2(-local6, local7);
+			double local15 = Math.Log(1.0 + 10.0 * local5 * 0.015 / 2.89) / 0.015;
+			double local16 = Math.Log(1.0 + 10.0 * local8 * 0.05 / 1.256) / 0.05;
+			double local17 = -local16 * Math.Cos(local14);
+			double local18 = local16 * Math.Sin(local14);
+			double local19 = local10 - local15;
+			double local20 = local12 - local17;
+			double local21 = local13 - local18;
+			return Math.Sqrt(local19 * local19 + local20 * local20 + local21 * local21);
+		}
+
+		public double AUDI95(Geometry geometry) {
+			return AUDI95(geometry, 1.0, 1.0, 1.0, 1.0, 1.0);
+		}
+
+		public double AUDI95(Geometry geometry, double kL = 1.0, double ka = 1.0, double kb = 1.0, double kC = 1.0,
+			double kH = 1.0) {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			LCh local3 = this.reference as LCh ?? local2.LCh;
+			// The angle is taken as an absolute value, so a negative aspecular angle gives the
+			// same tolerance as a positive one. It must not be zero.
+			double local4 = 0.11 * Math.Sqrt(local2.L) + 22.5 / Math.Abs(geometry.AspecularAngle);
+			double local5 = (local1.L - local2.L) / (kL * local4);
+			double local6 = 0.0;
+			// Near-neutral references (C ≤ 10, or C ≤ 18 with L ≥ 27) use a,b differences with a
+			// fixed 0.5 tolerance. All others fall through to the chroma and hue form.
+			if (local3.C <= 10.0 || (local3.C <= 18.0 && local3.L >= 27.0)) {
+				double local7 = (local1.a - local2.a) / (ka * 0.5);
+				double local8 = (local1.b - local2.b) / (kb * 0.5);
+				return Multiplier * Math.Sqrt(local5 * local5 + local7 * local7 + local8 * local8);
+			}
+			LCh local9 = sample as LCh ?? local1.LCh;
+			double local10 = 0.34 * Math.Sqrt(local3.C) - 0.25 * Math.Sqrt(local3.L) + 30.0 / Math.Abs(geometry.AspecularAngle);
+			double local11 = 0.1 * Math.Sqrt(local3.C) - 0.14 * Math.Sqrt(local3.L) + 15.0 / Math.Abs(geometry.AspecularAngle) + 0.5;
+			double local12 = (local9.C - local3.C) / (kC * local10);
+			double local13 = dHab() / (kH * local11);
+			local6 = Multiplier * Math.Sqrt(local5 * local5 + local12 * local12 + local13 * local13);
+			return local6;
+		}
+
+		public double AUDI2000nf(LCHweights w) {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			LCh local3 = sample as LCh ?? local1.LCh;
+			LCh local4 = this.reference as LCh ?? local2.LCh;
+			double local5 = 0.002 * local4.C + 0.33;
+			double local6 = 0.014 * local4.C + 0.27;
+			double local7 = 0.004 * local4.C + 0.3;
+			double local8 = local1.L - local2.L;
+			double local9 = local1.a - local2.a;
+			double local10 = local1.b - local2.b;
+			double local11 = local3.C - local4.C;
+			double local12 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
+			local8 = local8 / (local5 * w.l);
+			local11 = local11 / (local6 * w.c);
+			local12 = local12 / (local7 * w.h);
+			return Multiplier * w.w * Math.Sqrt(local8 * local8 + local11 * local11 + local12 * local12);
+		}
+
+		/// <summary>
+		/// The absolute scale keeps the norm non-negative after a negation.
+		/// </summary>
+		public double Norm() {
+			return Math.Abs(Multiplier) * Math.Sqrt(ss(sample, reference));
+		}
+
+		/// <summary>
+		/// The scale is squared, so negating a comparison does not change this value.
+		/// </summary>
+		public double SS() {
+			return Multiplier * Multiplier * ss(sample, reference);
+		}
+
+		/// <summary>
+		/// Each comparison's differences are scaled by its own Multiplier before they are
+		/// subtracted. The result is the Lab distance between the two difference vectors, and it is
+		/// not scaled again.
+		/// </summary>
+		public double MI<U>(Compair<U> secundary) where U : Coordinate {
+			Lab local1 = sample.Lab;
+			Lab local2 = this.reference.Lab;
+			Lab local3 = secundary.sample.Lab;
+			Lab local4 = secundary.reference.Lab;
+			double local5 = Multiplier * (local1.L - local2.L) - secundary.Multiplier * (local3.L - local4.L);
+			double local6 = Multiplier * (local1.a - local2.a) - secundary.Multiplier * (local3.a - local4.a);
+			double local7 = Multiplier * (local1.b - local2.b) - secundary.Multiplier * (local3.b - local4.b);
+			double local8 = Math.Sqrt(local5 * local5 + local6 * local6 + local7 * local7);
+			return local8;
+		}
+
+		/// <summary>
+		/// The same two specimens are evaluated under two CMFs. Subtracting the XYZ values gives
+		/// one comparison per CMF, and their Lab differences are then compared.
+		/// </summary>
+		public static double MI(R sample, R reference, CMF primary, CMF secundary, Geometry geo) {
+			XYZ local1 = primary.Apply(geo, sample);
+			XYZ local2 = primary.Apply(geo, reference);
+			XYZ local3 = secundary.Apply(geo, sample);
+			XYZ local4 = secundary.Apply(geo, reference);
+			return (local1 - local2).MI<XYZ>(local3 - local4);
+		}
+
+		/// <summary>
+		/// Both comparisons are decomposed with the same weights. Each uses its own reference for
+		/// the CMC scaling terms.
+		/// </summary>
+		public double MIcmc<U>(Compair<U> secundary, LCHweights lch) where U : Coordinate {
+			double local1;
+			double local2;
+			double local3;
+			dLCH(lch, out local1, out local2, out local3);
+			double local4;
+			double local5;
+			double local6;
+			secundary.dLCH(lch, out local4, out local5, out local6);
+			double local7 = Multiplier * local1 - secundary.Multiplier * local4;
+			double local8 = Multiplier * local2 - secundary.Multiplier * local5;
+			double local9 = Multiplier * local3 - secundary.Multiplier * local6;
+			double local10 = Math.Sqrt(local7 * local7 + local8 * local8 + local9 * local9);
+			return local10;
+		}
+
+		public static double MIcmc(R sample, R reference, CMF primary, CMF secundary, Geometry geo, LCHweights lch) {
+			XYZ local1 = primary.Apply(geo, sample);
+			XYZ local2 = primary.Apply(geo, reference);
+			XYZ local3 = secundary.Apply(geo, sample);
+			XYZ local4 = secundary.Apply(geo, reference);
+			return (local1 - local2).MIcmc<XYZ>(local3 - local4, lch);
+		}
+
+		[System.Obsolete("Use ContrastRatioSikkens")]
+		public double ContrastRatio() {
+			return ContrastRatioSikkens();
+		}
+
+		/// <summary>
+		/// A ratio of the XYZ sums, given as a percentage. For example, sums of 90 and 100 give 90.
+		/// A reference sum of 0 gives infinity or NaN.
+		/// </summary>
+		public double ContrastRatioSikkens() {
+			XYZ sampXYZ = sample.XYZ;
+			XYZ refXYZ = reference.XYZ;
+			return 100.0 * (sampXYZ.X + sampXYZ.Y + sampXYZ.Z) / (refXYZ.X + refXYZ.Y + refXYZ.Z);
+		}
+
+		[System.Obsolete("Use ContrastRatioASTM")]
+		public double ContrastRatioOpacity() {
+			return ContrastRatioASTM();
+		}
+
+		/// <summary>
+		/// Percentage of Y only. For example, a sample Y of 45 against a reference Y of 50 gives
+		/// 90.
+		/// </summary>
+		public double ContrastRatioASTM() {
+			XYZ sampXYZ = sample.XYZ;
+			XYZ refXYZ = reference.XYZ;
+			double result = 100.0 * (sampXYZ.Y / refXYZ.Y);
+			return result;
+		}
+
+		public double ContrastRatioCieLab() {
+			return dEab();
+		}
+
+		/// <summary>
+		/// Returns the reference in a simple string format.
+		/// </summary>
+		public override string ToString() {
+			return string.Format("Compair of {0}",
+			                     reference.Meta.ToString());
+		}
+
+		public bool Equals(Compair<T> x, Compair<T> y)
+		{
+			// Compares only sample and reference. The Multiplier is ignored, so scaled copies
+			// count as equal.
+			return x.sample.Equals(y.sample) && x.reference.Equals(y.reference);
+		}
+
+		public int GetHashCode(Compair<T> obj)
+		{
+			// XOR is symmetric, so a comparison and its swapped pair hash alike. This stays
+			// consistent with Equals because the Multiplier is not hashed.
+			return obj.reference.GetHashCode() ^ obj.sample.GetHashCode();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace SELROTEC.GALMEREX.Fractal
+{
+	/// <summary>
+	/// Provides access to a base ingredient inside a <cref see="SELROTEC.GALMEREX.Fractal.Model"/>.
+	/// </summary>
+	public interface IBaseIngredientProvider
+	{
+		/// <summary>
+		/// Gets the name of the base ingredient.
+		/// </summary>
+		/// <value>The base ingredient's name.</value>
+		string BaseIngredient { get; set; }
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using SELROTEC.GALMEREX.Fractal.Data;
+
+namespace SELROTEC.GALMEREX.Fractal.Instruments
+{
+    /// <summary>
+    /// Converts a Selvera800In measurement into an SF600In measurement and keeps the source's
+    /// aperture.
+    /// </summary>
+    public class MeasurementConversionSelvera800InTo600In : IMeasurementConversion
+    {
+        /// <summary>
+        /// Convert a Measurement of one spectrophotometer to the equivalent values on another spectrophotometer.
+        /// </summary>
+        /// <param name="sourceMeasurement">
+        /// A measurement that was measured on a source spectrophotometer.  Type must match the conversion class.
+        /// </param>
+        /// <param name="gloss">
+        /// Gloss Measurement to use in the conversion.
+        /// </param>
+        /// <returns>
+        /// A Measurement for the new instument
+        /// </returns>
+        public Measurement Convert(Measurement sourceMeasurement, double gloss)
+        {
+            var dc800InMeasurement = sourceMeasurement as Selvera800InMeasurement;
+            // The "as" cast gives null for any other type and for a null argument, so both are
+            // rejected here.
+            if (dc800InMeasurement is null)
+            {
+                throw new ArgumentException("Source measurement is not a Selvera800InMeasurement");
+            }
+
+            var geometry = Conversions.ToSF600In(new Selvera800In<R>(dc800InMeasurement.Geometries), gloss);
+            // The source Aperture is passed through unchanged. The name, instrument id and
+            // calibration flag are copied as well.
+            var returnMeasurement = new SF600InMeasurement(dc800InMeasurement.Name, dc800InMeasurement.InstrumentId, dc800InMeasurement.Calibrated, geometry, dc800InMeasurement.Aperture);
+
+            return returnMeasurement;
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
+{
+    public class RecipeRepository : TaggedRepositoryBase<Recipe>
+    {
+        public RecipeRepository(FractalDbContext fractalDbContext) : base(fractalDbContext)
+        {
+           
+        }
+
+        private IQueryable<Recipe> QueryRecipesHavingMixtures(IQueryable<int> basecoatIds)
+        {
+            return this.DatabaseContext.RecipeSet.Where((r) => basecoatIds.Contains(r.Basecoat.ID));
+        }
+        public IQueryable<Recipe> SearchByToners(params string[] tonernames)
+        {
+
+            // A layer matches when every given name is among its toners; extra toners are allowed.
+            // With no names, All is true and every layer matches.
+            var basecoatIds = this.DatabaseContext.LayerSet.Where((m) => tonernames.All((string n) => m.Toners.Select((Toner t) => t.Name).Contains(n))).Select((m) => m.ID);
+
+            return QueryRecipesHavingMixtures(basecoatIds);
+
+        }
+
+        public IQueryable<Recipe> SearchByExactToners(params string[] tonernames)
+        {
+
+            // A layer matches when each of its toners is in the list. A layer with no toners also
+            // matches, and it need not use every listed name.
+            var basecoatIds = this.DatabaseContext.LayerSet.Where((m) => m.Toners.All((Toner t) => tonernames.Contains(t.Name))).Select((m) => m.ID);
+            
+            return QueryRecipesHavingMixtures(basecoatIds);
+
+        }
+
+        public IQueryable<Recipe> SearchByAnyToner(params string[] tonernames)
+        {
+
+            // A layer matches when at least one toner is listed; an empty list matches nothing.
+            var basecoatIds = this.DatabaseContext.LayerSet.Where((m) => m.Toners.Any((Toner t) => tonernames.Contains(t.Name))).Select((m) => m.ID);
+
+            return QueryRecipesHavingMixtures(basecoatIds);
+
+        }
+        
+        public override void Remove(Recipe entity)
+        {
+
+            // Predictions are stored in MeasurementSet, so they are removed from there.
+            if (entity.Predictions != null)
+                foreach(var prediction in entity.Predictions.ToArray())
+                    this.DatabaseContext.MeasurementSet.Remove(prediction);
+
+            if (entity.Sprayouts != null)
+                foreach (var sprayout in entity.Sprayouts.ToArray())
+                {
+                    if (sprayout.Barcodes != null)
+                        sprayout.Barcodes.Clear();
+
+                    // Unlike Barcodes, Measurements is not null-checked here and must be loaded.
+                    foreach (var measurement in sprayout.Measurements.ToArray())
+                        this.DatabaseContext.MeasurementSet.Remove(measurement);
+
+                    this.DatabaseContext.PanelSet.Remove(sprayout);
+                }
+
+            // Layers are removed with the recipe, so no layer may be shared by another recipe.
+            if (entity.Primer != null)
+                this.DatabaseContext.LayerSet.Remove(entity.Primer);
+
+            if (entity.Basecoat != null)
+                this.DatabaseContext.LayerSet.Remove(entity.Basecoat);
+
+            if (entity.Secondcoat != null)
+                this.DatabaseContext.LayerSet.Remove(entity.Secondcoat);
+
+            base.Remove(entity);
+        }
+
+        public override IEnumerable<Recipe> FindMany(params int[] id)
+        {
+            // Same lazy, throwing behaviour as PanelRepository.FindMany.
+            foreach (var i in id)
+                yield return DatabaseContext.RecipeSet.IncludeAll().First(r => r.ID == i);
+        }
+    }
+}

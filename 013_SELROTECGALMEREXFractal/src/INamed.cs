@@ -1,0 +1,5 @@
+namespace SELROTEC.GALMEREX.Fractal {
+  public interface INamed {
+    string Name { get; }
+  }
+}

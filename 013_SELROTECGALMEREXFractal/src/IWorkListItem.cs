@@ -1,0 +1,5 @@
+namespace SELROTEC.GALMEREX.Fractal {
+  public interface IWorkListItem: INamed {
+    IMeasurement Measurement { get; }
+  }
+}

@@ -1,0 +1,12 @@
+namespace SELROTEC.GALMEREX.Fractal.Instruments {
+  public enum FeedbackChoice {
+    None,
+    OK,
+    Cancel,
+    Abort,
+    Retry,
+    Ignore,
+    Yes,
+    No
+  }
+}

@@ -1,0 +1,10 @@
+namespace SELROTEC.GALMEREX.Fractal.Instruments {
+  public enum FeedbackOptions {
+    OK,
+    OKCancel,
+    AbortRetryIgnore,
+    YesNoCancel,
+    YesNo,
+    RetryCancel
+  }
+}

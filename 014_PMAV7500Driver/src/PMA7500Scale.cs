@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using System.Threading.Tasks;
+using AN.InstrumentManager.Common.Enums;
+using AN.MM.Scale.Shared;
+using AN.MM.Scale.Shared.EventArgs;
+using AN.MM.Scale.Shared.Model;
+
+namespace PMA.V7500.Driver
+{
+    /// <summary>
+    /// All device I/O runs on one background loop that owns the connector. Public methods queue a
+    /// command and block on a wait handle until the loop acknowledges it.
+    /// </summary>
+    public class PMA7500Scale : IScalePlugin, IDisposable
+    {
+        private readonly string _serialPort;
+        private double _lastWeight;
+        private bool _shouldReconnect;
+
+        protected ScaleInfo ScaleInfo;
+        protected bool connected;
+        /// <summary>
+        /// Manual-reset handles. Each request resets its handle before queuing, and the loop sets
+        /// it when done.
+        /// </summary>
+        protected readonly EventWaitHandle ConnectWaitHandle;
+        protected readonly EventWaitHandle SetWeightWaitHandle;
+        protected readonly EventWaitHandle TareWaitHandle;
+        protected readonly EventWaitHandle DisconnectWaitHandle;
+        protected readonly ConcurrentQueue<ScaleCommand> Queue;
+
+
+        private ScaleInfo GetScaleInfo(PMAConnector connector)
+        {
+            return new ScaleInfo()
+            {
+                ConnectionType = "Serial",
+                FirmwareVersion = connector.FirmwareVersion,
+                Id = "pma-7500-scale",
+                InstrumentType = InstrumentType.Scale,
+                Name = "Sartorius PMA (serial)",
+                SerialNumber = connector.SerialNumber
+            };
+        }
+        #region IScalePlugin member variables
+        public ScaleInfo Info => ScaleInfo;
+
+        public virtual bool Connected => connected;
+
+        public event EventHandler Disconnected;
+
+        public event EventHandler<WeightReceivedEventArgs> WeightReceived;
+        #endregion
+
+        public PMA7500Scale()
+        {
+            Queue = new ConcurrentQueue<ScaleCommand>();
+            ConnectWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            DisconnectWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            SetWeightWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            TareWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+        }
+
+        public PMA7500Scale(string serialPort = "COM3") : this()
+        {
+            _serialPort = serialPort;
+        }
+
+        #region IScalePlugin Methods
+        /// <summary>
+        /// Starts a new loop and blocks until its first connect attempt finishes. The loop sets
+        /// ConnectWaitHandle whether or not that attempt succeeded.
+        /// </summary>
+        public virtual bool Connect()
+        {
+            try
+            {
+                ConnectWaitHandle.Reset();
+                _shouldReconnect = true;
+                RunCommunicationLoop();
+                ConnectWaitHandle.WaitOne();
+                return Connected;
+            }
+            catch (Exception)
+            {
+            }
+
+            return false;
+        }
+
+        public virtual void Disconnect()
+        {
+            DisconnectWaitHandle.Reset();
+            // The loop sets the handle before it leaves its using block. The native session is
+            // therefore closed after WaitOne returns, around the following pause.
+            Queue.Enqueue(new ScaleCommand(CommandType.Disconnect));
+            DisconnectWaitHandle.WaitOne();
+            Thread.Sleep(1000);
+        }
+
+        public virtual void SetWeight(double value)
+        {
+            // A call made while disconnected first tries to connect, which blocks.
+            if (!Connected && !Connect())
+            {
+                throw new Exception("Cannot perform a SetWeight if there is no connection established first.");
+            }
+
+            SetWeightWaitHandle.Reset();
+            Queue.Enqueue(new ScaleCommand(CommandType.SetWeight) { Value = value });
+            SetWeightWaitHandle.WaitOne();
+        }
+
+        public virtual void Tare()
+        {
+            if (!Connected && !Connect())
+            {
+                throw new Exception("Cannot perform a SetWeight if there is no connection established first.");
+            }
+
+            TareWaitHandle.Reset();
+            Queue.Enqueue(new ScaleCommand(CommandType.Tare));
+            TareWaitHandle.WaitOne();
+        }
+        #endregion
+
+        #region Event invokers
+        private long _ticksLastWeightSend = DateTime.Now.Ticks;
+        public virtual void OnWeightReceived(double weight)
+        {
+            // Raises the event when the value changes, or at least once per second while it stays
+            // the same. Example: a steady 10.0 produces about one event per second.
+            if (_lastWeight != weight ||
+                DateTime.Now.Ticks - _ticksLastWeightSend > TimeSpan.FromMilliseconds(1000).Ticks)
+            {
+                _lastWeight = weight;
+                _ticksLastWeightSend = DateTime.Now.Ticks;
+                WeightReceived?.Invoke(this, new WeightReceivedEventArgs(weight));
+            }
+        }
+
+        public virtual void OnDisconnected()
+        {
+            Disconnected?.Invoke(this, EventArgs.Empty);
+        }
+        #endregion
+
+        protected void RunCommunicationLoop()
+        {
+            Task.Factory.StartNew(() =>
+            {
+                // SetTargetWeight parses and formats with the thread culture, so this thread
+                // always uses '.' as the decimal separator.
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+                while (_shouldReconnect)
+                {
+                    try
+                    {
+                        using (var connector = new PMAConnector(_serialPort))
+                        {
+                            connected = connector.Connect();
+                            // A failed attempt ends the outer loop. After a success, an exception
+                            // inside the inner loop leaves this flag true, so the loop opens a new
+                            // connector after the pause.
+                            _shouldReconnect = connected;//break looping if is already connected
+                            ScaleInfo = GetScaleInfo(connector);
+                            ConnectWaitHandle.Set();
+                            while (Connected)
+                            {
+                                // Queued commands go before polling. The weight is read only when
+                                // the queue is empty.
+                                var hasCommand = Queue.TryDequeue(out var command);
+                                if (!hasCommand)
+                                {
+                                    var weight = connector.ReadWeight();
+                                    if (!string.IsNullOrEmpty(weight))
+                                    {
+                                        // Removes spaces and the 'g' unit: " 12.5 g" becomes
+                                        // "12.5". If parsing fails, weightD stays 0 and that 0 is
+                                        // still reported.
+                                        weight = weight.Replace(" ", string.Empty);
+                                        weight = weight.Replace("g", string.Empty);
+                                        double.TryParse(weight, NumberStyles.Float, CultureInfo.InvariantCulture,
+                                            out var weightD);
+                                        OnWeightReceived(weightD);
+                                    }
+                                    continue;
+                                }
+                                
+                                switch (command.CommandType)
+                                {
+                                    case CommandType.SetWeight:
+                                        // "F" gives two decimals under the invariant culture. The
+                                        // connector then rounds the target to one decimal.
+                                        connector.SetTargetWeight(command.Value.ToString("F"));
+                                        SetWeightWaitHandle.Set();
+                                        break;
+                                    case CommandType.Tare:
+                                        connector.Tare();
+                                        TareWaitHandle.Set();
+                                        break;
+                                    case CommandType.Disconnect:
+                                        // Clearing connected ends the inner loop, and leaving the
+                                        // using block closes the native session.
+                                        connected = false;
+                                        _shouldReconnect = false;
+                                        DisconnectWaitHandle.Set();
+                                        break;
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+
+                    // Pause before the next connection attempt.
+                    Thread.Sleep(50);
+                }
+            });
+        }
+
+        #region IDisposable Support
+        /// <summary>
+        /// IDispose implementation including Disconnect
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            //For now we are disconnecting always for safety.
+            if (Connected)
+            {
+                // Disconnect is queued only while connected, because only the running loop can
+                // acknowledge it.
+                Disconnect();
+            }
+        }
+
+        /// <summary>
+        /// IDispose implementation
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        #endregion
+    }
+}
