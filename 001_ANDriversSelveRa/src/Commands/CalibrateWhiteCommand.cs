@@ -112,7 +112,7 @@ namespace AN.Drivers.SelveRa.Commands
                         {
                             case SpecPortErrorCode.NoError:
                                 break;
-                            case SpecPortErrorCode.SpecularNotIncluded:
+                            case SpecPortErrorCode.PositionNotSupprted:
                                 throw new SelveRaException("Selected specular condition not supported");
                             case SpecPortErrorCode.TimeOut:
                                 throw new SelveRaException("Timeout occured during setting of specular.");

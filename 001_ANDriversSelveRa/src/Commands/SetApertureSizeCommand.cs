@@ -61,13 +61,13 @@ namespace AN.Drivers.SelveRa.Commands
             // parsing.
             if (string.IsNullOrEmpty(commandResult) || commandResult.Length < 20)
                 throw new SelveRaException($"The resulting data of command <{DriverCommand}> did not contain the expected data.");
-            var status = SelveRaStatusFactory.CreateStatus(commandResult, null);
+            var status = SelveRaStatusFactory.GetStatus(commandResult);
 
             if (status.ApertureError != ApertureErrorCode.NoError)
             {
                 switch (status.ApertureError)
                 {
-                    case ApertureErrorCode.NotSupported:
+                    case ApertureErrorCode.SizeNotSupprted:
                         throw new SelveRaException($"Aperture size '{_apertureSize}' is not supported");
                     case ApertureErrorCode.TimeOut:
                         throw new SelveRaException("Timeout occured while setting the aperture size.");
@@ -85,7 +85,7 @@ namespace AN.Drivers.SelveRa.Commands
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(3));
                     // This poll goes through the shared serial driver instance, not through this
                     // command's connection.
-                    status = SelveRaStatusFactory.CreateStatus(SerialDeviceDriver.Instance.ExecuteCommand("S   ", null), null);
+                    status = SelveRaStatusFactory.GetStatus(SerialDeviceDriver.Instance.ExecuteCommand("S   "));
                     if (status.Aperture == _apertureSize)
                         break;
                 }

@@ -52,7 +52,7 @@ namespace AN.Drivers.SelveRa.Commands
         protected override string GetCommandObject()
         {
             // Any value other than GreenLED sends R, so new enum members would turn on red.
-            string ledCode = _led == DC200CalibrationLED.GreenLED ? "G" : "R";
+            string ledCode = _led == DC200CalibrationLED.Green ? "G" : "R";
 
             return string.Format("LC{0}", ledCode);
         }

@@ -48,14 +48,14 @@ namespace AN.Drivers.SelveRa.Commands
             // parsing.
             if (string.IsNullOrEmpty(commandResult) || commandResult.Length < 20)
                 throw new SelveRaException($"The resulting data of command <{DriverCommand}> did not contain the expected data.");
-            var status = SelveRaStatusFactory.CreateStatus(commandResult, null);
+            var status = SelveRaStatusFactory.GetStatus(commandResult);
 
             // Every SPEC port error ends in an exception, so Result is only ever set to true.
             if (status.SpecPortError != SpecPortErrorCode.NoError)
             {
                 switch (status.SpecPortError)
                 {
-                    case SpecPortErrorCode.NotSupported:
+                    case SpecPortErrorCode.PositionNotSupprted:
                         throw new SelveRaException("Selected SPEC port setting not supported");
                     case SpecPortErrorCode.TimeOut:
                         throw new SelveRaException("Timeout occured during setting of SPEC port.");

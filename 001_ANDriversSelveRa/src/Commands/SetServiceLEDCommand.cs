@@ -52,7 +52,7 @@ namespace AN.Drivers.SelveRa.Commands
         protected override string GetCommandObject()
         {
             // Any value other than GreenLED sends Y, so new enum members would turn on yellow.
-            string ledCode = _led == DC200ServiceLED.GreenLED ? "G" : "Y";
+            string ledCode = _led == DC200ServiceLED.Green ? "G" : "Y";
 
             return string.Format("LS{0}", ledCode);
         }

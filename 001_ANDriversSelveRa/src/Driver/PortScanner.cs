@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
+using AN.Drivers.SelveRa.Enums;
 using AN.Drivers.SelveRa.Info;
 
 namespace AN.Drivers.SelveRa.Driver

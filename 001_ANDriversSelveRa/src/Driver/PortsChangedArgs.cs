@@ -6,7 +6,7 @@ namespace AN.Drivers.SelveRa.Driver
     /// <summary>
     /// This class provides information about serial port changes.
     /// </summary>
-    public class PortsChangedArgs : EventArgs
+    public class PortsChangedArgs : System.EventArgs
     {
         /// <summary>
         /// Constructor for port change event. Sets <see cref="EventType"/> has the only initialized value. 

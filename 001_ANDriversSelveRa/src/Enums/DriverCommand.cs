@@ -18,7 +18,10 @@ namespace AN.Drivers.SelveRa.Enums
         Reset,
         GetCalibrationStatus,
         SetUVFilter,
-        ResetCurrentCalibration
+        ResetCurrentCalibration,
+        GetInstrumentCapabilities,
+        SetApertureSize,
+        SetGlossComponent
     }
 
     /// <summary>

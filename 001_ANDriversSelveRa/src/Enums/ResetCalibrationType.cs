@@ -17,5 +17,9 @@ namespace AN.Drivers.SelveRa.Enums
         ///   Transmission calibrations have been cleared.
         /// </summary>
         TransmissionCalibrations,
+        /// <summary>
+        ///   The current calibration has been cleared.
+        /// </summary>
+        CurrentCalibration,
     }
 }

@@ -37,7 +37,7 @@ namespace AN.Drivers.SelveRa.Info
         {
             // The current status always comes from the factory, even for short or empty input, so
             // the properties below never depend on the per-line parsing.
-            SelveraStatus = SelveRaStatusFactory.CreateStatus(status);
+            SelveraStatus = SelveRaStatusFactory.GetStatus(status);
             // MeasurementMode is not carried in the status, so it is forced to Reflection here.
             CurrentCalibrationStatus.MeasurementMode = MeasurementModes.Reflection;
             CurrentCalibrationStatus.SpecularSettings = SelveraStatus.SpecPort;
