@@ -14,6 +14,7 @@ namespace SELROTEC.GALMEREX.DataExchange.Contracts
         /// <summary>
         /// the additional properties of the measurement
         /// </summary>
+        [DataMember]
         public System.Collections.Generic.List<ContractsKeyValuePair<string, object>> Tags;
 
         /// <summary>
