@@ -27,7 +27,7 @@ namespace AN.Drivers.Variable.WebClient
 		/// <param name="apiKey">API Key that should be authorized at Ixriza Network</param>
 		public VariableWebClient( IHttpClientFactory factory, Uri baseAddress, string apiKey )
 		{
-			_variableHttpClient = new VariableHttpClient( factory, baseAddress, apiKey );
+			_variableHttpClient = new VariableHttpClient( factory.CreateClient(), baseAddress, apiKey );
 		}
 
 		/// <summary>

@@ -8,6 +8,7 @@ namespace AN.Drivers.Variable.Interfaces.Enums {
     Charging,
     ChargeComplete, // Not applicable
     Bad,            // Not applicable
-    NotCharged      // Not applicable
+    NotCharged,     // Not applicable
+    Error
   }
 }

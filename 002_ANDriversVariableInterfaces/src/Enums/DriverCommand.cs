@@ -29,6 +29,8 @@ namespace AN.Drivers.Variable.Interfaces.Enums {
     GetDeviceType,
     SetDeviceType,
     UpdateMainFirmware,
-    UpdateSecondaryFirmware
+    UpdateSecondaryFirmware,
+    CalibrateDevice,
+    WorklistItemDownload
   }
 }

@@ -33,9 +33,9 @@ namespace AN.Drivers.Variable.Internal.Commands
             return new List<KeyValuePair<string, ICommand>>
             {
                 new KeyValuePair<string, ICommand>(_firstCalibration, new CalibrateCommand(InstrumentConnection,
-                    _isWhiteCalibration ? MeasurementType.WhiteCalibration : MeasurementType.GreenCalibration)),
+                    _isWhiteCalibration ? MeasurementType.FieldWhiteFirst : MeasurementType.FieldGreenFirst)),
                 new KeyValuePair<string, ICommand>(_repeatCalibration, new CalibrateCommand(InstrumentConnection,
-                    _isWhiteCalibration ? MeasurementType.WhiteCalibrationRepeat : MeasurementType.GreenCalibrationRepeat))
+                    _isWhiteCalibration ? MeasurementType.FieldWhiteRepeat : MeasurementType.FieldGreenRepeat))
             };
         }
 

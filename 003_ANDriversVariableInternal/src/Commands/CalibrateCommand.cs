@@ -125,7 +125,7 @@ namespace AN.Drivers.Variable.Internal.Commands
             foreach (var line in result)
             {
                 var error = BaseCommandData.DeserializeOneLine<ErrorCommandData>(line);
-                if (error.Code != CALLABEXErrorCodes.NONE)
+                if (error.Code != CALLABEXErrorCodes.NO_ERROR)
                 {
                     // Code 275 returns false without throwing, so the command reports a plain
                     // failed calibration instead of a device error.

@@ -62,7 +62,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
 
-        public override DriverCommand DriverCommand => DriverCommand.DownloadMeasurement;
+        public override DriverCommand DriverCommand => DriverCommand.Download;
 
         /// <summary>
         /// Downloads the calibration record chunk by chunk and converts the joined payload. Returns

@@ -67,7 +67,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
 
-        public override DriverCommand DriverCommand => DriverCommand.DownloadMeasurement;
+        public override DriverCommand DriverCommand => DriverCommand.Download;
 
         /// <summary>
         /// Downloads the most recent measurement in checksum-verified chunks. Returns false when

@@ -19,7 +19,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override string CommandDescription => "This command sends the command request fetch the contact info on the device.";
 
-        public override DriverCommand DriverCommand => DriverCommand.ContactInfo;
+        public override DriverCommand DriverCommand => DriverCommand.GetContactInfo;
 
         /// <summary>
         ///     Gets the command data to be send.

@@ -19,7 +19,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override string CommandDescription => "This command sends the command request fetch the device info.";
 
-        public override DriverCommand DriverCommand => DriverCommand.DeviceInfo;
+        public override DriverCommand DriverCommand => DriverCommand.GetStatus;
 
         /// <summary>
         ///     Gets the command data to be send.

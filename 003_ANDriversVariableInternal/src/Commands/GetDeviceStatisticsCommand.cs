@@ -19,7 +19,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override string CommandDescription => "This command sends the command request fetch the calibration information.";
 
-        public override DriverCommand DriverCommand => DriverCommand.Statistics;
+        public override DriverCommand DriverCommand => DriverCommand.GetDeviceStatistics;
 
         /// <summary>
         ///     Gets the command data to be send.

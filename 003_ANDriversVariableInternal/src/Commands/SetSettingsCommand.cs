@@ -69,7 +69,7 @@ namespace AN.Drivers.Variable.Internal.Commands
         {
             ThrowIfErrorResponse(jsonResponse);
 
-            var response = DeserializeOneLine<SettingsCommandData>(jsonResponse);
+            var response = BaseCommandData.DeserializeOneLine<SettingsCommandData>(jsonResponse);
 
             // Each check assigns Result rather than combining with it, so the returned value comes
             // from the last requested setting in this order: key 1, key 2, calibration limit,

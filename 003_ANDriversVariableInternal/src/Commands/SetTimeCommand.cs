@@ -33,7 +33,7 @@ namespace AN.Drivers.Variable.Internal.Commands
         protected override bool SetResult(string[] jsonResponse)
         {
             ThrowIfErrorResponse(jsonResponse);
-            Result = DeserializeOneLine<GetTimeCommandData>(jsonResponse);
+            Result = BaseCommandData.DeserializeOneLine<GetTimeCommandData>(jsonResponse);
 
             // Times must be within _TOLERANCE_IN_SECONDS to be accepted.
             return ((Result.CurrentTime - _timeStamp).TotalSeconds < _TOLERANCE_IN_SECONDS);

@@ -15,7 +15,7 @@ namespace AN.Drivers.Variable.Internal.Commands
     {
         protected override string DfuTransmissionCmdName => "dfu";
         public override string CommandDescription => "Command to update main firmware.";
-        public override DriverCommand DriverCommand => DriverCommand.MainFirmwareUpdate;
+        public override DriverCommand DriverCommand => DriverCommand.UpdateMainFirmware;
 
         public UpdateMainFirmwareDfuCommand(IVariableConnection connection, IEnumerable<byte> mainFirmwareBytes) : base(connection, mainFirmwareBytes) { }
     }

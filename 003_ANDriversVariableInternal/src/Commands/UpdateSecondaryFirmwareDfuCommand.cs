@@ -15,7 +15,7 @@ namespace AN.Drivers.Variable.Internal.Commands
     {
         protected override string DfuTransmissionCmdName => "dfu_bgm";
         public override string CommandDescription => "Command to update sub firmware.";
-        public override DriverCommand DriverCommand => DriverCommand.SecondaryFirmwareUpdate;
+        public override DriverCommand DriverCommand => DriverCommand.UpdateSecondaryFirmware;
 
         public UpdateSecondaryFirmwareDfuCommand(IVariableConnection connection, IEnumerable<byte> secondaryFirmwareBytes) : base(connection, secondaryFirmwareBytes) { }
     }

@@ -17,7 +17,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
         public override string CommandDescription => "Command to create a worklist item.";
-        public override DriverCommand DriverCommand => DriverCommand.WorklistItemCreate;
+        public override DriverCommand DriverCommand => DriverCommand.WorklistCreateItem;
         protected override BaseCommandData GetCommandData()
         {
             return new WorklistCreateItemCommandData { Name = _name, Label1 = _label1, Label2 = _label2 };
@@ -33,7 +33,7 @@ namespace AN.Drivers.Variable.Internal.Commands
         {
             ThrowIfErrorResponse(jsonResponse);
             
-            var newItem = DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
+            var newItem = BaseCommandData.DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
             Result = newItem;
             // The device reports an item by its id; a negative id is taken as a failed create.
             return (newItem.Id >= 0);

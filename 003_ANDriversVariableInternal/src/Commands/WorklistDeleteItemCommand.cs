@@ -17,7 +17,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
         public override string CommandDescription => "Command to delete a worklist item.";
-        public override DriverCommand DriverCommand => DriverCommand.WorklistItemDelete;
+        public override DriverCommand DriverCommand => DriverCommand.WorklistDeleteItem;
 
 
         public WorklistDeleteItemCommand(IVariableConnection connection, int id) : base(connection)

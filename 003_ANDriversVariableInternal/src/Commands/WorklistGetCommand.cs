@@ -15,7 +15,7 @@ namespace AN.Drivers.Variable.Internal.Commands
     {
         public override bool HasMultilineResponse => false;
         public override string CommandDescription => "Command to retrieve the worklist";
-        public override DriverCommand DriverCommand => DriverCommand.WorklistGet;
+        public override DriverCommand DriverCommand => DriverCommand.WorklistRetrieve;
 
         public WorklistGetCommand(IVariableConnection connection) : base(connection) { }
 

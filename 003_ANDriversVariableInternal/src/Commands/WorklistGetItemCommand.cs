@@ -15,7 +15,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
         public override string CommandDescription => "Command to get a worklist item.";
-        public override DriverCommand DriverCommand => DriverCommand.WorklistItemGet;
+        public override DriverCommand DriverCommand => DriverCommand.WorklistGetItem;
 
         protected override BaseCommandData GetCommandData()
         {
@@ -31,7 +31,7 @@ namespace AN.Drivers.Variable.Internal.Commands
         {
             ThrowIfErrorResponse(jsonResponse);
 
-            var oneItem = DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
+            var oneItem = BaseCommandData.DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
             Result = oneItem;
             // A negative id in the reply is taken to mean that no item was found.
             return oneItem.Id >= 0;

@@ -129,7 +129,7 @@ namespace AN.Drivers.Variable.Internal.Commands
             {
                 ThrowIfErrorResponse(response);
 
-                var returnedResults = DeserializeOneLine<DownloadResultCommandData>(response);
+                var returnedResults = BaseCommandData.DeserializeOneLine<DownloadResultCommandData>(response);
 
                 // Start calculating the checksum for the payload and comparing with checksum sent by instrument
                 var checksum = Utils.CalculateChecksum(returnedResults.Payload);

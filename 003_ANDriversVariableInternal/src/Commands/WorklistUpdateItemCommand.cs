@@ -16,7 +16,7 @@ namespace AN.Drivers.Variable.Internal.Commands
 
         public override bool HasMultilineResponse => false;
         public override string CommandDescription => "Command to update the worklist item.";
-        public override DriverCommand DriverCommand => DriverCommand.WorklistItemUpdate;
+        public override DriverCommand DriverCommand => DriverCommand.WorklistUpdateItem;
 
         protected override BaseCommandData GetCommandData()
         {
@@ -36,7 +36,7 @@ namespace AN.Drivers.Variable.Internal.Commands
         {
             ThrowIfErrorResponse(jsonResponse);
 
-            var newItem = DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
+            var newItem = BaseCommandData.DeserializeOneLine<WorklistGetItemResultCommandData>(jsonResponse);
             Result = newItem;
 
 

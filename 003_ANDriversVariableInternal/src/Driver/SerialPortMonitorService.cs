@@ -91,7 +91,7 @@ namespace AN.Drivers.Variable.Internal.Driver
                 _arrival = new ManagementEventWatcher(new WqlEventQuery(arrivalQuery));
                 _arrival.EventArrived += (o, args) =>
                 {
-                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.DeviceArrived);
+                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.Insertion);
                 };
                 _arrival.Stopped += Arrival_Stopped;
 
@@ -100,7 +100,7 @@ namespace AN.Drivers.Variable.Internal.Driver
                 _removal = new ManagementEventWatcher(new WqlEventQuery(removalQuery));
                 _removal.EventArrived += (o, args) =>
                 {
-                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.DeviceRemoved);
+                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.Removal);
                 };
                 _removal.Stopped += Removal_Stopped;
 

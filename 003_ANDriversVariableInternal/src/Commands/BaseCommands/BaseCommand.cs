@@ -65,7 +65,7 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
         {
             var errorResult = BaseCommandData.DeserializeOneLine<ErrorCommandData>(jsonResponse);
 
-            if (errorResult.Code == CALLABEXErrorCodes.None)
+            if (errorResult.Code == CALLABEXErrorCodes.NO_ERROR)
             {
                 return;
             }
@@ -82,7 +82,7 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
         {
             var errorResult = BaseCommandData.DeserializeOneLine<ErrorCommandData>(jsonResponse);
 
-            if (errorResult.Code == CALLABEXErrorCodes.None)
+            if (errorResult.Code == CALLABEXErrorCodes.NO_ERROR)
             {
                 return;
             }

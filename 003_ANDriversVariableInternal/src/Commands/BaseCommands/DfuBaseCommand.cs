@@ -102,7 +102,7 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
                     while (!endAckReceived)
                     {
                         response = BaseCommandData.DeserializeOneLine<DfuResultCommandData>(
-                            SerialJsonDeviceDriver.Instance.Read(DfuTransmissionCmdName));
+                            SerialJsonDeviceDriver.Instance.Read(DfuTransmissionCmdName, HasMultilineResponse));
                         if (response.Status == 1)
                         {
                             endAckReceived = true;
@@ -162,7 +162,7 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
 
             for (var i = 0; i < TransmissionRetries; i++)
             {
-                var result = SerialJsonDeviceDriver.Instance.ExecuteCommand(transmission, singleLineResponse: true);
+                var result = SerialJsonDeviceDriver.Instance.ExecuteCommand(transmission, checkForResponse: true, checkMultiLineResponse: HasMultilineResponse);
                 ThrowIfErrorResponse(result);
                 response = BaseCommandData.DeserializeOneLine<DfuResultCommandData>(result);
 

@@ -75,8 +75,8 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
                 // or SetResult ends the loop at once and is wrapped in CommandException.
                 for (var i = 0; i < CommandTrials; i++)
                 {
-                    var message = SerialJsonDeviceDriver.Instance.ExecuteCommand(command, singleLineResponse: true,
-                        multipleResponseLine: HasMultilineResponse, readTimeout: ReadTimeout, writeTimeout: WriteTimeout);
+                    var message = SerialJsonDeviceDriver.Instance.ExecuteCommand(command, checkForResponse: true,
+                        checkMultiLineResponse: HasMultilineResponse, readTimeOutOverwrite: ReadTimeout, writeTimeOutOverwrite: WriteTimeout);
 
                     if (SetResult(message))
                     {

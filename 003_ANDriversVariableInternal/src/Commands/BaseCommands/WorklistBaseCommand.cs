@@ -57,10 +57,10 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
                     // acknowledgement, whose Acknowledge is 1 to accept the last chunk or 0 to ask
                     // for it again.
                     var result = reqCount == 1
-                        ? SerialJsonDeviceDriver.Instance.ExecuteCommand(firstCommand, singleLineResponse: true,
-                            multipleResponseLine: HasMultilineResponse)
-                        : SerialJsonDeviceDriver.Instance.ExecuteCommand(ackCmd, singleLineResponse: !isDataCompleted,
-                            multipleResponseLine: HasMultilineResponse);
+                        ? SerialJsonDeviceDriver.Instance.ExecuteCommand(firstCommand, checkForResponse: true,
+                            checkMultiLineResponse: HasMultilineResponse)
+                        : SerialJsonDeviceDriver.Instance.ExecuteCommand(ackCmd, checkForResponse: !isDataCompleted,
+                            checkMultiLineResponse: HasMultilineResponse);
 
                     if (isDataCompleted)
                         break;

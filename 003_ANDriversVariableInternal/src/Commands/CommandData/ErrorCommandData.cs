@@ -3,7 +3,7 @@ using AN.Drivers.Variable.Interfaces.Enums;
 namespace AN.Drivers.Variable.Internal.Commands.CommandData
 {
     /// <summary>
-    /// Error reply; a Code of CALLABEXErrorCodes.None is treated by BaseCommand as no error.
+    /// Error reply; a Code of CALLABEXErrorCodes.NO_ERROR is treated by BaseCommand as no error.
     /// </summary>
     internal class ErrorCommandData : BaseCommandData
     {
