@@ -13,9 +13,10 @@ namespace AN.Drivers.Variable.Internal.Commands
     internal class GetDeviceInfoCommand : SingleCommand<GetDeviceInfoCommandData>
     {
         /// <summary>
-        /// Reads the device information in one request and reply.
+        /// Reads the device information in one request and reply; the reply is one payload line or
+        /// seven lines, ended by a blank line.
         /// </summary>
-        public override bool HasMultilineResponse => false;
+        public override bool HasMultilineResponse => true;
 
         public override string CommandDescription => "This command sends the command request fetch the device info.";
 

@@ -71,42 +71,41 @@ namespace AN.Drivers.Variable.Internal.Commands
 
             var response = BaseCommandData.DeserializeOneLine<SettingsCommandData>(jsonResponse);
 
-            // Each check assigns Result rather than combining with it, so the returned value comes
-            // from the last requested setting in this order: key 1, key 2, calibration limit,
-            // verification limit, silent mode, force-no-strict, scan-on-contact.
+            // Every requested setting must match the device's reply.
+            Result = true;
             if (_wliKey1 != null)
             {
-                Result = string.Equals(_wliKey1, response.WorklistItemKey1);
+                Result &= string.Equals(_wliKey1, response.WorklistItemKey1);
             }
 
             if (_wliKey2 != null)
             {
-                Result = string.Equals(_wliKey2, response.WorklistItemKey2);
+                Result &= string.Equals(_wliKey2, response.WorklistItemKey2);
             }
 
             if (_userCalibrationLimit != null)
             {
-                Result = _userCalibrationLimit == response.UserCalibrationLimit;
+                Result &= _userCalibrationLimit == response.UserCalibrationLimit;
             }
 
             if (_userVerificationLimit != null)
             {
-                Result = _userVerificationLimit == response.UserVerificationLimit;
+                Result &= _userVerificationLimit == response.UserVerificationLimit;
             }
 
             if (_silentMode != null)
             {
-                Result = _silentMode == response.SilentMode;
+                Result &= _silentMode == response.SilentMode;
             }
 
             if (_forceNoStrict != null)
             {
-                Result = _forceNoStrict == response.ForceNoStrict;
+                Result &= _forceNoStrict == response.ForceNoStrict;
             }
 
             if (_scanOnContact != null)
             {
-                Result = _scanOnContact == response.ScanOnContact;
+                Result &= _scanOnContact == response.ScanOnContact;
             }
 
             return Result;

@@ -36,7 +36,7 @@ namespace AN.Drivers.Variable.Internal.Commands
             Result = BaseCommandData.DeserializeOneLine<GetTimeCommandData>(jsonResponse);
 
             // Times must be within _TOLERANCE_IN_SECONDS to be accepted.
-            return ((Result.CurrentTime - _timeStamp).TotalSeconds < _TOLERANCE_IN_SECONDS);
+            return (Math.Abs((Result.CurrentTime - _timeStamp).TotalSeconds) < _TOLERANCE_IN_SECONDS);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace AN.Drivers.Variable.Internal.Driver
                 // Set only after both watchers exist. A ManagementException leaves it false.
                 IsServiceRegistered = true;
             }
-            catch (ManagementException e)
+            catch (Exception e) when (e is ManagementException || e is PlatformNotSupportedException)
             {
                 // Swallowed here and only logged. The failure surfaces when StartService is
                 // called.

@@ -37,7 +37,7 @@ internal class CALLABEXDeviceSettings : IVariableDeviceSettings
 		}
 		else
 		{
-			silentMode1 = new bool?(silentMode.GetValueOrDefault().Equals(1));
+			silentMode1 = new bool?(silentMode.GetValueOrDefault().Equals(true));
 		}
 		SilentMode = silentMode1;
 		bool? forceNoStrict = data.ForceNoStrict;
@@ -49,7 +49,7 @@ internal class CALLABEXDeviceSettings : IVariableDeviceSettings
 		}
 		else
 		{
-			nos = new bool?(forceNoStrict.GetValueOrDefault().Equals(1));
+			nos = new bool?(forceNoStrict.GetValueOrDefault().Equals(true));
 		}
 		ForceNoStrict = nos;
 		forceNoStrict = data.ScanOnContact;
@@ -61,7 +61,7 @@ internal class CALLABEXDeviceSettings : IVariableDeviceSettings
 		}
 		else
 		{
-			sc = new bool?(forceNoStrict.GetValueOrDefault().Equals(1));
+			sc = new bool?(forceNoStrict.GetValueOrDefault().Equals(true));
 		}
 		ScanOnContact = sc;
 	}

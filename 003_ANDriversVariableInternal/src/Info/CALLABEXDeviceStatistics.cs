@@ -42,6 +42,6 @@ internal class CALLABEXDeviceStatistics : IVariableDeviceStatistics
 		NrOfScansTooHumid = deviceStatistics.HumidMeasurementsCount;
 		NrOfDrops = deviceStatistics.DropCount;
 		// The drop time comes from the device in UTC and is converted to local time here.
-		LastTimeDropped = deviceStatistics.LastDropUtc.ToLocalTime();
+		LastTimeDropped = deviceStatistics.LastDrop == 0 ? null : deviceStatistics.LastDropUtc.ToLocalTime();
 	}
 }

@@ -27,7 +27,7 @@ public abstract class VariablePortSettings : IVariablePortSettings
 
 	public int WriteTimeoutInSeconds { get; set; }
 
-	public string PortName => $"COM{PortNumber}";
+	public string PortName => Path.IsPathRooted(PortFullName) ? PortFullName : $"COM{PortNumber}";
 
 	public string PortFullName { get; set; }
 
@@ -68,7 +68,7 @@ public abstract class VariablePortSettings : IVariablePortSettings
 	/// Takes comma-separated key=value pairs, matched without regard to case. Unknown keys are
 	/// ignored, and values that fail to parse keep the current setting.
 	/// </summary>
-	private void Initialize(string arguments)
+	protected void Initialize(string arguments)
 	{
 		if (string.IsNullOrWhiteSpace(arguments))
 		{
@@ -128,9 +128,8 @@ public abstract class VariablePortSettings : IVariablePortSettings
 			}
 			if (text.StartsWith("stopbits="))
 			{
-				// Enum.TryParse is case-sensitive here and the text has already been lowercased,
-				// so only numeric forms such as "1" take effect.
-				if (Enum.TryParse<StopBits>(text.Substring(9), out var result3))
+				// The text has already been lowercased, so the name is parsed ignoring case.
+				if (Enum.TryParse<StopBits>(text.Substring(9), true, out var result3))
 				{
 					StopBits = result3;
 				}

@@ -21,12 +21,12 @@ internal class VariablePortSettingsUSB : VariablePortSettings
 	}
 
 	/// <summary>
-	/// This path does not apply the USB defaults, so it starts from the base values of 19200 baud
-	/// with DTR and RTS unset.
+	/// The USB defaults are applied first, and any keys in the arguments then override them.
 	/// </summary>
 	public VariablePortSettingsUSB(string arguments)
-		: base(arguments)
+		: this()
 	{
+		Initialize(arguments);
 	}
 
 	/// <summary>
@@ -47,6 +47,7 @@ internal class VariablePortSettingsUSB : VariablePortSettings
 			OutXonXoff = OutXonXoff,
 			ParityBits = ParityBits,
 			PortNumber = PortNumber,
+			PortFullName = PortFullName,
 			RtsEnable = RtsEnable,
 			StopBits = StopBits
 		};

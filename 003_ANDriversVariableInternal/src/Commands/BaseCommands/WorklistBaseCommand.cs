@@ -125,9 +125,9 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
 
                 if (element.IsChunkEnd == 1)
                 {
-                    // Bytes are never cleared after a chunk end, so each chunk end converts the
-                    // whole buffer again and earlier items are added a second time.
+                    // Cleared after each chunk end, so the next items' bytes do not join these.
                     _worklistItems.AddRange(ConvertBytesToWorklistItems(_totalBytesPayload.ToArray()));
+                    _totalBytesPayload.Clear();
                 }
 
                 if (element.IsLast == 1)

@@ -52,13 +52,13 @@ namespace AN.Drivers.Variable.Internal.Commands.CommandData
         /// <summary>
         /// Depreated in Lib API
         /// </summary>
-        [JsonProperty(PropertyName = "drop_count ")]
+        [JsonProperty(PropertyName = "drop_count")]
         public uint DropCount { get; set; }
         /// <summary>
         /// Depreated in Lib API
         /// Unix-epoc seconds
         /// </summary>
-        [JsonProperty(PropertyName = "drop_last_ts ")]
+        [JsonProperty(PropertyName = "drop_last_ts")]
         public uint LastDrop { get; set; }
 
         /// <summary>
