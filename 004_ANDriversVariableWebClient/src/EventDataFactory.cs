@@ -78,11 +78,11 @@ namespace AN.Drivers.Variable.WebClient
 				result.Gloss     = calibrationMeasurement.Gloss;
 				result.Fluorescence     = calibrationMeasurement.Fluorescence.Value;
 				result.MotionFault    = calibrationMeasurement.MotionFault.Value;
-				result.ContactFault    = calibrationMeasurement.PanelContactOkay.Value;
+				result.ContactFault    = !calibrationMeasurement.PanelContactOkay.Value;
 				// Reports whether the calibration status currently passes its green check, taken
 				// at the moment the request is built.
 				result.VerificationScan = status.CalibrationStatus.IsGreenCheckValid();
-				result.BatteryLevelAtScanTime = statistics.CalibrationBatteryLevel;
+				result.BatteryLevelAtScanTime = statistics.CalibrationBatteryLevel / 1000f;
 				result.BatteryPercentAtScanTime  = status.BatteryPercentage;
 				result.BatteryChargingAtScanTime  = status.BatteryStatus == Interfaces.Enums.BatteryStatus.Charging;
 				return result;

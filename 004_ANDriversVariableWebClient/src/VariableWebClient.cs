@@ -119,7 +119,7 @@ namespace AN.Drivers.Variable.WebClient
 			// Web defaults give camelCase names for properties without [JsonPropertyName], so only
 			// event_type and serial use snake_case.
 			var options = new JsonSerializerOptions( JsonSerializerDefaults.Web );
-			var input = JsonSerializer.Serialize( request, options );
+			var input = JsonSerializer.Serialize( request, request.GetType(), options );
 			
 			Trace.WriteLine( $"{nameof( VariableWebClient )} Sending data to Variable API..." );
 			
@@ -144,7 +144,7 @@ namespace AN.Drivers.Variable.WebClient
 			// A body starting with "[" is not deserialized; its inner text becomes the single id.
 			if ( content.TrimStart().StartsWith("[") )
 			{
-				eventData = new EventDataResponse { Ids = new string[] { content.Substring(2, content.Length-5)} };
+				eventData = new EventDataResponse { Ids = new string[] { content.Substring(2, content.Length-4)} };
 			}
 			else
 			{

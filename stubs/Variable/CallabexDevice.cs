@@ -100,8 +100,8 @@ namespace Stubs.Variable
         public CallabexSample Sample { get; set; } = new CallabexSample(0.5f);
         public List<WorklistEntry> Worklist { get; } = new List<WorklistEntry>();
 
-        /// <summary>The next this many download chunks go out once with a wrong checksum.</summary>
-        public int CorruptChunks { get; set; }
+        /// <summary>The download chunk at this index goes out once with a wrong checksum.</summary>
+        public int? CorruptChunkAt { get; set; }
         public int ChunksResent { get; private set; }
         public byte[] MainFirmware { get; private set; }
         public byte[] SecondaryFirmware { get; private set; }
@@ -386,7 +386,7 @@ namespace Stubs.Variable
         {
             var c = _download[_downloadIndex];
             var checksum = c.checksum;
-            if (!resend && CorruptChunks > 0) { CorruptChunks--; checksum++; }
+            if (!resend && CorruptChunkAt == _downloadIndex) { CorruptChunkAt = null; checksum++; }
             Write(new { cmd = "download", payload = c.payload, checksum, chunk_end = c.chunkEnd, is_last = c.isLast });
         }
 

@@ -50,8 +50,9 @@ namespace AN.Drivers.Variable.Internal.Commands
         /// </returns>
         protected override bool SetResult(string[] jsonResponse)
         {
-            // Error replies throw here, before the reply is deserialized as device information.
-            ThrowIfErrorResponse(jsonResponse);
+            // An error reply is one line, so the first line is checked before the reply is read as
+            // device information.
+            ThrowIfErrorResponse(jsonResponse[0]);
             // Uses the type's own JSON deserializer instead of DeserializeOneLine, which the other
             // read commands use.
             Result = GetDeviceInfoCommandData.DeserializeFromJson(jsonResponse);

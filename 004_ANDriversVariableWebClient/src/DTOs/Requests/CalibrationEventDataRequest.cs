@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 using AN.Serialization.Instruments;
 using AN.Serialization.Measurement;
 
@@ -12,6 +13,7 @@ namespace AN.Drivers.Variable.WebClient.DTOs.Requests
 		/// <summary>
 		/// Fixed for this type; the service tells event kinds apart by this value under event_type.
 		/// </summary>
+		[JsonPropertyName("event_type")]
 		public override string EventType => "calibration";
 
 		public List<ReflectionData> ReflectionData { get; set; }
