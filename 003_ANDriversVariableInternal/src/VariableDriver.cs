@@ -61,6 +61,8 @@ namespace AN.Drivers.Variable.Internal
                 if (value)
                 {
                     SerialPortMonitorService.Instance.StartService();
+                    // The scanner relays the monitor's changes with a fresh port list once it exists.
+                    PortScanner.Instance.ScanAll();
                     PortScanner.PortsChanged += OnPortsChanged;
                 }
                 else
