@@ -104,7 +104,8 @@ namespace AN.Drivers.Variable.Internal.Driver
                 };
                 _removal.Stopped += Removal_Stopped;
 
-                // Set only after both watchers exist. A ManagementException leaves it false.
+                // Set only after both watchers exist. A ManagementException, or no WMI off Windows
+                // (PlatformNotSupportedException), leaves it false.
                 IsServiceRegistered = true;
             }
             catch (Exception e) when (e is ManagementException || e is PlatformNotSupportedException)
