@@ -13,13 +13,14 @@ namespace AN.Drivers.Variable.Internal.Commands
     internal class GetDeviceInfoCommand : SingleCommand<GetDeviceInfoCommandData>
     {
         /// <summary>
-        /// Reads the device information in one request and reply.
+        /// Reads the device information in one request and reply; the reply is one payload line or
+        /// seven lines, ended by a blank line.
         /// </summary>
-        public override bool HasMultilineResponse => false;
+        public override bool HasMultilineResponse => true;
 
         public override string CommandDescription => "This command sends the command request fetch the device info.";
 
-        public override DriverCommand DriverCommand => DriverCommand.DeviceInfo;
+        public override DriverCommand DriverCommand => DriverCommand.GetStatus;
 
         /// <summary>
         ///     Gets the command data to be send.
@@ -49,8 +50,9 @@ namespace AN.Drivers.Variable.Internal.Commands
         /// </returns>
         protected override bool SetResult(string[] jsonResponse)
         {
-            // Error replies throw here, before the reply is deserialized as device information.
-            ThrowIfErrorResponse(jsonResponse);
+            // An error reply is one line, so the first line is checked before the reply is read as
+            // device information.
+            ThrowIfErrorResponse(jsonResponse[0]);
             // Uses the type's own JSON deserializer instead of DeserializeOneLine, which the other
             // read commands use.
             Result = GetDeviceInfoCommandData.DeserializeFromJson(jsonResponse);

@@ -33,10 +33,10 @@ namespace AN.Drivers.Variable.Internal.Commands
         protected override bool SetResult(string[] jsonResponse)
         {
             ThrowIfErrorResponse(jsonResponse);
-            Result = DeserializeOneLine<GetTimeCommandData>(jsonResponse);
+            Result = BaseCommandData.DeserializeOneLine<GetTimeCommandData>(jsonResponse);
 
             // Times must be within _TOLERANCE_IN_SECONDS to be accepted.
-            return ((Result.CurrentTime - _timeStamp).TotalSeconds < _TOLERANCE_IN_SECONDS);
+            return (Math.Abs((Result.CurrentTime - _timeStamp).TotalSeconds) < _TOLERANCE_IN_SECONDS);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace AN.Drivers.Variable.Internal.Driver
                 _arrival = new ManagementEventWatcher(new WqlEventQuery(arrivalQuery));
                 _arrival.EventArrived += (o, args) =>
                 {
-                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.DeviceArrived);
+                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.Insertion);
                 };
                 _arrival.Stopped += Arrival_Stopped;
 
@@ -100,14 +100,15 @@ namespace AN.Drivers.Variable.Internal.Driver
                 _removal = new ManagementEventWatcher(new WqlEventQuery(removalQuery));
                 _removal.EventArrived += (o, args) =>
                 {
-                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.DeviceRemoved);
+                    RaisePortsChangedEvent(o, Interfaces.Enums.EventType.Removal);
                 };
                 _removal.Stopped += Removal_Stopped;
 
-                // Set only after both watchers exist. A ManagementException leaves it false.
+                // Set only after both watchers exist. A ManagementException, or no WMI off Windows
+                // (PlatformNotSupportedException), leaves it false.
                 IsServiceRegistered = true;
             }
-            catch (ManagementException e)
+            catch (Exception e) when (e is ManagementException || e is PlatformNotSupportedException)
             {
                 // Swallowed here and only logged. The failure surfaces when StartService is
                 // called.

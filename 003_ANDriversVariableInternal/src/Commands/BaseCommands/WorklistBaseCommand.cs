@@ -57,10 +57,10 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
                     // acknowledgement, whose Acknowledge is 1 to accept the last chunk or 0 to ask
                     // for it again.
                     var result = reqCount == 1
-                        ? SerialJsonDeviceDriver.Instance.ExecuteCommand(firstCommand, singleLineResponse: true,
-                            multipleResponseLine: HasMultilineResponse)
-                        : SerialJsonDeviceDriver.Instance.ExecuteCommand(ackCmd, singleLineResponse: !isDataCompleted,
-                            multipleResponseLine: HasMultilineResponse);
+                        ? SerialJsonDeviceDriver.Instance.ExecuteCommand(firstCommand, checkForResponse: true,
+                            checkMultiLineResponse: HasMultilineResponse)
+                        : SerialJsonDeviceDriver.Instance.ExecuteCommand(ackCmd, checkForResponse: !isDataCompleted,
+                            checkMultiLineResponse: HasMultilineResponse);
 
                     if (isDataCompleted)
                         break;
@@ -125,9 +125,9 @@ namespace AN.Drivers.Variable.Internal.Commands.BaseCommands
 
                 if (element.IsChunkEnd == 1)
                 {
-                    // Bytes are never cleared after a chunk end, so each chunk end converts the
-                    // whole buffer again and earlier items are added a second time.
+                    // Cleared after each chunk end, so the next items' bytes do not join these.
                     _worklistItems.AddRange(ConvertBytesToWorklistItems(_totalBytesPayload.ToArray()));
+                    _totalBytesPayload.Clear();
                 }
 
                 if (element.IsLast == 1)
