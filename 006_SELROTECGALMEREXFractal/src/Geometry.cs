@@ -59,6 +59,11 @@ namespace SELROTEC.GALMEREX.Fractal
             if (AzimuthAngle < 0) Specification |= 0x00000001;
         }
 
+        /// <summary>
+        /// Short form used by the instrument factories: the five-argument form without gloss.
+        /// </summary>
+        public Geometry(int AngleIn, int AngleOut, int AzimuthAngle, byte Spot) : this(AngleIn, AngleOut, AzimuthAngle, Spot, false) { }
+
         public int AzimuthAngle
         {
             get

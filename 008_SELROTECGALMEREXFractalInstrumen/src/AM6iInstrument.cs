@@ -263,7 +263,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     string message = information == null ? string.Empty : information.Replace(Environment.NewLine + Environment.NewLine, Environment.NewLine);
                     // The options and the response are traced only when a choice was offered that
                     // is not a plain Ok answered with Right or None.
-                    Trace.WriteLine(options != null && (options != FeedbackOptions.Ok
+                    Trace.WriteLine(options != null && (options != FeedbackOptions.OK
                         || (fbargs.Response != FeedbackChoice.Right && fbargs.Response != FeedbackChoice.None)) ?
                         string.Format("[{0}] {1} ({2} => {3})", status, message, options == null ? "-" : options.ToString(), fbargs.Response) :
                         string.Format("[{0}] {1}", status, message),
@@ -330,7 +330,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         if (!IsBodyTemperatureOkay(out bTemp))
                         {
                             OnFeedback(FeedbackStatus.Failure, string.Format("Body temperature ({0} °C) is not okay." + abrt, bTemp),
-                                FeedbackOptions.Ok, FeedbackChoice.Right);
+                                FeedbackOptions.OK, FeedbackChoice.Right);
                             return cal;
                         }
                         
@@ -340,7 +340,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         if (OnFeedback(FeedbackStatus.Prompt, "BLACK calibration standard should be placed according to procedure for COLOR calibration.",
                             FeedbackOptions.CancelContinue, FeedbackChoice.Right)==FeedbackChoice.Right)
                         {
-                            OnFeedback(FeedbackStatus.Info, "BLACK calibration in progress....");
+                            OnFeedback(FeedbackStatus.Information, "BLACK calibration in progress....");
                             _driver.CalibrateSpectroBlack();
                             Configuration.Beep(true);
 
@@ -351,7 +351,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                 {
                                     return cal;
                                 }
-                                OnFeedback(FeedbackStatus.Info, "PIN calibration in progress....");
+                                OnFeedback(FeedbackStatus.Information, "PIN calibration in progress....");
                                 _driver.CalibratePins();
                                 Configuration.Beep(true);
 
@@ -360,7 +360,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                 while (!IsPanelContactOkay())
                                     Thread.Sleep(jiffy);
 
-                                OnFeedback(FeedbackStatus.Info, "WHITE calibration in progress....");
+                                OnFeedback(FeedbackStatus.Information, "WHITE calibration in progress....");
                                 _driver.CalibrateSpectroWhite();
                                 Configuration.Beep(true);
                                 if (_driver.GetCalibrationInfo().WhiteCalibrated)
@@ -373,7 +373,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                             while (!IsPanelContactOkay())
                                                 Thread.Sleep(jiffy);
 
-                                            OnFeedback(FeedbackStatus.Info, "CAMERA calibration in progress....");
+                                            OnFeedback(FeedbackStatus.Information, "CAMERA calibration in progress....");
                                             cal = _driver.CalibrateCamera();
                                             Configuration.Beep(true);
                                             cal = _driver.GetCalibrationInfo().CameraCalibrated;
@@ -386,22 +386,22 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                         cal = true;
                                     }
                                     if (cal)
-                                        OnFeedback(FeedbackStatus.Info, "Calibration successful.",
-                                            FeedbackOptions.Ok, FeedbackChoice.Right);
+                                        OnFeedback(FeedbackStatus.Information, "Calibration successful.",
+                                            FeedbackOptions.OK, FeedbackChoice.Right);
                                     else
                                         OnFeedback(FeedbackStatus.Failure, "Camera calibration failed." + abrt,
-                                            FeedbackOptions.Ok, FeedbackChoice.Right);
+                                            FeedbackOptions.OK, FeedbackChoice.Right);
                                 }
                                 else
                                 {
                                     OnFeedback(FeedbackStatus.Failure, "White calibration failed." + abrt,
-                                        FeedbackOptions.Ok, FeedbackChoice.Right);
+                                        FeedbackOptions.OK, FeedbackChoice.Right);
                                 }
                             }
                             else
                             {
                                 OnFeedback(FeedbackStatus.Failure, "Black calibration failed." + abrt,
-                                    FeedbackOptions.Ok, FeedbackChoice.Right);
+                                    FeedbackOptions.OK, FeedbackChoice.Right);
                             }
                         }
                     }
@@ -413,7 +413,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 // no options are passed.
                 string message = "Calibration " + (cal ? "successful." : "canceled.");
                 OnFeedback(cal ? FeedbackStatus.Succeeded :
-                    FeedbackStatus.Canceled, message, Configuration.ConfirmFinish ? FeedbackOptions.Ok : new FeedbackOptions?());
+                    FeedbackStatus.Canceled, message, Configuration.ConfirmFinish ? FeedbackOptions.OK : new FeedbackOptions?());
                 Trace.WriteLineIf(Tracing.Enabled, message, InstrumentId);
             }
 
@@ -681,7 +681,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             OnFeedback(FeedbackStatus.Started, "Measurement");
             try
             {
-                OnFeedback(FeedbackStatus.Info, "Checking configuration...");
+                OnFeedback(FeedbackStatus.Information, "Checking configuration...");
                 Trace.WriteLineIf(Tracing.Enabled, string.Format("Measurement started for '{0}' on {1}", name, _instrumentId));
 
                 string abrt = Environment.NewLine + Environment.NewLine + "Measurement canceled.";
@@ -790,7 +790,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                             if (!IsBodyTemperatureOkay(out bTemp) && !c.IgnoreBodyTemperature)
                             {
                                 OnFeedback(FeedbackStatus.Failure, string.Format("The device body temperature ({0} °C) is not okay." + abrt, bTemp),
-                                    FeedbackOptions.Ok, FeedbackChoice.Right);
+                                    FeedbackOptions.OK, FeedbackChoice.Right);
 
                                 return null;
                             }
@@ -815,7 +815,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                     return null;
 
                                 // -- take measurement and retrieve measurement data
-                                OnFeedback(FeedbackStatus.Info, "Retrieving measurement color data...");
+                                OnFeedback(FeedbackStatus.Information, "Retrieving measurement color data...");
                                 Dictionary<GeometryCode, double[]> geosVTS0 = _driver.GetMeasurementSpectro();
                                 GeometriesBase<R> geometries = new Geometries<R>(6)
                                 {
@@ -832,9 +832,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
                                 if (c.Texture && c.RawTextureData)
                                 {
-                                    OnFeedback(FeedbackStatus.Info, "Retrieving raw texture data...");
+                                    OnFeedback(FeedbackStatus.Information, "Retrieving raw texture data...");
                                     rawTexture = _driver.GetTextureData();
-                                    OnFeedback(FeedbackStatus.Info, "Retrieving raw texture data...OK!");
+                                    OnFeedback(FeedbackStatus.Information, "Retrieving raw texture data...OK!");
                                 }
                                 if(!pTempOkay || !pTemp.HasValue)
                                 {
@@ -886,13 +886,13 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                         // For the diffuse, 15° and 45° prompts, a response other
                                         // than Right just skips that picture. Only the 75° prompt
                                         // ends the measurement.
-                                        if (OnFeedback(FeedbackStatus.Info, string.Format("Taking picture for measurement {0} angle diffuse.", c1)) == FeedbackChoice.Right)
+                                        if (OnFeedback(FeedbackStatus.Information, string.Format("Taking picture for measurement {0} angle diffuse.", c1)) == FeedbackChoice.Right)
                                             storedImages.Add(imageDiffuse8, TakePicture(CameraGeometry.CameraGeoDiff, calibrated));
-                                        if (OnFeedback(FeedbackStatus.Info, string.Format("Taking picture for measurement {0} angle 15°.", c1)) == FeedbackChoice.Right)
+                                        if (OnFeedback(FeedbackStatus.Information, string.Format("Taking picture for measurement {0} angle 15°.", c1)) == FeedbackChoice.Right)
                                             storedImages.Add(image15, TakePicture(CameraGeometry.CameraGeo15, calibrated));
-                                        if (OnFeedback(FeedbackStatus.Info, string.Format("Taking picture for measurement {0} angle 45°.", c1)) == FeedbackChoice.Right)
+                                        if (OnFeedback(FeedbackStatus.Information, string.Format("Taking picture for measurement {0} angle 45°.", c1)) == FeedbackChoice.Right)
                                             storedImages.Add(image45, TakePicture(CameraGeometry.CameraGeo45, calibrated));
-                                        if (OnFeedback(FeedbackStatus.Info, string.Format("Taking picture for measurement {0} angle 75°.", c1)) == FeedbackChoice.Right)
+                                        if (OnFeedback(FeedbackStatus.Information, string.Format("Taking picture for measurement {0} angle 75°.", c1)) == FeedbackChoice.Right)
                                             storedImages.Add(image75, TakePicture(CameraGeometry.CameraGeo75, calibrated));
                                         else
                                             return null;
@@ -969,7 +969,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
                             if (c.Pictures)
                             {
-                                OnFeedback(FeedbackStatus.Info, string.Format("Saving images to {0}", imageVault));
+                                OnFeedback(FeedbackStatus.Information, string.Format("Saving images to {0}", imageVault));
                                 PictureSupport.Commit(result.Average.PictureStorage, result.Pictures);
                             }
 
@@ -1000,7 +1000,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                         result.ClearOriginals();
 
                                     string message = string.Format("Measurement completed for {0} on AM6i {1}", name, _instrumentId);
-                                    OnFeedback(FeedbackStatus.Info, message);
+                                    OnFeedback(FeedbackStatus.Information, message);
                                     Trace.WriteLineIf(Tracing.Enabled, message);
                                     measured = true;
                                 }
@@ -1014,7 +1014,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         // Any exception in the sequence is reported with the exception attached,
                         // and the method returns null.
                         OnFeedback(FeedbackStatus.Error, BuildMessageContent(mex, "Measurement canceled due an error: "),
-                            FeedbackOptions.Ok, FeedbackChoice.Right, mex);
+                            FeedbackOptions.OK, FeedbackChoice.Right, mex);
                     }
                 }
                 return null;
@@ -1024,7 +1024,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 // This always runs. measured is true only when an accepted average was produced.
                 string message = "Measurement " + (measured ? "successful." : "canceled.");
                 OnFeedback(measured ? FeedbackStatus.Succeeded :
-                    FeedbackStatus.Canceled, message, Configuration.ConfirmFinish ? FeedbackOptions.Ok : new FeedbackOptions?());
+                    FeedbackStatus.Canceled, message, Configuration.ConfirmFinish ? FeedbackOptions.OK : new FeedbackOptions?());
                 Trace.WriteLineIf(Tracing.Enabled, message, InstrumentId);
             }
         }
@@ -1171,7 +1171,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             if (lift)
             {   // -- request the user to lift the positioner
                 string message = "Please move and rotate the device or surface" + suffix;
-                if (OnFeedback(FeedbackStatus.Info, message) != FeedbackChoice.Right)
+                if (OnFeedback(FeedbackStatus.Information, message) != FeedbackChoice.Right)
                     return false;
 
                 bool? contact;
@@ -1200,7 +1200,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     if (!contact.Value)
                     {   // -- request the user to make contact again
 
-                        if (OnFeedback(FeedbackStatus.Info, lift ? "Please bring the device in contact with the surface again" + suffix :
+                        if (OnFeedback(FeedbackStatus.Information, lift ? "Please bring the device in contact with the surface again" + suffix :
                             BuildMessageContent(null, "The device is not in good contact with the surface being measured" + suffix, "Please ensure the pins are fully pressed.")) != FeedbackChoice.Right)
                         {
                             return false;
@@ -1219,7 +1219,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         } while (!contact.Value);
                     }
 
-                    if (OnFeedback(FeedbackStatus.Info, remeasure ? "Re-measuring measurement #" + number + "." : string.Format("Measurement {0} of {1}", number, config.Average)) != FeedbackChoice.Right)
+                    if (OnFeedback(FeedbackStatus.Information, remeasure ? "Re-measuring measurement #" + number + "." : string.Format("Measurement {0} of {1}", number, config.Average)) != FeedbackChoice.Right)
                         return false;
 
                     if(config.Texture)

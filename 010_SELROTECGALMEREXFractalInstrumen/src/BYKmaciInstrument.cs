@@ -334,7 +334,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 							return false;
 						}
 
-						if (OnFeedback(FeedbackStatus.Info, "BLACK calibration standard should be placed according to procedure for COLOR calibration.", FeedbackOptions.OKCancel) != FeedbackChoice.OK)
+						if (OnFeedback(FeedbackStatus.Information, "BLACK calibration standard should be placed according to procedure for COLOR calibration.", FeedbackOptions.OKCancel) != FeedbackChoice.OK)
 							return false;
 
 						// Show black board message & wait 
@@ -347,7 +347,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						// through and reports the calibration as cancelled.
 						if (_driver.GetCalibrationInfo().BlackCalibrated)
 						{
-							if (OnFeedback(FeedbackStatus.Info, "WHITE calibration standard should be placed according to procedure for COLOR calibration.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
+							if (OnFeedback(FeedbackStatus.Information, "WHITE calibration standard should be placed according to procedure for COLOR calibration.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
 							{
 								OnFeedback(FeedbackStatus.Busy, "PIN calibration in progress....");
 								_driver.CalibratePins();
@@ -366,7 +366,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 									if (Configuration.Texture)
 									{
 										// Show camera wite board message
-										if (OnFeedback(FeedbackStatus.Info, "CAMERA calibration standard should be placed according to procedure for CAMERA calibration.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
+										if (OnFeedback(FeedbackStatus.Information, "CAMERA calibration standard should be placed according to procedure for CAMERA calibration.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
 										{
 											// Show message to lower device and wait for surface contact.
 											while (!IsPanelContactOkay()) { Thread.Sleep(jiffy); }
@@ -654,7 +654,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						catch (Exception error)
 						{
 							Trace.WriteLineIf(BYKmaciInstrument.Tracing.Enabled, "Error during calibration check:" + Environment.NewLine + error.Message);
-							if (OnFeedback(FeedbackStatus.Info, (configCopy.UseCalibrationAppSettings ? "Calibration App" : "Instrument") + " calibration information could not be retrieved." + Environment.NewLine + Environment.NewLine + "Click OK to continue un-calibrated or Cancel to stop the measurement.", FeedbackOptions.OKCancel, FeedbackChoice.Cancel) != FeedbackChoice.OK)
+							if (OnFeedback(FeedbackStatus.Information, (configCopy.UseCalibrationAppSettings ? "Calibration App" : "Instrument") + " calibration information could not be retrieved." + Environment.NewLine + Environment.NewLine + "Click OK to continue un-calibrated or Cancel to stop the measurement.", FeedbackOptions.OKCancel, FeedbackChoice.Cancel) != FeedbackChoice.OK)
 								return null;
 							else
 								originalIgnoreCalibration = true;
@@ -664,7 +664,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						var pinControlEnabled = _driver.GetInstrumentSettings().PincontrolEnabled;
 						while (!pinControlEnabled)
 						{
-							if (OnFeedback(FeedbackStatus.Info, "PinCheck on device was not enabled, it should be enabled to continue.\nPlease change this setting on the device and press OK to continue and Cancel to go back.", FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.OK)
+							if (OnFeedback(FeedbackStatus.Information, "PinCheck on device was not enabled, it should be enabled to continue.\nPlease change this setting on the device and press OK to continue and Cancel to go back.", FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.OK)
 								pinControlEnabled = _driver.GetInstrumentSettings().PincontrolEnabled;
 							else
 								return null;
@@ -675,7 +675,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						// This prompt appears when the calibration is expired or unknown, and when
 						// ignoring calibration is not configured.
 						if (!originalIgnoreCalibration && !recalibrationRequested)
-							if (OnFeedback(FeedbackStatus.Info, BuildMessageContent(null, "The device calibration is no longer valid.", "Click OK to continue or Cancel to stop the measurement."), FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.Cancel)
+							if (OnFeedback(FeedbackStatus.Information, BuildMessageContent(null, "The device calibration is no longer valid.", "Click OK to continue or Cancel to stop the measurement."), FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.Cancel)
 								return null;
 
 						var imageVault = configCopy.ImageVault;
@@ -791,8 +791,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 									// comparison always holds and the OK/Cancel "no attempts left"
 									// prompt is never reached.
 									var response = count <= configCopy.Attempts
-										? OnFeedback(FeedbackStatus.Info, String.Format("Surface temperature ({0} °C) is not okay!", errorPanelTemperature), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry)
-										: OnFeedback(FeedbackStatus.Info, String.Format("Surface temperature ({0} °C) is not okay!" + Environment.NewLine + Environment.NewLine + "No attempts left so press OK to ignore or Cancel to abort the measurement.", errorPanelTemperature), FeedbackOptions.OKCancel);
+										? OnFeedback(FeedbackStatus.Information, String.Format("Surface temperature ({0} °C) is not okay!", errorPanelTemperature), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry)
+										: OnFeedback(FeedbackStatus.Information, String.Format("Surface temperature ({0} °C) is not okay!" + Environment.NewLine + Environment.NewLine + "No attempts left so press OK to ignore or Cancel to abort the measurement.", errorPanelTemperature), FeedbackOptions.OKCancel);
 									switch (response)
 									{
 										case FeedbackChoice.OK:
@@ -850,7 +850,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 									catch (Exception error)
 									{
 										var message = BuildMessageContent(error, "Images could not be obtained from the device.", "Ignore to skip storage of the images.");
-										var response = OnFeedback(FeedbackStatus.Info, message, FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry);
+										var response = OnFeedback(FeedbackStatus.Information, message, FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry);
 										// Ignore turns off pictures only on the working copy, so
 										// the shared Configuration is unchanged. The loop
 										// condition then ends the retry loop.
@@ -897,7 +897,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
 							// This covers the case where the attempts ran out while an outlier was
 							// still being rerun. The average is kept only on an explicit Yes.
-							if (pictureTaken && !isMeasurementCommitted && OnFeedback(FeedbackStatus.Info, "Ran out of attempts to correct outliers. Accept result?", FeedbackOptions.YesNo, FeedbackChoice.No) != FeedbackChoice.Yes)
+							if (pictureTaken && !isMeasurementCommitted && OnFeedback(FeedbackStatus.Information, "Ran out of attempts to correct outliers. Accept result?", FeedbackOptions.YesNo, FeedbackChoice.No) != FeedbackChoice.Yes)
 								return null;
 							
 							if (configCopy.Pictures)
@@ -965,7 +965,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			// separator is removed before the existence check.
 			while (config.Pictures && (string.IsNullOrWhiteSpace(Path.GetPathRoot(imageVault)) || !Directory.Exists(imageVault.TrimEnd(Path.DirectorySeparatorChar))))
 			{
-				switch (OnFeedback(FeedbackStatus.Info, message, FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry))
+				switch (OnFeedback(FeedbackStatus.Information, message, FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry))
 				{
 					case FeedbackChoice.Retry:
 						try

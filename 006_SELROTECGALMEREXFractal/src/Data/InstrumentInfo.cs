@@ -36,12 +36,12 @@ namespace SELROTEC.GALMEREX.Fractal.Data
 		}
 
 		public InstrumentInfo(string driverVersions,
-			DateTime? instrumentTime,
-			DateTime? lastCalibrated,
-			DateTime? calibratedUntil,
-			float? bodyTemperature,
-			float? panelTemperature,
-			bool? panelContactOkay)
+			DateTime? instrumentTime = null,
+			DateTime? lastCalibrated = null,
+			DateTime? calibratedUntil = null,
+			float? bodyTemperature = null,
+			float? panelTemperature = null,
+			bool? panelContactOkay = null)
 		{
 			// A null driverVersions throws NullReferenceException rather than
 			// ArgumentNullException.

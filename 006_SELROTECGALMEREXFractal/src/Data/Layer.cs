@@ -5,7 +5,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data
 	using System.ComponentModel;
 	using System.Diagnostics;
 	using System.Linq;
-	using SELROTEC.GALMEREX.Fractal.Model;
+	using static SELROTEC.GALMEREX.Fractal.Model;
 
 	public class Layer : ILayer
 	{

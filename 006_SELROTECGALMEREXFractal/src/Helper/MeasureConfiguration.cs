@@ -24,7 +24,17 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
     /// </summary>
     [Description("The calibration interval.")]
     [Category("Requirements")]
-    public abstract TimeSpan CalibrationInterval { get; set; }
+    public abstract TimeSpan CalibrationInterval { get; }
+
+    /// <summary>
+    /// Every instrument's configuration fixes its own interval (the overrides are get-only), so
+    /// the interface setter has nothing to store.
+    /// </summary>
+    TimeSpan ICanCalibrateConfiguration.CalibrationInterval
+    {
+      get { return CalibrationInterval; }
+      set { throw new NotSupportedException("The calibration interval is fixed by the instrument configuration."); }
+    }
 
     /// <summary>
     /// Ignore calibration: when calibration is not valid you can ignore the state and

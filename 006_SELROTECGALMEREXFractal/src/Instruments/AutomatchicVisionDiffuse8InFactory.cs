@@ -174,7 +174,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 // The result is the mean of the measured 45 reading and the regression estimate,
                 // raised by 0.04. For example, 45 = 0.50 and estimate = 0.60 give 0.55 + 0.04 =
                 // 0.59, which is then turned into R with the given gloss.
-                return Create(((measurement[AutomatchicVisionFactory.Geo45] + wylie) / 2 + 0.04).R(gloss));
+                return Create((((Spectrum)measurement[AutomatchicVisionFactory.Geo45] + wylie) / 2 + 0.04).R(gloss));
             }
             catch (Exception ex)
             {

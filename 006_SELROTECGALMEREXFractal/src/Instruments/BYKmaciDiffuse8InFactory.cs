@@ -6,7 +6,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Diagnostics.CodeAnalysis;
-    using Ext;
+    using Range = SELROTEC.GALMEREX.Fractal.Range;
     [Serializable]
     [SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "maci", Justification = "Instrument Name"), SuppressMessage("Microsoft.Naming", "CA1703:ResourceStringsShouldBeSpelledCorrectly", MessageId = "maci", Justification = "Instrument Name")]
     public class BYKmaciDiffuse8InFactory : SpectrophotometerType
@@ -157,7 +157,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 // The 45 and 75 geometry readings are averaged first and 0.04 is added once after
                 // the halving. For readings of 0.30 and 0.40 this gives 0.35, then 0.39, before
                 // R(gloss) is applied.
-                return Create(((measurement[BYKmaciFactory.Geo45] + measurement[BYKmaciFactory.Geo75]) / 2 + 0.04).R(gloss));
+                return Create((((Spectrum)measurement[BYKmaciFactory.Geo45] + (Spectrum)measurement[BYKmaciFactory.Geo75]) / 2 + 0.04).R(gloss));
 
             }
             catch (Exception exception)

@@ -912,7 +912,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
             switch (version)
             {
-                case OccEffectPowderVersion.OccEffectPowderFd2019v1:
+                case OccEffectPowderVersion.OccEffectPowder2019V1:
                     return OCCeffectPowder2019V1(sample, reference, d65);
                 default:
                     throw new NotSupportedException(string.Format("OccEffectPowderVersion {0} is not supported", version));

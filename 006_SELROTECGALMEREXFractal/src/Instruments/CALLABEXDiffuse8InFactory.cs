@@ -85,7 +85,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // Each reflectance table below holds exactly 31 values, one per point of this range.
             Range = new Range(400, 31, 10);
 
-            Geo = new Geometry(0, 8, 0, 20, I: true);
+            Geo = new Geometry(0, 8, 0, 20, true, false);
             // The read-only wrapper stops callers from adding a second geometry to a type that has
             // only one.
             Geometries = new ReadOnlyCollection<Geometry>(new[] { Geo });

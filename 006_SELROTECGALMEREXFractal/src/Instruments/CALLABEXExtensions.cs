@@ -1019,7 +1019,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
             switch (version)
             {
-                case OccEffectPowderVersion.Version2019V1:
+                case OccEffectPowderVersion.OccEffectPowder2019V1:
                     return sample.OCCeffectPowder2019V1(reference, d65);
                 default:
                     throw new NotSupportedException(string.Format("OccEffectPowderVersion {0} is not supported", version));

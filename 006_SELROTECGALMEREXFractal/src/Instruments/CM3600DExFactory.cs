@@ -25,7 +25,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
       /// <summary>
       /// Default geometry structure. Please note that gloss excluded setting is enabled.
       /// </summary>
-      public static readonly Geometry Geo = new Geometry(0, 8, 0, 25, glossIncluded: false);
+      public static readonly Geometry Geo = new Geometry(0, 8, 0, 25, false, false);
       /// <summary>
       /// Read-only collection with the geometries available for this instrument
       /// </summary>

@@ -5,10 +5,11 @@ using System.Linq;
 
 using SELROTEC.GALMEREX.Fractal;
 using SELROTEC.GALMEREX.Fractal.Extensions;
-using Coefficients = SELROTEC.GALMEREX.Fractal.BernsAndPetersen.Coefficients;
 
 namespace SELROTEC.GALMEREX.Fractal.Instruments
 {
+	using Coefficients = SELROTEC.GALMEREX.Fractal.BernsAndPetersen.Coefficients;
+
 	public static partial class Conversions
 	{
 		/// <summary>
@@ -28,12 +29,12 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		/// ToAM6i(AutomatchicVision). They cover AutomatchicVisionFactory.Range so they can combine
 		/// point by point with that instrument's spectra.
 		/// </summary>
-		static readonly Spectrum p0 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -1.13673243117101E-03 + A * 0);
-		static readonly Spectrum p1 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 8.06107507397572E-01 + A * 0);
-		static readonly Spectrum p2 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 2.06637412663873E-03 + A * 0);
-		static readonly Spectrum p3 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 2.83672844826112E-01 + A * 0);
-		static readonly Spectrum p4 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -6.15380981270962E-04 + A * 0);
-		static readonly Spectrum p5 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -6.35405570694666E-01 + A * 0);
+		static readonly Spectrum p0 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -1.13673243117101E-03);
+		static readonly Spectrum p1 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 8.06107507397572E-01);
+		static readonly Spectrum p2 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 2.06637412663873E-03);
+		static readonly Spectrum p3 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 2.83672844826112E-01);
+		static readonly Spectrum p4 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -6.15380981270962E-04);
+		static readonly Spectrum p5 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -6.35405570694666E-01);
 
 		static readonly SF600In<Coefficients> Selvera800InTo600In = BernsAndPetersenFactory.Create(SF600InFactory.Geo);
 		static readonly SF600Ex<Coefficients> Selvera800ExTo600Ex = BernsAndPetersenFactory.Create(SF600ExFactory.Geo);

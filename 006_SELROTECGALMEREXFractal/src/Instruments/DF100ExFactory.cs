@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using SELROTEC.GALMEREX.Fractal.Data;
 using SELROTEC.GALMEREX.Fractal.Exceptions;
 using SELROTEC.GALMEREX.Fractal.Instruments;
 using SELROTEC.GALMEREX.Fractal.Instruments.Diffuse8;
@@ -19,7 +20,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		/// <summary>
 		/// 31 bands at 10 steps from 400, so 400 to 700 inclusive; value arrays need 31 entries.
 		/// </summary>
-		public static readonly Range Range = new Range(start: 400, size: 31, increment: 10, rangeIsReflectance: false);
+		public static readonly Range Range = new Range(400, 31, 10, false);
 
 		public static readonly Aperture DefaultAperture = Aperture.LAV;
 

@@ -46,9 +46,9 @@ public class Diffuse8InMeasurement: IDiffuse8InMeasurement {
                 measurement.GeoD8In.Skip(1).First().Key - start);
         // Example: keys 400, 410, …, 700 give start 400, step 10 and count 31.
         var range = new Range(
-                start: start,
-                count: measurement.GeoD8In.Count(),
-                step: step);
+                start,
+                measurement.GeoD8In.Count(),
+                step);
         // The source sequence is enumerated several times here, so it must yield the same values
         // on each pass.
         Reflection = new R(

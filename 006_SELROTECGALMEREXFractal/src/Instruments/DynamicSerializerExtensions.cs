@@ -49,7 +49,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             return Serialize(serializables.ToArray());
         }
 
-        public static IReadOnlyDictionary<string, object> Deserialize(string serialized)
+        public static IReadOnlyDictionary<string, object> Deserialize(this string serialized)
         {
             var result = new Dictionary<string, object>();
 

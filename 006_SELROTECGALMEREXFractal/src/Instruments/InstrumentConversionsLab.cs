@@ -215,7 +215,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			// The CMF is cut to the AM6i range so that the XYZ it produces passes the CMF check in
 			// the overload below.
 			CMF ranged = CMF.D65_10.GetRanged(AM6iFactory.Range);
-			XYZ xyz = ((GeometriesBase<R>)measurement).XYZ(ranged);
+			var xyz = ((GeometriesBase<R>)measurement).XYZ(ranged);
 			return ToMuseLabD65_10(new AM6i<XYZ>(xyz));
 		}
 
@@ -523,7 +523,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			// This uses the FactoryDefault Nix CMF, which is also what the XYZ overload checks
 			// for.
 			CMF cmf = NixMiniFactory.DefaultCMF(NixConfiguration.FactoryDefault);
-			XYZ xyz = ((GeometriesBase<R>)measurement).XYZ(cmf);
+			var xyz = ((GeometriesBase<R>)measurement).XYZ(cmf);
 			return ToNixLab(new AM6i<XYZ>(xyz));
 		}
 

@@ -5,6 +5,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using Range = SELROTEC.GALMEREX.Fractal.Range;
     #endregion
 
     [Serializable]

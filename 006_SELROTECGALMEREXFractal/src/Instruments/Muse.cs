@@ -34,7 +34,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// <summary>
         /// The Muse has a fixed range of 400nm-700nm and intervals of 10nm.
         /// </summary>
-        public static readonly Range Range = new Range(start: 400, interval: 10, amount: 31);
+        public static readonly Range Range = new Range(400, 31, 10);
 
         public static readonly CMF DefaultCmf = CMF.D50_2;
 

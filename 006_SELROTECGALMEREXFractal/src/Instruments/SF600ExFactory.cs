@@ -5,6 +5,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
+	using Range = SELROTEC.GALMEREX.Fractal.Range;
 	
 	/// <summary>
 	/// Spectrophotometer type for the SF600 Ex. The static constructor registers it under LongName

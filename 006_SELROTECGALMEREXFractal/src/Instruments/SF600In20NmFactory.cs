@@ -5,6 +5,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
+	using Range = SELROTEC.GALMEREX.Fractal.Range;
 	
 	/// <summary>
 	/// SF600 In variant sampled every 20 nm. It shares geometry, aperture and Wade weights with

@@ -61,7 +61,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		static SP64Factory()
 		{
 			Range = new Range(400, 31, 10, false);
-			Geo = new Geometry(0, 8, 0, 8, true, d:false);
+			Geo = new Geometry(0, 8, 0, 8, true, false);
 
 			Geometries = new ReadOnlyCollection<Geometry>(new Geometry[] { Geo });
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SELROTEC.GALMEREX.Fractal.Data;
 using SELROTEC.GALMEREX.Fractal.Exceptions;
-using SELROTEC.GALMEREX.Fractal.Interfaces;
 using SELROTEC.GALMEREX.Fractal.Instruments.Diffuse8;
 
 namespace SELROTEC.GALMEREX.Fractal.Instruments

@@ -8,7 +8,6 @@ using SELROTEC.GALMEREX.Fractal;
 using SELROTEC.GALMEREX.Fractal.Data;
 using SELROTEC.GALMEREX.Fractal.Exceptions;
 using SELROTEC.GALMEREX.Fractal.Helper;
-using SELROTEC.GALMEREX.Fractal.InputData;
 
 namespace SELROTEC.GALMEREX.Fractal.Instruments {
     [Serializable]

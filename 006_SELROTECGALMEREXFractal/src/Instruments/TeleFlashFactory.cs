@@ -48,9 +48,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // wavelength from 400 to 700 nm. Range must therefore be assigned before any panel is
             // built, and a changed point count needs every array resized to match.
             LenetaBlack = Create(new R(
-                Gloss_uVal: R.DefaultGlossCorrection,
-                Range: Range,
-                EachWavelength: new[]{
+                glossCorrection: R.DefaultGlossCorrection,
+                range: Range,
+                values: new[]{
                     0.0088144123799739,
                     0.00803224511514664,
                     0.00885844917588257,
@@ -69,9 +69,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.00972205266133797
                 }));
             LenetaWhite = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.585753239569809,
                     0.738994261388208,
                     0.744776400552552,
@@ -90,9 +90,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.841486667219938
                 }));
             Tin = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.456951255598373,
                     0.79805236302499,
                     0.801700233238348,
@@ -111,9 +111,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.655807457014722
                 }));
             HteBlack = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.0372797110963006,
                     0.0478886159069683,
                     0.0509618273388161,
@@ -132,9 +132,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.0427079066705214
                 }));
             HteWhite = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.416876440279082,
                     0.720976791583052,
                     0.741980712944456,
@@ -153,9 +153,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.616874139149851
                 }));
             BykoBlack = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.00789031657818897,
                     0.00711877207513452,
                     0.00783610161457928,
@@ -174,9 +174,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.00565237419644067
                 }));
             BykoWhite = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.574505834733924,
                     0.716879611429315,
                     0.729308426505332,
@@ -195,9 +195,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.839108364294255
                 }));
             CoilBlack = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.00445129933612688,
                     0.00355983680437022,
                     0.00436752420730824,
@@ -216,9 +216,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     0.00434203702546409
                 }));
             CoilWhite = Create(new R(
-                Range: Range,
-                Gloss_uVal: R.DefaultGlossCorrection,
-                EachWavelength: new[]{
+                range: Range,
+                glossCorrection: R.DefaultGlossCorrection,
+                values: new[]{
                     0.455655387467156,
                     0.825958190396439,
                     0.862456916138125,
@@ -264,7 +264,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// Factory object
         /// </summary>
         public TeleFlashFactory()
-            : base(references: TeleFlashFactory.references, defineRange: Create(Range))
+            : base(references: TeleFlashFactory.references, geometries: Create(Range))
         {
         }
         /// <summary>

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.IO;
 using SELROTEC.GALMEREX.Fractal.Exceptions;
 using SELROTEC.GALMEREX.Fractal.Helper;
-using SELROTEC.GALMEREX.Fractal.InputData;
 
 using SELROTEC.GALMEREX.Fractal.Data;
 

@@ -2,6 +2,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 {
     using System;
     using System.Collections.Generic;
+    using Range = SELROTEC.GALMEREX.Fractal.Range;
     using System.IO;
     using System.Linq;
     using System.Xml;

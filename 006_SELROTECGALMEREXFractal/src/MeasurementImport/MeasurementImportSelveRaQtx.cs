@@ -140,23 +140,23 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                 if (instType.Contains("100"))
                 {
                     // Each spectrum is cut to the target instrument's own range with GetRanged.
-                    return !sce ? new DF100InMeasurement(name, serialnumber, true, new DF100In<R>(new Geometries<R> { { DF100InFactory.Geo, r.GetRanged(DF100InFactory.Range) } }), DF100InFactory.DefaultAperture, instrumentInfo: info, created: msrTime) : (Measurement)new DF100ExMeasurement(name, serialnumber, true, new DF100Ex<R>(new Geometries<R> { { DF100ExFactory.Geo, r.GetRanged(DF100ExFactory.Range) } }), DF100ExFactory.DefaultAperture, instrumentInfo: info, created: msrTime);
+                    return !sce ? new DF100InMeasurement(name, serialnumber, true, new DF100In<R>(new Geometries<R> { { DF100InFactory.Geo, r.GetRanged(DF100InFactory.Range) } }), DF100InFactory.DefaultAperture, info: info, created: msrTime) : (Measurement)new DF100ExMeasurement(name, serialnumber, true, new DF100Ex<R>(new Geometries<R> { { DF100ExFactory.Geo, r.GetRanged(DF100ExFactory.Range) } }), DF100ExFactory.DefaultAperture, info: info, created: msrTime);
                 }
 
                 if (instType.Contains("200"))
                 {
-                    return !sce ? new Selvera200InMeasurement(name, serialnumber, true, new Selvera200In<R>(new Geometries<R> { { Selvera200InFactory.Geo, r.GetRanged(Selvera200InFactory.Range) } }), Selvera200InFactory.DefaultAperture, instrumentInfo: info, created: msrTime) : (Measurement)new Selvera200ExMeasurement(name, serialnumber, true, new Selvera200Ex<R>(new Geometries<R> { { Selvera200ExFactory.Geo, r.GetRanged(Selvera200ExFactory.Range) } }), Selvera200ExFactory.DefaultAperture, instrumentInfo: info, created: msrTime);
+                    return !sce ? new Selvera200InMeasurement(name, serialnumber, true, new Selvera200In<R>(new Geometries<R> { { Selvera200InFactory.Geo, r.GetRanged(Selvera200InFactory.Range) } }), Selvera200InFactory.DefaultAperture, info: info, created: msrTime) : (Measurement)new Selvera200ExMeasurement(name, serialnumber, true, new Selvera200Ex<R>(new Geometries<R> { { Selvera200ExFactory.Geo, r.GetRanged(Selvera200ExFactory.Range) } }), Selvera200ExFactory.DefaultAperture, info: info, created: msrTime);
                 }
 
                 // An empty or unknown instrument type falls back to SF600.
                 if (instType.Contains("600") || instType.ToLower().Contains("unknown") || String.IsNullOrEmpty(instType))
                 {
-                    return !sce ? new SF600InMeasurement(name, serialnumber, true, new SF600In<R>(new Geometries<R> { { SF600InFactory.Geo, r.GetRanged(SF600InFactory.Range) } }), SF600InFactory.DefaultAperture, instrumentInfo: info, created: msrTime) : (Measurement)new SF600ExMeasurement(name, serialnumber, true, new SF600Ex<R>(new Geometries<R> { { SF600ExFactory.Geo, r.GetRanged(SF600ExFactory.Range) } }), SF600ExFactory.DefaultAperture, instrumentInfo: info, created: msrTime);
+                    return !sce ? new SF600InMeasurement(name, serialnumber, true, new SF600In<R>(new Geometries<R> { { SF600InFactory.Geo, r.GetRanged(SF600InFactory.Range) } }), SF600InFactory.DefaultAperture, info: info, created: msrTime) : (Measurement)new SF600ExMeasurement(name, serialnumber, true, new SF600Ex<R>(new Geometries<R> { { SF600ExFactory.Geo, r.GetRanged(SF600ExFactory.Range) } }), SF600ExFactory.DefaultAperture, info: info, created: msrTime);
                 }
 
                 if (instType.Contains("800"))
                 {
-                    return !sce ? new Selvera800InMeasurement(name, serialnumber, true, new Selvera800In<R>(new Geometries<R> { { Selvera800InFactory.Geo, r.GetRanged(Selvera800InFactory.Range) } }), Selvera800InFactory.DefaultAperture, instrumentInfo: info, created: msrTime) : (Measurement)new Selvera800ExMeasurement(name, serialnumber, true, new Selvera800Ex<R>(new Geometries<R> { { Selvera800ExFactory.Geo, r.GetRanged(Selvera800ExFactory.Range) } }), Selvera800ExFactory.DefaultAperture, instrumentInfo: info, created: msrTime);
+                    return !sce ? new Selvera800InMeasurement(name, serialnumber, true, new Selvera800In<R>(new Geometries<R> { { Selvera800InFactory.Geo, r.GetRanged(Selvera800InFactory.Range) } }), Selvera800InFactory.DefaultAperture, info: info, created: msrTime) : (Measurement)new Selvera800ExMeasurement(name, serialnumber, true, new Selvera800Ex<R>(new Geometries<R> { { Selvera800ExFactory.Geo, r.GetRanged(Selvera800ExFactory.Range) } }), Selvera800ExFactory.DefaultAperture, info: info, created: msrTime);
                 }
 
                 Console.WriteLine("Measurement {0}\t{1} not supported", index, instType);

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Text;
-using SELROTEC.GALMEREX.Fractal.Interfaces;
 using SELROTEC.GALMEREX.Fractal.Data;
 using SELROTEC.GALMEREX.Fractal.Instruments;
 

@@ -7,6 +7,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
     Retry,
     Ignore,
     Yes,
-    No
+    No,
+    // The continue answer of FeedbackOptions.CancelContinue (008).
+    Right
   }
 }

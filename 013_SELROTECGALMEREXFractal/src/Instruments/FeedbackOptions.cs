@@ -5,6 +5,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
     AbortRetryIgnore,
     YesNoCancel,
     YesNo,
-    RetryCancel
+    RetryCancel,
+    // Cancel or continue (FeedbackChoice.Right), used by 008.
+    CancelContinue
   }
 }

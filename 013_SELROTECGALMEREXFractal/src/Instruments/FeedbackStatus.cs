@@ -12,6 +12,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
     Exception,
     Aborting,
     Finished,
-    Aborted
+    Aborted,
+    // Used by the instrument managers (008, 010, 012).
+    Busy, Prompt, Error, Failure, Warning, Waiting, Succeeded, Started, Reset, Question, Done, Canceled, Abort, Working, Failed, StartSession, EndSession
   }
 }

@@ -29,6 +29,18 @@ namespace SELROTEC.GALMEREX.Fractal.AM6i.CVD
 		PurpleRed,
 		BrownRed,
 		Brown,
-		BrownYellow
+		BrownYellow,
+		// Used by Instruments/OccHelper (IsBlue/IsRed). No ColorGroupRange yields them yet: the
+		// ranges for these light/dark sub-groups are not in the first commit.
+		BlueBlack,
+		BlueGrey,
+		BlueLight,
+		BlueWhite,
+		BlueYellow,
+		RedBlack,
+		RedGrey,
+		RedLight,
+		RedYellow,
+		OrangeLight
 	}
 }

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Serialization;
+using SELROTEC.GALMEREX.Fractal.Data;
+using SELROTEC.GALMEREX.Fractal.Helper;
+
+namespace SELROTEC.GALMEREX.Fractal.Instruments
+{
+
+    /// <summary>
+    /// AutomatchicVision measurement: reflectance at 25, 45 and 110 degrees plus the visual coarseness,
+    /// built like the ColorChecker measurement.
+    /// </summary>
+    [Serializable]
+#pragma warning disable 618 // the legacy interface that ColorTypeExtensions casts to is obsolete
+    public class AutomatchicVisionMeasurement : Measurement, IAutomatchicVisionMeasurement
+#pragma warning restore 618
+    {
+        /// <summary>
+        /// One serializer is shared by every instance; it is built once and reused by both the read
+        /// and the write of the instrument-specific data.
+        /// </summary>
+        static readonly XmlSerializer Serializer = new XmlSerializer(typeof(VisualCoarsenessData));
+
+        /// <summary>
+        /// Runs once per type before first use. The three geometries are registered under fixed
+        /// display names, and Add throws if a name is already present.
+        /// </summary>
+        static AutomatchicVisionMeasurement()
+        {
+            // Called before the registrations so that AutomatchicVisionFactory is initialised and its
+            // Geo25, Geo45 and Geo110 fields are set when they are read below.
+            AutomatchicVisionFactory.Create<int>(0, 0, 0);
+            MeasurementGeometry.Geometries.Add("AutomatchicVision 25°", AutomatchicVisionFactory.Geo25);
+            MeasurementGeometry.Geometries.Add("AutomatchicVision 45°", AutomatchicVisionFactory.Geo45);
+            MeasurementGeometry.Geometries.Add("AutomatchicVision 110°", AutomatchicVisionFactory.Geo110);
+        }
+
+        protected AutomatchicVisionMeasurement()
+        {
+        }
+
+        /// <summary>
+        /// A creator of null is accepted and leaves the base value in place. A visualCoarseness of
+        /// -1 is the default when no value is given.
+        /// </summary>
+        public AutomatchicVisionMeasurement(string name, string instrumentID, bool calibrated, AutomatchicVision<R> geometries,
+            GeometriesBase<float> gloss = null, InstrumentInfo info = null, string creator = null, DateTime? created = null, int visualCoarseness = -1)
+            : base(name, "AutomatchicVision", instrumentID, calibrated, geometries, gloss, info)
+        {
+            // Null is allowed, but an empty or all-whitespace creator is rejected.
+            if (creator != null && String.IsNullOrWhiteSpace(creator))
+                throw new ArgumentException("Creator can be null, but should otherwise contain non-whitespace characters.", "creator");
+
+            if (created != null)
+                Created = created.Value;
+
+            if (creator != null)
+                Creator = creator;
+
+            VisualCoarseness = visualCoarseness;
+        }
+
+        #region converting measurement ctor
+
+        /// <summary>
+        /// Converting measurement constructor for measurement conversions.
+        /// </summary>
+        /// <param name="source">The source measurement.</param>
+        /// <exception cref="ArgumentNullException">Thrown if argument source is null.</exception>
+        /// <exception cref="ArgumentException">Thrown if the type of the source is not AutomatchicVision.</exception>
+        public AutomatchicVisionMeasurement(IMeasurement source)
+            : base(source)
+        {
+            // The try/catch turns the NullReferenceException from a null source into an
+            // ArgumentNullException. Because base(source) runs first, a failure there happens
+            // before this check.
+            try
+            {
+                if (source.InstrumentType != "AutomatchicVision")
+                    throw new ArgumentException("Instrument of source measurement is not AutomatchicVision.", "source");
+            }
+            catch (Exception e)
+            {
+                if (source == null)
+                    throw new ArgumentNullException("source", e);
+                throw;
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Returns the same instance when it already is a AutomatchicVisionMeasurement, a new converted
+        /// copy when only the type name matches, and null otherwise. A null measurement throws at
+        /// the type check.
+        /// </summary>
+        public static AutomatchicVisionMeasurement ConvertOrNull(IMeasurement measurement)
+        {
+            var result = measurement as AutomatchicVisionMeasurement;
+            if (result == null)
+            {
+                if (measurement.InstrumentType != "AutomatchicVision")
+                    return null;
+                result = new AutomatchicVisionMeasurement(measurement);
+            }
+            return result;
+        }
+
+        #region IAutomatchicVisionMeasurement
+
+        public IEnumerable<KeyValuePair<int, double>> Geo25
+        {
+            // Single throws if no geometry, or more than one, has the matching name.
+            get { return ((IMeasurement)this).Geometries.Single(g => g.Geometry == AutomatchicVisionFactory.Geo25.ToString(true)).Values; }
+        }
+
+        public IEnumerable<KeyValuePair<int, double>> Geo45
+        {
+            get { return ((IMeasurement)this).Geometries.Single(delegate(IMeasurementGeometry g) { return g.Geometry == AutomatchicVisionFactory.Geo45.ToString(true); }).Values; }
+        }
+
+        public IEnumerable<KeyValuePair<int, double>> Geo110
+        {
+            get { return ((IMeasurement)this).Geometries.Single(delegate(IMeasurementGeometry g) { return g.Geometry == AutomatchicVisionFactory.Geo110.ToString(true); }).Values; }
+        }
+
+        public int VisualCoarseness { get; private set; }
+
+        /// <summary>
+        /// If the XML does not give a VisualCoarsenessData, the current value is kept.
+        /// </summary>
+        internal override void SetInstrumentSpecificData()
+        {
+            VisualCoarsenessData data = Serializer.Deserialize(new StringReader(InstrumentSpecificData)) as VisualCoarsenessData;
+            if (data == null)
+                return;
+            VisualCoarseness = data.VisualCoarseness;
+        }
+
+        internal override string GetInstrumentSpecificData()
+        {
+            StringBuilder xml = new StringBuilder();
+            XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+            // The empty prefix mapping stops the serializer from writing the default xsi and xsd
+            // namespace declarations.
+            ns.Add("", "");
+            Serializer.Serialize(new StringWriter(xml), new VisualCoarsenessData{VisualCoarseness = VisualCoarseness}, ns);
+            return xml.ToString();
+        }
+
+        #endregion
+
+        #region Implementation of IMeasurement
+
+        public override IReadOnlyDictionary<string, object> SpecificData
+        {
+            // A new dictionary is built on every read, so changes to VisualCoarseness show up in
+            // it.
+            get { return new ReadOnlyDictionary<string, object>(new Dictionary<string, object> {{"VisualCoarseness", VisualCoarseness}}); }
+        }
+
+        #endregion
+    }
+}
