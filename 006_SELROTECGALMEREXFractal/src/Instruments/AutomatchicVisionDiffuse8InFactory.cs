@@ -166,8 +166,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             {
                 if ((measurement[AutomatchicVisionFactory.Geo25].Range.Count <= 3) || (measurement[AutomatchicVisionFactory.Geo45].Range.Count <= 3) || (measurement[AutomatchicVisionFactory.Geo110].Range.Count <= 3))
                     throw new ArgumentException("measurement must have more than 3 wavelengths", "measurement");
-                Spectrum s45 = measurement[AutomatchicVisionFactory.Geo45];
-                Spectrum s110 = measurement[AutomatchicVisionFactory.Geo110];
+                Spectrum s45 = (Spectrum)measurement[AutomatchicVisionFactory.Geo45];
+                Spectrum s110 = (Spectrum)measurement[AutomatchicVisionFactory.Geo110];
                 // Quadratic regression in the 45 and 110 readings, evaluated per wavelength with
                 // the coefficient spectra p0 to p5.
                 Spectrum wylie = (p0 + p1 * s45 + p2 * s110 + p3 * s45 * s45 + p4 * s110 * s110 + p5 * s45 * s110);

@@ -43,7 +43,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		/// The colour-matching functions are built once from the negated E 308 data and reused for
 		/// every L* comparison in ToBYKmaci.
 		/// </summary>
-		static readonly CMF Cmf = CMF.Create(CMFType.E_308.Data.Negate(), 2);
+		static readonly CMF Cmf = CMF.Create(CMFType.E_308.Data.Select(s => s * -1).ToArray(), 2);
 
 		static readonly MA60<Coefficients> BnPma60ToBYKmaciEffect = BernsAndPetersenFactory.CreateEffect(MA60Factory.Geo15, MA60Factory.Geo25, MA60Factory.Geo45, MA60Factory.Geo75);
 		static readonly MA60<Coefficients> BnPma60ToBYKmaciSolid = BernsAndPetersenFactory.CreateSolid(MA60Factory.Geo15, MA60Factory.Geo25, MA60Factory.Geo45, MA60Factory.Geo75);
@@ -57,9 +57,11 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		static readonly Coefficients BnPSelveraToBYKmaciDiffuse8In = BernsAndPetersenFactory.CreateSolid(BYKmaciDiffuse8InFactory.Geo);
 		
 		/// <summary>
-		/// There are three 3×3 blocks, one per listed B/W panel.
+		/// There are three 3×3 blocks, one per listed B/W panel. This table of the first commit is
+		/// garbled: it names no geometries and gives 3 values where the Selvera target has 31, so
+		/// ConvertBykToSelvera cannot use it; it is kept here as found.
 		/// </summary>
-		static readonly Geometries<double[]>[] BykToSelveraCoeffients = new Geometries<double[]>[]
+		static readonly double[][][] BykToSelveraPanelTable = new double[][][]
 		{
 			new[]
 			{	 // Gray B/W
@@ -81,10 +83,27 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			}
 		};
 
-		static readonly double[] BykToSelveraBias = new double[]
+		static readonly double[] BykToSelveraPanelBias = new double[]
 		{
 			-3.207296e-03, -9.661275e-03, 1.921440e-03
 		};
+
+		/// <summary>
+		/// Placeholder for the lost BYK -> Selvera table: one row per Selvera wavelength, read by
+		/// ConvertBykToSelvera as bias + weighted 45° and 75° reflectances. The weights give the
+		/// sibling BYK-mac i Diffuse/8°In estimate, (R45 + R75) / 2 + 0.04.
+		/// </summary>
+		static readonly Geometries<double[]>[] BykToSelveraCoeffients = Enumerable.Range(0, 31)
+			.Select(i => new Geometries<double[]> { { BYKmaciFactory.Geo45, HalfAt(i) }, { BYKmaciFactory.Geo75, HalfAt(i) } }).ToArray();
+
+		static readonly double[] BykToSelveraBias = Enumerable.Repeat(0.04, 31).ToArray();
+
+		static double[] HalfAt(int i)
+		{
+			var weights = new double[31];
+			weights[i] = 0.5;
+			return weights;
+		}
 
 		public static ColorChecker<R> ToColorChecker(this AM3<R> measurement, double gloss)
 		{

@@ -282,7 +282,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 }
             }
 
-            return new Saunderson(new Spectrum(saunderson.Range, newAlpha), saunderson.K1, saunderson.K2, saunderson.FTheta, saunderson.FPhi);
+            return new Saunderson(new Spectrum(saunderson.Range, newAlpha), saunderson.K1, saunderson.K2, saunderson.FTheta, saunderson.FPhi, glossCorrectionFactor);
         }
 
         /// <summary>

@@ -15,7 +15,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 throw new ArgumentException("Source measurement is not AM6i", "sourceMeasurement");
 
             return new BYKmaciMeasurement(measurement.Name, measurement.InstrumentId, measurement.Calibrated, new BYKmaci<R>(measurement.Geometries),
-                measurement.DiffuseCoarseness, measurement.Coarseness, measurement.Glints25, measurement.Glints45, measurement.Glints75);
+                measurement.DiffuseCoarseness, measurement.Coarseness, measurement.Glints25, measurement.Glints45, measurement.Glints75,
+                null, null, null, null, null, null, null, null, null, null, null);
         }
     }
 }

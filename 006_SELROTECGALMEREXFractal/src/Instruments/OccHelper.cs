@@ -44,7 +44,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             return xyAngle > 190 && xyAngle <= 235.5 ? true : false;
         }
 
-        internal static bool IsRed(XYZ xyz)
+        internal static bool IsRed(this XYZ xyz)
         {
             var colorgroup = CVDColorGroupFinder.FindColorGroup(xyz);
             switch (colorgroup)
@@ -61,13 +61,13 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             }
         }
 
-        internal static bool IsNeutral(XYZ xyz)
+        internal static bool IsNeutral(this XYZ xyz)
         {
             var colorGroup = CVDColorGroupFinder.FindColorGroup(xyz);
             return colorGroup == CVDColorGroup.Neutral;
         }
 
-        internal static bool IsXirallic(float glint25)
+        internal static bool IsXirallic(this float glint25)
         {
             // The threshold is strict: glint exactly 6.7 is not treated as Xirallic.
             return glint25 > 6.7;
