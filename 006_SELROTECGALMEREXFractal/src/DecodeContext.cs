@@ -29,7 +29,9 @@ namespace SELROTEC.GALMEREX.Fractal
 		/// <summary>
 		/// A <see cref="BinaryFormatter"/> for <see cref="Serializable"/> objects.
 		/// </summary>
+#pragma warning disable SYSLIB0011 // the fallback for [Serializable] types that are not IStreamable, as written
 		internal static readonly BinaryFormatter formatter = new BinaryFormatter();
+#pragma warning restore SYSLIB0011
 		/// <summary>
 		/// Parameter array for <see cref="MethodInfo.Invoke()"/>. 
 		/// </summary>

@@ -3,7 +3,7 @@ namespace SELROTEC.GALMEREX.Fractal
 	/// <summary>
 	/// Provides access to a base ingredient inside a <cref see="SELROTEC.GALMEREX.Fractal.Model"/>.
 	/// </summary>
-	public interface IBaseIngredientProvider
+	public interface IModelBaseIngredientProvider
 	{
 		/// <summary>
 		/// Gets the name of the base ingredient.

@@ -1,6 +1,6 @@
 namespace SELROTEC.GALMEREX.Fractal
 {
-	public interface IIngredientProvider : IBaseIngredientProvider
+	public partial interface IIngredientProvider : IBaseIngredientProvider
 	{
 		Ingredients Create (params string[] selection);
 
@@ -20,21 +20,6 @@ namespace SELROTEC.GALMEREX.Fractal
 
 		string GetIngredientName (int ingredientNumber);
 		
-		/// <summary>
-		/// Groups default to null, meaning no group filter.
-		/// </summary>
-		System.Collections.Generic.IEnumerable<string> GetIngredients (IngredientType typesIncluded, IngredientType typesExcluded, System.Collections.Generic.IEnumerable<ColorGroup> groupsIncluded = null, System.Collections.Generic.IEnumerable<ColorGroup> groupsExcluded = null);
-
-		System.Collections.Generic.IEnumerable<string> GetIngredients (bool match, IngredientType types);
-
-		System.Collections.Generic.IEnumerable<string> GetIngredients (bool match, params ColorGroup[] groups);
-
-		/// <summary>
-		/// Each flag switches on filtering by types or by groups.
-		/// </summary>
-		System.Collections.Generic.IEnumerable<string> GetIngredients (bool matchTypes, IngredientType types,
-			bool matchGroups, params ColorGroup[] groups);
-
 		/// <summary>
 		/// Maps each colour group to a count.
 		/// </summary>

@@ -7,7 +7,7 @@ namespace SELROTEC.GALMEREX.Fractal
   /// effect/opaque colors, and through various color group specifications.  More importantly, the provider is charged with providing access to container 
   /// state describing the characteristics of tonal/effect/opaque composition.
 	/// </summary>
-	public interface IIngredientProvider
+	public partial interface IIngredientProvider
 	{
 		/// <summary>
 		/// Gets the ingredient names which an appropriately trained model is capable of operating with.

@@ -1,8 +1,7 @@
 namespace SELROTEC.GALMEREX.Fractal
 {
-	public interface IStreamable
+	public partial interface IStreamable
 	{
-		bool Encode (EncodeContext context);
 	}
 	
 	public interface IStreamableSurrogate

@@ -4,7 +4,7 @@ namespace SELROTEC.GALMEREX.Fractal
     /// <summary>
     /// This interface serves to mark a class as being encodable and decodable.
     /// </summary>
-    public interface IStreamable
+    public partial interface IStreamable
     {
         /// <summary>
         /// Serializes an object into an output stream.

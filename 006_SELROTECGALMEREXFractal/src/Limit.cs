@@ -45,7 +45,7 @@ namespace SELROTEC.GALMEREX.Fractal {
       /// The test is inclusive, with eps slack on both sides. With infinite bounds, every finite
       /// value passes.
       /// </summary>
-      public bool IsEnclosed (double value, double eps) {
+      public bool IsEnclosed (double value, double eps = 0) {
          return (this.Lower <= value + eps) && (value - eps <= this.Upper);
       }
 

@@ -843,7 +843,7 @@ namespace SELROTEC.GALMEREX.Fractal
                     int i = 0;
                     Matrix DcmcPerturbation = new Matrix(3, mixture.Count);
                     partialSensitivity.Add(geometry, new SortedList<string, KeyValuePair<double, Compair<Lab>>>(StringComparer.Ordinal));
-                    foreach (string ingredient in mixture.Ingredients.GetIngredients(IngredientType.All))
+                    foreach (string ingredient in mixture.Ingredients.GetIngredients(IngredientType.Component))
                     {
                         XYZ xyz_i = parts[ingredient][geometry].XYZ(geometry, weights);
                         Lab lab_i = xyz_i.Lab;

@@ -278,7 +278,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                 // The flags are tested independently. An ingredient carrying several flags adds to
                 // every matching family. One carrying none adds only to the overall K and S
                 // totals.
-                if ((type & IngredientType.METAL) != 0) {
+                if ((type & IngredientType.Metallic) != 0) {
                     // it's in the metal family
                     sumMetalS25 += s25;
                     sumMetalK25 += k25;
@@ -288,7 +288,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                     sumMetalK110 += k110;
                     sumMetals += wByM;
                 }
-                if ((type & IngredientType.UNIVERSAL) != 0) {
+                if ((type & IngredientType.Pearlescent) != 0) {
                     // it's in the pearl family
                     sumPearlS25 += s25;
                     sumPearlK25 += k25;
@@ -298,7 +298,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                     sumPearlK110 += k110;
                     sumPearls += wByM;
                 }
-                if ((type & IngredientType.SOLID) != 0) {
+                if ((type & IngredientType.Solid) != 0) {
                     // it's a solid
                     sumSolidS25 += s25;
                     sumSolidK25 += k25;

@@ -438,7 +438,7 @@ namespace SELROTEC.GALMEREX.Fractal
             for (int i = 0; i < data.Length; i++)
                 transpose[0, i] = data[i];
 
-            return transpose;
+            return (Matrix)transpose;
         }
 
         /// <summary>

@@ -2,10 +2,11 @@ using System.Collections.Generic;
 
 namespace SELROTEC.GALMEREX.Fractal {
   /// <summary>
-  /// Defined here because the framework in use has no read-only dictionary interface; Keys and
-  /// Values expose the Dictionary collection types directly.
+  /// Defined because an older framework had no read-only dictionary interface; Keys and Values
+  /// expose the Dictionary collection types directly. Renamed so that callers get the framework's
+  /// System.Collections.Generic.IReadOnlyDictionary, which now stands under the same name.
   /// </summary>
-  public interface IReadOnlyDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>> {
+  public interface IDictionaryReadOnlyView<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>> {
     Dictionary<TKey, TValue>.KeyCollection Keys { get; }
     Dictionary<TKey, TValue>.ValueCollection Values { get; }
     int Count { get; }

@@ -33,7 +33,11 @@ namespace SELROTEC.GALMEREX.Fractal
 		/// <summary>
 		///		just a structure or placeholder that does nothing, should not be used
 		/// </summary>
-		Ghost
+		Ghost,
+		/// <summary>
+		///		always available, no restriction (IngredientInfo shows every other stage)
+		/// </summary>
+		Always
 	}
 	#endregion
 

@@ -83,6 +83,13 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
                 c.Add(kvp.Key, kvp.Value * -1d);
             return c;
         }
+        /// <summary>
+        /// Negates each spectrum of a set (e.g. the [Wx, Wy, Wz] weights of a CMF).
+        /// </summary>
+        public static Spectrum[] Negate(this Spectrum[] a)
+        {
+            return a.Select(s => s * -1d).ToArray();
+        }
         public static Geometries<Spectrum> Sqrt(this GeometriesBase<Spectrum> a)
         {
             Geometries<Spectrum> c = new Geometries<Spectrum>(a.Count);

@@ -60,14 +60,14 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
 
             switch (result)
             {
-                case 0b000: return ColorGroup.Blue;
-                case 0b001: return ColorGroup.Red;
-                case 0b010: return ColorGroup.Green;
-                case 0b011: return ColorGroup.Yellow;
-                case 0b100: return ColorGroup.White;
-                case 0b101: return ColorGroup.Magenta;
-                case 0b110: return ColorGroup.Cyan;
-                case 0b111: return ColorGroup.Gray;
+                case 0b000: return Fractal.ColorGroup.Blue;
+                case 0b001: return Fractal.ColorGroup.Red;
+                case 0b010: return Fractal.ColorGroup.Green;
+                case 0b011: return Fractal.ColorGroup.Yellow;
+                case 0b100: return Fractal.ColorGroup.White;
+                case 0b101: return Fractal.ColorGroup.Magenta;
+                case 0b110: return Fractal.ColorGroup.Cyan;
+                case 0b111: return Fractal.ColorGroup.Gray;
                 default:
                     throw new FractalException($"Could not determine colorgroup because bitwise comparison resulted in {result}");
             }

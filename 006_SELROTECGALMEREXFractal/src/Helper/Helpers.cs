@@ -32,7 +32,9 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
         {
             using (MemoryStream stream = new MemoryStream())
             {
+#pragma warning disable SYSLIB0011 // a serialisability test through BinaryFormatter, as written
                 BinaryFormatter formatter = new BinaryFormatter();
+#pragma warning restore SYSLIB0011
                 // Throws SerializationException when obj's graph holds a type not marked
                 // serializable. The bytes are discarded, so this serves only as a check.
                 formatter.Serialize(stream, obj);

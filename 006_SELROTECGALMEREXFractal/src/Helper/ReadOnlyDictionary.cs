@@ -6,7 +6,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
   /// This exposes an easy to use read-only interface for a Dictionary
   /// </summary>
   public class ReadOnlyDictionary<TKey, TValue>
-      : Dictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>
+      : Dictionary<TKey, TValue>, IDictionaryReadOnlyView<TKey, TValue>
   {
     #region Implementation of IReadOnlyDictionary
 
@@ -14,7 +14,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
     /// Only the interface view is read-only; through the class type, Add, Remove and the indexer
     /// still write.
     /// </summary>
-    Dictionary<TKey, TValue>.KeyCollection IReadOnlyDictionary<TKey, TValue>.Keys
+    Dictionary<TKey, TValue>.KeyCollection IDictionaryReadOnlyView<TKey, TValue>.Keys
     {
       get { return Keys; }
     }
@@ -22,7 +22,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
     /// <summary>
     /// Both views return the dictionary's live collections, so later changes show through them.
     /// </summary>
-    Dictionary<TKey, TValue>.ValueCollection IReadOnlyDictionary<TKey, TValue>.Values
+    Dictionary<TKey, TValue>.ValueCollection IDictionaryReadOnlyView<TKey, TValue>.Values
     {
       get { return Values; }
     }
