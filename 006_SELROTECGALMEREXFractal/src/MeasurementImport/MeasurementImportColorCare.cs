@@ -240,8 +240,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 
                         var range = new Range(refls.First().Key, refls.Count, Convert.ToByte(refls.Skip(1).First().Key - refls.First().Key));
 
-                        // The curve is resampled to MA60Factory.Range, not an MA91 range.
-                        var r = new R(R.DefaultGlossCorrection, range, refls.Select(c => c.Value).ToArray()).GetRanged(MA60Factory.Range);
+                        var r = new R(R.DefaultGlossCorrection, range, refls.Select(c => c.Value).ToArray()).GetRanged(MA91Factory.Range);
                         geometries.Add(geometry, r);
                     }
 

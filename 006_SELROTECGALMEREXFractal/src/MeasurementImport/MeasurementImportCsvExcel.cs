@@ -11,6 +11,8 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 {
     public class MeasurementImportCsvExcel : IMeasurementImport
     {
+        private static readonly NumberFormatInfo DecimalComma = new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = "." };
+
         public string DialogFilter
         {
             get { return "Csv (*.csv)| *.csv"; }
@@ -142,11 +144,11 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 
                     for (int i = 0; i < cells.Length - 4; i++)
                     {
-                        // Files separated by semicolons are parsed with the current culture, so a
-                        // decimal comma works; any other delimiter uses the invariant culture.
+                        // Files separated by semicolons carry a decimal comma, read the same on every
+                        // machine; any other delimiter uses the invariant culture.
                         if (delimiter == Convert.ToChar(";"))
 
-                            reflections[i] = Convert.ToDouble(cells[i + 4]);
+                            reflections[i] = Convert.ToDouble(cells[i + 4], DecimalComma);
 
                         else
                             reflections[i] = Convert.ToDouble(cells[i + 4], CultureInfo.InvariantCulture);

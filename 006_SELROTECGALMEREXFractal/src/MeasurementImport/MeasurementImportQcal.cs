@@ -2,6 +2,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using Range = SELROTEC.GALMEREX.Fractal.Range;
     using System.Linq;
     using System.Xml;
@@ -218,7 +219,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                     // R_410 and so on; a missing one causes a NullReferenceException on Value.
                     for (int pos = 0; pos < reflections.Length; pos++)
                     {
-                        reflections[pos] = Convert.ToDouble(xmlAngle.Attribute("R_" + wave).Value);
+                        reflections[pos] = Convert.ToDouble(xmlAngle.Attribute("R_" + wave).Value, CultureInfo.InvariantCulture);
                         wave += interval;
                     }
 
@@ -315,7 +316,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 
                 for (int pos = 0; pos < refl.Length; pos++)
                 {
-                    refl[pos] = Convert.ToDouble(average.Attribute("R_" + wave).Value);
+                    refl[pos] = Convert.ToDouble(average.Attribute("R_" + wave).Value, CultureInfo.InvariantCulture);
                     wave += range.Step;
                 }
 
@@ -384,7 +385,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 
                     // The reflectance count is whatever the space-separated list holds; it is not
                     // checked against range.Count before it is paired with the AM6i range.
-                    double[] refl = reflections.Value.ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToDouble(s)).ToArray();
+                    double[] refl = reflections.Value.ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToDouble(s, CultureInfo.InvariantCulture)).ToArray();
 
                     geometries.Add(geometry, new R(GlossCorrection, range, refl));
                 }
@@ -408,7 +409,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
             switch (resultingAngle)
             {
                 case -15: return AM6iFactory.GeoMin15;
-                case -8: return SF600InFactory.Geo;
+                case -8: return SF600ExFactory.Geo;
                 case 8: return SF600InFactory.Geo;
                 case 25: return AM6iFactory.Geo25;
                 case 15: return AM6iFactory.GeoPlus15;

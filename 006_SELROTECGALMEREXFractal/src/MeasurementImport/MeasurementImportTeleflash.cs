@@ -131,8 +131,8 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
 
                 measurements.Add(new TeleFlashMeasurement
                     (
-                    buzz,
                     sample,
+                    buzz,
                     true,
                     new TeleFlash<R>(geomValues),
                     null,
