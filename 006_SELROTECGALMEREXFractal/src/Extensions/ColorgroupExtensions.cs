@@ -67,7 +67,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
                 case 0b100: return Fractal.ColorGroup.White;
                 case 0b101: return Fractal.ColorGroup.Magenta;
                 case 0b110: return Fractal.ColorGroup.Cyan;
-                case 0b111: return Fractal.ColorGroup.Gray;
+                case 0b111: return Fractal.ColorGroup.Grey;
                 default:
                     throw new FractalException($"Could not determine colorgroup because bitwise comparison resulted in {result}");
             }

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AN.Drivers.SelveRa.ColorCalculations;
+using AN.Drivers.SelveRa.Info;
+using SELROTEC.GALMEREX.Fractal;
+using Xunit;
+
+namespace Fractal.Tests.Colorimetry
+{
+    public class CmfTests
+    {
+        static readonly Geometry Geo = new Geometry(45, 0, 0, 10, false);
+
+        /// <summary>
+        /// The perfect diffuser under D65/10° has the CIE white point 94.81 / 100 / 107.32; the
+        /// result of R.XYZ carries the ranged CMF, handed out once per range.
+        /// </summary>
+        [Fact]
+        public void PerfectWhiteUnderD65_10()
+        {
+            var white = CMF.D65_10.White;
+            Assert.Equal(94.81, white.X, 2);
+            Assert.Equal(100, white.Y, 9);
+            Assert.Equal(107.32, white.Z, 2);
+
+            var range = new Range(400, 31, 10);
+            var xyz = new R(0, range, Enumerable.Repeat(1.0, 31).ToArray()).XYZ(Geo, CMF.D65_10);
+            Assert.Same(CMF.D65_10.GetRanged(range), xyz.CMF);
+            Assert.Equal(94.761, xyz.X, 3);
+            Assert.Equal(100, xyz.Y, 9);
+            Assert.Equal(107.268, xyz.Z, 3);
+        }
+
+        /// <summary>
+        /// D65/10° ranged to 400–700 nm at 10 and 20 nm gives the weights the SelveRa driver
+        /// holds as tables.
+        /// </summary>
+        [Theory]
+        [InlineData(SelveRaRange.RangeStep.w10nm, 31, 10)]
+        [InlineData(SelveRaRange.RangeStep.w20nm, 16, 20)]
+        public void RangedWeightsMatchSelveRaTables(SelveRaRange.RangeStep step, int count, byte nm)
+        {
+            var info = new ReflectionInfo(8, new List<double>(new double[count]), new SelveRaRange(step, SelveRaRange.RangeWidth.w400to700));
+            var expected = info.GetWeights();
+            var actual = (Spectrum[])CMF.D65_10.GetRanged(new Range(400, count, nm));
+            for (int c = 0; c < 3; c++)
+                for (int i = 0; i < count; i++)
+                    Assert.Equal(expected[c][i], actual[c][i], 4);
+        }
+
+        /// <summary>
+        /// XYZ -> Lab -> XYZ: Y = 18.4187 % of the white is L* = 50 with a* = b* = 0, and a
+        /// chromatic colour comes back unchanged.
+        /// </summary>
+        [Fact]
+        public void XyzLabRoundTrip()
+        {
+            var w = CMF.D65_10.White;
+            const double t = 0.18418651851;
+            var grey = new XYZ(w.X * t, w.Y * t, w.Z * t, CMF.D65_10).Lab;
+            Assert.Equal(50, grey.L, 6);
+            Assert.Equal(0, grey.a, 9);
+            Assert.Equal(0, grey.b, 9);
+
+            var xyz = new XYZ(30.5, 20.1, 5.2, CMF.D65_10);
+            var back = xyz.Lab.XYZ;
+            Assert.Equal(xyz.X, back.X, 9);
+            Assert.Equal(xyz.Y, back.Y, 9);
+            Assert.Equal(xyz.Z, back.Z, 9);
+        }
+
+        /// <summary>
+        /// A colour written and read back through the stream contexts carries the canonical
+        /// ranged CMF, so it still compares with colours computed in this process.
+        /// </summary>
+        [Fact]
+        public void DecodedColourKeepsCanonicalCmf()
+        {
+            var cmf = CMF.A_10.GetRanged(new Range(400, 31, 10));
+            var lab = new Lab(50, 10, -20, cmf);
+            var stream = new MemoryStream();
+            var encoder = new EncodeContext(stream);
+            encoder.Encode(lab);
+            encoder.Flush();
+            stream.Position = 0;
+            var decoded = new DecodeContext(stream).Decode<Lab>();
+            Assert.Same(cmf, decoded.CMF);
+            Assert.Equal(-20, decoded.b);
+            Assert.Equal(0, (decoded - lab).dEab());
+        }
+    }
+}
