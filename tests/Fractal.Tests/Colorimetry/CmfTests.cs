@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using AN.Drivers.SelveRa.ColorCalculations;
+using ColorExtensions = AN.Drivers.SelveRa.ColorCalculations.ColorExtensions;
+using ReflectionInfo = AN.Drivers.SelveRa.ColorCalculations.ReflectionInfo;
 using AN.Drivers.SelveRa.Info;
 using SELROTEC.GALMEREX.Fractal;
 using Xunit;
@@ -42,7 +43,7 @@ namespace Fractal.Tests.Colorimetry
         public void RangedWeightsMatchSelveRaTables(SelveRaRange.RangeStep step, int count, byte nm)
         {
             var info = new ReflectionInfo(8, new List<double>(new double[count]), new SelveRaRange(step, SelveRaRange.RangeWidth.w400to700));
-            var expected = info.GetWeights();
+            var expected = ColorExtensions.GetWeights(info);
             var actual = (Spectrum[])CMF.D65_10.GetRanged(new Range(400, count, nm));
             for (int c = 0; c < 3; c++)
                 for (int i = 0; i < count; i++)
