@@ -90,5 +90,23 @@ namespace Fractal.Tests.Colorimetry
             Assert.Equal(-20, decoded.b);
             Assert.Equal(0, (decoded - lab).dEab());
         }
+
+        /// <summary>
+        /// A serializable type that is neither registered nor streamable goes through the
+        /// BinaryFormatter fallback of the contexts, and the stream stays in step after it.
+        /// </summary>
+        [Fact]
+        public void BinaryFormatterFallbackRoundTrip()
+        {
+            var stream = new MemoryStream();
+            var encoder = new EncodeContext(stream);
+            encoder.Encode(new List<double> { 1.5, -2 });
+            encoder.Encode(new Range(400, 31, 10));
+            encoder.Flush();
+            stream.Position = 0;
+            var decoder = new DecodeContext(stream);
+            Assert.Equal(new List<double> { 1.5, -2 }, decoder.Decode<List<double>>());
+            Assert.Equal(new Range(400, 31, 10), decoder.Decode<Range>());
+        }
     }
 }
