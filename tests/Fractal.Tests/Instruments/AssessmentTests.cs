@@ -26,6 +26,12 @@ namespace Fractal.Tests.Instruments
                 1f, 2f, glints25, 1f, 1f, 3f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, null);
         }
 
+        private static CALLABEXMeasurement Callabex(float glints25)
+        {
+            return new CALLABEXMeasurement("p", "1", true, new CALLABEX<R>(Flat(new CALLABEXFactory(), 0.3)),
+                1f, 2f, glints25, 1f, 1f, 3f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, null, null, null, null, null);
+        }
+
         /// <summary>
         /// TaDiff is the weighted mean of the Wade colour difference and the texture differences:
         /// with equal colour, one glint-25 unit costs the glint-25 weight over the weight sum
@@ -35,6 +41,7 @@ namespace Fractal.Tests.Instruments
         public void TaDiffWeighsTextureAgainstColour()
         {
             Assert.Equal(0.19, Byk(0.3, 2f).TaDiff(Byk(0.3, 3f)), 9);
+            Assert.Equal(0.19, Callabex(2f).TaDiff(Callabex(3f)), 9);
             Assert.True(Byk(0.3, 2f, 45, 0.05).TaDiff(Byk(0.3, 2f)) > 0);
 
             var geos = new AM6i<R>(Flat(new AM6iFactory(), 0.3));
@@ -74,6 +81,10 @@ namespace Fractal.Tests.Instruments
             Assert.True(panel.OCCsolid(panel, 0, OccSolidFdVersion.OccSolidFd2021));
             Assert.True(panel.OCCeffect(panel));
             Assert.True(panel.OCCeffectPowder(panel));
+            var callabex = Callabex(2f);
+            Assert.True(callabex.OCCsolid(callabex, 0, OccSolidFdVersion.OccSolidFd2021));
+            Assert.True(callabex.OCCeffect(callabex));
+            Assert.True(callabex.OCCeffectPowder(callabex));
         }
 
         /// <summary>
@@ -87,6 +98,8 @@ namespace Fractal.Tests.Instruments
             Assert.Equal(34, panel.EmbraerY(), 6);
             Assert.Equal(0.954752696 * 34 + 0.253287722, panel.BoeingY(), 6);
             Assert.Equal(0.985928051 * 34 - 4.310742379, panel.AirbusY(), 6);
+            var am3 = new AM3Measurement("p", "1", true, new AM3<R>(Flat(new AM3Factory(), 0.3)));
+            Assert.Equal(0.985928051 * am3.EmbraerY() - 4.310742379, am3.AirbusY(), 1);
         }
 
         [Fact]
