@@ -71,13 +71,14 @@ namespace Fractal.Tests.Instruments
         }
 
         /// <summary>
-        /// Identical sample and reference pass the OCC solid, effect and powder checks (solid with
-        /// the 2021 version, whose CMFs are D65/A/F11-10 on the instrument range).
+        /// Identical sample and reference pass the OCC solid, effect and powder checks, solid with
+        /// the standard (ASTM) CMFs of the default version and with the CIE ones of 2021.
         /// </summary>
         [Fact]
         public void OccChecksPassIdenticalPanels()
         {
             var panel = Byk(0.3, 2f);
+            Assert.True(panel.OCCsolid(panel, 0));
             Assert.True(panel.OCCsolid(panel, 0, OccSolidFdVersion.OccSolidFd2021));
             Assert.True(panel.OCCeffect(panel));
             Assert.True(panel.OCCeffectPowder(panel));

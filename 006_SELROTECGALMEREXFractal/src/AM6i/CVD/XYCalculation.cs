@@ -34,10 +34,10 @@ namespace SELROTEC.GALMEREX.Fractal.AM6i.CVD
             {
                 throw new ArgumentNullException("xyz");
             }
-            // The group bounds assume D65 with the 10° observer, either ranged to the colour's own
-            // range or the standard one.
+            // The group bounds assume D65 with the 10° observer, the CIE or the standard (ASTM)
+            // one, ranged to the colour's own range as CMF.Apply does.
             if (xyz.CMF != CMF.D65_10.GetRanged(xyz.CMF.Range) && 
-                xyz.CMF != CMF.StdOneD65_10_10)
+                xyz.CMF != CMF.StdOneD65_10_10.GetRanged(xyz.CMF.Range))
             {
                 throw new ArgumentException("Wrong implementation of Illuminants setting. Should be D65-10", "xyz");
             }
