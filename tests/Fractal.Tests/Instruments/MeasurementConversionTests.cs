@@ -96,5 +96,25 @@ namespace Fractal.Tests.Instruments
             Assert.Equal("No conversions from AM3 to TeleFlashFactory",
                 MeasurementConversionFactory.UpdatePanels(new AM3Factory(), new TeleFlashFactory(), new Panel[0], 0));
         }
+
+        /// <summary>
+        /// UpdatePanels appends a converted copy of every source-type measurement on each panel;
+        /// MaisaiMeasurement takes a multi-angle reading to its instrument's Diffuse/8 type.
+        /// </summary>
+        [Fact]
+        public void PanelsAndMaisaiConvertTheirMeasurements()
+        {
+            var panel = new Panel("board");
+            panel.Measurements.Add(Flat(new AM6iFactory(), 0.3));
+            panel.Measurements.Add(Flat(new AM3Factory(), 0.3));
+
+            var message = MeasurementConversionFactory.UpdatePanels(new AM6iFactory(), new AM6iDiffuse8InFactory(), new[] { panel }, 0);
+
+            Assert.Equal("Processed 1 panels and converted 1 measurements.", message);
+            Assert.Equal(new[] { "AM6i", "AM3", "AM6i Diffuse/8\u00b0In" }, panel.Measurements.Select(m => m.InstrumentType));
+            var maisai = Flat(new BYKmaciFactory(), 0.3).MaisaiMeasurement(0);
+            Assert.Equal("BYK-mac i Diffuse/8\u00b0In", maisai.InstrumentType);
+            Assert.Equal(0.34, maisai.Geometries.Single().Value[0], 9);
+        }
     }
 }
