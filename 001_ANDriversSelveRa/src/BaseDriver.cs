@@ -377,6 +377,9 @@ namespace AN.Drivers.SelveRa
                     : PortSettingsSerial.Clone();
 
             portSetting.UpdatePort(port.PortNumber);
+            // A port the OS names by path (e.g. /dev/ttyUSB0) has no COM number; its device id is
+            // that path.
+            if (port.PortNumber < 0) portSetting.PortName = port.DeviceId;
 
             Trace.TraceInformation($"Start scanning {DeviceModel}");
 
@@ -480,15 +483,8 @@ namespace AN.Drivers.SelveRa
 
         public SelveRaConnection CurrentConnection
         {
-            get
-            {
-                // Reading this before Connect, or after Disconnect, throws CommunicationException.
-                if (_currentConnection == null)
-                    throw new CommunicationException(
-                        "No instrument was connected, use Connect() command to initialize instrument.");
-
-                return _currentConnection;
-            }
+            // Null before Connect and after Disconnect.
+            get { return _currentConnection; }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO.Ports;
 using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
@@ -10,7 +11,8 @@ using AN.Drivers.SelveRa.Info;
 namespace AN.Drivers.SelveRa.Driver
 {
     /// <summary>
-    /// Reading environment information using WMI (Management API)
+    /// Reading environment information using WMI (Management API). Where WMI is unavailable
+    /// (not Windows) the scans fall back to the OS's serial port list.
     /// </summary>
     public class PortScanner
     {
@@ -79,6 +81,7 @@ namespace AN.Drivers.SelveRa.Driver
         #endregion
         public PortScanner()
         {
+            if (!OperatingSystem.IsWindows()) return;
             _watcher = new ManagementOperationObserver();
             _watcher.ObjectReady += WatcherObjectReady;
             _watcher.Completed += WatcherCompleted;
@@ -121,6 +124,11 @@ namespace AN.Drivers.SelveRa.Driver
          /// </summary>
          public void ScanAll()
          {
+             if (!OperatingSystem.IsWindows())
+             {
+                 SerialPorts = OsSerialPorts().ToList();
+                 return;
+             }
              var components = ScanQuery(new SelectQuery("SELECT * FROM Win32_PNPEntity WHERE Name Like '%(COM%'"));
              foreach (var obj in components)
              {
@@ -177,6 +185,11 @@ namespace AN.Drivers.SelveRa.Driver
         /// </summary>
         public SerialPortInfo ScanByPortNumber(ushort portNumber)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                SerialPorts = OsSerialPorts().Where(x => x.PortNumber == portNumber).ToList();
+                return SerialPorts.FirstOrDefault();
+            }
            var result = ScanQuery(new SelectQuery(string.Format("SELECT * FROM Win32_PNPEntity WHERE Name Like '%(COM{0})'", portNumber))).Select(x => new SerialPortInfo
                  {
                      DeviceId = x["DeviceID"] as string,
@@ -192,6 +205,20 @@ namespace AN.Drivers.SelveRa.Driver
                 SerialPorts.Add(result);
             }
             return SerialPorts.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The OS's port names (COM3 on Windows, /dev/ttyUSB0 on Linux) with the same "(name)"
+        /// suffix as the WMI names; the name is also the device id, which carries a path name.
+        /// </summary>
+        private static IEnumerable<SerialPortInfo> OsSerialPorts()
+        {
+            return SerialPort.GetPortNames().Select(name => new SerialPortInfo
+            {
+                DeviceId = name,
+                Name = $"SerialPort({name})",
+                Status = "OK"
+            });
         }
 
         /// <summary>

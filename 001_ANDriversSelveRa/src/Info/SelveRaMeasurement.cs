@@ -145,6 +145,7 @@ namespace AN.Drivers.SelveRa.Info
                     // of values.
                     var content = treader.ReadToEnd()
                         .Replace("\r\n", " ")
+                        .Replace("\n", " ")
                         .Replace(" ", ";");
                     // A leading 'E' marks specular excluded (SCE); any other first character is
                     // read as SCI.

@@ -14,6 +14,8 @@ namespace AN.Drivers.SelveRa.Info
 
         private string _configFile;
         private DateTime _configFileLastWriteTime;
+        private string _portName;
+        private bool? _enableSyncRequest;
 
         #endregion
         #region Constructors
@@ -23,7 +25,7 @@ namespace AN.Drivers.SelveRa.Info
         /// disables them.
         /// </summary>
         protected SelveRaPortSettings(Parity parityBits = Parity.None, int baudRate = 19200, byte dataBits = 8,
-                                        StopBits stopBits = StopBits.None, int readtimeout = 10, int writetimeout = 2, int synctimeout = 2)
+                                        StopBits stopBits = StopBits.One, int readtimeout = 10, int writetimeout = 2, int synctimeout = 2)
         {
             ParityBits = parityBits;
             BaudRate = baudRate;
@@ -32,12 +34,11 @@ namespace AN.Drivers.SelveRa.Info
             ReadTimeout = readtimeout;
             WriteTimeout = writetimeout;
             SyncTimeout = synctimeout;
-            EnableSyncRequest = synctimeout > 0;
         }
 
         /// <summary>
         /// Chains to the default constructor first so unparsed keys keep the defaults, with
-        /// StopBits.None as the stop-bit default.
+        /// StopBits.One as the stop-bit default.
         /// </summary>
         protected SelveRaPortSettings(string arguments)
             : this()
@@ -53,16 +54,26 @@ namespace AN.Drivers.SelveRa.Info
         public byte DataBits { get; set; }
         public StopBits StopBits { get; set; }
         public int ReadTimeout { get; set; }
-        public bool EnableSyncRequest { get; set; }
+        /// <summary>
+        /// Follows SyncTimeout (on when positive, also when set later in an object initializer)
+        /// unless set explicitly.
+        /// </summary>
+        public bool EnableSyncRequest
+        {
+            get { return _enableSyncRequest ?? SyncTimeout > 0; }
+            set { _enableSyncRequest = value; }
+        }
         public int WriteTimeout { get; set; }
         public int SyncTimeout { get; set; }
 
         /// <summary>
-        /// Built from PortNumber, so port 3 yields "COM3" and an unset number yields "COM0".
+        /// Built from PortNumber, so port 3 yields "COM3" and an unset number yields "COM0", unless
+        /// the OS port name is set where it is a path, e.g. /dev/ttyUSB0. Clone does not copy it.
         /// </summary>
         public string PortName
         {
-            get { return string.Format("COM{0}", PortNumber); }
+            get { return _portName ?? string.Format("COM{0}", PortNumber); }
+            set { _portName = value; }
         }
 
         public short PortNumber { get; set; }
