@@ -138,8 +138,14 @@ namespace Stubs.SelveRa
                     var reply = Answer(line.ToString());
                     line.Clear();
                     var bytes = Encoding.ASCII.GetBytes(reply);
-                    _pty.Master.Write(bytes, 0, bytes.Length);
-                    _pty.Master.Flush();
+                    try
+                    {
+                        _pty.Master.Write(bytes, 0, bytes.Length);
+                    }
+                    catch (IOException)
+                    {
+                        // the port was closed before the reply
+                    }
                 }
             }
         }
