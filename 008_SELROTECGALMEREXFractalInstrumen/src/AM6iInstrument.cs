@@ -36,6 +36,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         private static readonly BooleanSwitch Tracing = new BooleanSwitch("AM6i instrument", "AM6i instrument representation");
 
         private readonly AM6iDriver _driver;
+        private readonly BYKConnection _connection;
         private readonly int _serialNumber = -1;
         private readonly string _instrumentId;
 
@@ -50,6 +51,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 AM6iFactory.Range, AM6iFactory.Range, AM6iFactory.Range, AM6iFactory.Range), BykShared.Lock)
         {
             _driver = new AM6iDriver(true);
+            _connection = connection;
             // The id is "-1" until a connection gives a serial number. It stays "-1" when
             // connecting fails.
             _instrumentId = _serialNumber.ToString(CultureInfo.InvariantCulture);
@@ -243,6 +245,24 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     return _driver.IsConnected();
                 }
             }
+        }
+
+        /// <summary>
+        /// Connects again over the connection this instance was made for.
+        /// </summary>
+        public override bool Connect()
+        {
+            lock (pad)
+            {
+                _driver.Connect(_connection);
+                return _driver.IsConnected();
+            }
+        }
+
+        public override void Disconnect()
+        {
+            lock (pad)
+                _driver.Disconnect();
         }
 
         private FeedbackChoice OnFeedback(FeedbackStatus status, string information = null, FeedbackOptions? options = null,
@@ -1038,7 +1058,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // becomes "D:\Img\B7\AM6i\1234\" followed by the current yyyyMMdd date. {DATE} uses
             // the short date format of the current culture.
             string to = config.ImageVault.Replace("{BATCH}", config.Batch).Replace("{INSTRUMENTID}", instrumentSerialNr).Replace("{DATE}", DateTime.Today.ToShortDateString());
-            string tof = to + "\\" + instrumentName + "\\" + instrumentSerialNr + "\\" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            string tof = Path.Combine(to, instrumentName, instrumentSerialNr, DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             if (!Directory.Exists(tof))
                 Directory.CreateDirectory(tof);
             return tof;

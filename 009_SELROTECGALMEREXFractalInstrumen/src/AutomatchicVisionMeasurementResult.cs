@@ -1,6 +1,5 @@
 using SELROTEC.GALMEREX.Fractal.Data;
 using SELROTEC.GALMEREX.Fractal.Extensions;
-using SELROTEC.GALMEREX.Fractal.IO;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using SELROTEC.GALMEREX.Fractal.Data;
-using SELROTEC.GALMEREX.Fractal.Encoders;
 using AN.Drivers.BYK;
 using AN.Drivers.BYK.Drivers;
 using AN.Drivers.BYK.Enums;
@@ -236,6 +235,24 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 					return connected;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Connects again over the connection this instance was made for.
+		/// </summary>
+		public override bool Connect()
+		{
+			lock (pad)
+			{
+				_driver.Connect(_bykConnection);
+				return _driver.IsConnected();
+			}
+		}
+
+		public override void Disconnect()
+		{
+			lock (pad)
+				_driver.Disconnect();
 		}
 
 		/// <summary>
@@ -1011,7 +1028,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			var seed = config.ImageVault.Replace("{BATCH}", config.Batch).Replace("{INSTRUMENTID}", instrumentId).Replace("{DATE}", DateTime.Today.ToShortDateString());
 			// Images are grouped by model, serial and day, for example "<vault>\BYK-mac
 			// i\12345\20240131".
-			var directory = seed + "\\" + instrumentName + "\\" + instrumentSerialNr + "\\" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+			var directory = Path.Combine(seed, instrumentName, instrumentSerialNr, DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
 			if (!Directory.Exists(directory))
 				Directory.CreateDirectory(directory);
 			return directory;
