@@ -5,10 +5,11 @@ using System.Linq;
 
 using SELROTEC.GALMEREX.Fractal;
 using SELROTEC.GALMEREX.Fractal.Extensions;
-using Coefficients = SELROTEC.GALMEREX.Fractal.BernsAndPetersen.Coefficients;
 
 namespace SELROTEC.GALMEREX.Fractal.Instruments
 {
+	using Coefficients = SELROTEC.GALMEREX.Fractal.BernsAndPetersen.Coefficients;
+
 	public static partial class Conversions
 	{
 		/// <summary>
@@ -28,12 +29,12 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		/// ToAM6i(AutomatchicVision). They cover AutomatchicVisionFactory.Range so they can combine
 		/// point by point with that instrument's spectra.
 		/// </summary>
-		static readonly Spectrum p0 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -1.13673243117101E-03 + A * 0);
-		static readonly Spectrum p1 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 8.06107507397572E-01 + A * 0);
-		static readonly Spectrum p2 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 2.06637412663873E-03 + A * 0);
-		static readonly Spectrum p3 = Spectrum.Create(AutomatchicVisionFactory.Range, A => 2.83672844826112E-01 + A * 0);
-		static readonly Spectrum p4 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -6.15380981270962E-04 + A * 0);
-		static readonly Spectrum p5 = Spectrum.Create(AutomatchicVisionFactory.Range, A => -6.35405570694666E-01 + A * 0);
+		static readonly Spectrum p0 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -1.13673243117101E-03);
+		static readonly Spectrum p1 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 8.06107507397572E-01);
+		static readonly Spectrum p2 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 2.06637412663873E-03);
+		static readonly Spectrum p3 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, 2.83672844826112E-01);
+		static readonly Spectrum p4 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -6.15380981270962E-04);
+		static readonly Spectrum p5 = Spectrum.CreateConstant(AutomatchicVisionFactory.Range, -6.35405570694666E-01);
 
 		static readonly SF600In<Coefficients> Selvera800InTo600In = BernsAndPetersenFactory.Create(SF600InFactory.Geo);
 		static readonly SF600Ex<Coefficients> Selvera800ExTo600Ex = BernsAndPetersenFactory.Create(SF600ExFactory.Geo);
@@ -42,7 +43,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		/// The colour-matching functions are built once from the negated E 308 data and reused for
 		/// every L* comparison in ToBYKmaci.
 		/// </summary>
-		static readonly CMF Cmf = CMF.Create(CMFType.E_308.Data.Negate(), 2);
+		static readonly CMF Cmf = CMF.Create(CMFType.E_308.Data.Select(s => s * -1).ToArray(), 2);
 
 		static readonly MA60<Coefficients> BnPma60ToBYKmaciEffect = BernsAndPetersenFactory.CreateEffect(MA60Factory.Geo15, MA60Factory.Geo25, MA60Factory.Geo45, MA60Factory.Geo75);
 		static readonly MA60<Coefficients> BnPma60ToBYKmaciSolid = BernsAndPetersenFactory.CreateSolid(MA60Factory.Geo15, MA60Factory.Geo25, MA60Factory.Geo45, MA60Factory.Geo75);
@@ -56,9 +57,11 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		static readonly Coefficients BnPSelveraToBYKmaciDiffuse8In = BernsAndPetersenFactory.CreateSolid(BYKmaciDiffuse8InFactory.Geo);
 		
 		/// <summary>
-		/// There are three 3×3 blocks, one per listed B/W panel.
+		/// There are three 3×3 blocks, one per listed B/W panel. This table of the first commit is
+		/// garbled: it names no geometries and gives 3 values where the Selvera target has 31, so
+		/// ConvertBykToSelvera cannot use it; it is kept here as found.
 		/// </summary>
-		static readonly Geometries<double[]>[] BykToSelveraCoeffients = new Geometries<double[]>[]
+		static readonly double[][][] BykToSelveraPanelTable = new double[][][]
 		{
 			new[]
 			{	 // Gray B/W
@@ -80,10 +83,27 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			}
 		};
 
-		static readonly double[] BykToSelveraBias = new double[]
+		static readonly double[] BykToSelveraPanelBias = new double[]
 		{
 			-3.207296e-03, -9.661275e-03, 1.921440e-03
 		};
+
+		/// <summary>
+		/// Placeholder for the lost BYK -> Selvera table: one row per Selvera wavelength, read by
+		/// ConvertBykToSelvera as bias + weighted 45° and 75° reflectances. The weights give the
+		/// sibling BYK-mac i Diffuse/8°In estimate, (R45 + R75) / 2 + 0.04.
+		/// </summary>
+		static readonly Geometries<double[]>[] BykToSelveraCoeffients = Enumerable.Range(0, 31)
+			.Select(i => new Geometries<double[]> { { BYKmaciFactory.Geo45, HalfAt(i) }, { BYKmaciFactory.Geo75, HalfAt(i) } }).ToArray();
+
+		static readonly double[] BykToSelveraBias = Enumerable.Repeat(0.04, 31).ToArray();
+
+		static double[] HalfAt(int i)
+		{
+			var weights = new double[31];
+			weights[i] = 0.5;
+			return weights;
+		}
 
 		public static ColorChecker<R> ToColorChecker(this AM3<R> measurement, double gloss)
 		{
