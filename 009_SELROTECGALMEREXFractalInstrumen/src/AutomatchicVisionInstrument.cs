@@ -140,12 +140,12 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 							return false;
 						}
 
-						if (OnFeedback(FeedbackStatus.Info, "BLACK calibration standard should be placed.", FeedbackOptions.OKCancel) != FeedbackChoice.OK)
+						if (OnFeedback(FeedbackStatus.Information, "BLACK calibration standard should be placed.", FeedbackOptions.OKCancel) != FeedbackChoice.OK)
 							return false;
 						OnFeedback(FeedbackStatus.Busy, "BLACK calibration in progress....");
 						if (!_driver.CalibrateBlack())
 							OnFeedback(FeedbackStatus.Error, "Black calibration failed." + abort, FeedbackOptions.OK);
-						else if (OnFeedback(FeedbackStatus.Info, "WHITE calibration standard should be placed.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
+						else if (OnFeedback(FeedbackStatus.Information, "WHITE calibration standard should be placed.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
 						{
 							OnFeedback(FeedbackStatus.Busy, "WHITE calibration in progress....");
 							effective = _driver.CalibrateWhite();
@@ -215,7 +215,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						var nextCalibrationBefore = NextCalibration;
 						var calibrated = !config.IgnoreCalibration && nextCalibrationBefore > now;
 						if (!config.IgnoreCalibration && !calibrated
-							&& OnFeedback(FeedbackStatus.Info, BuildMessageContent(null, "The device calibration is no longer valid.", "Click OK to continue or Cancel to stop the measurement."), FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.Cancel)
+							&& OnFeedback(FeedbackStatus.Information, BuildMessageContent(null, "The device calibration is no longer valid.", "Click OK to continue or Cancel to stop the measurement."), FeedbackOptions.OKCancel, FeedbackChoice.Cancel) == FeedbackChoice.Cancel)
 							return null;
 
 						string version = DriverVersions.Aggregate(default(string), (current, v) => (current == null ? string.Empty : current + ";") + v.Key + " " + v.Value);
@@ -242,7 +242,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 								float? panelTemperature;
 								if (!IsPanelTemperatureOkay(out panelTemperature) && !config.IgnorePanelTemperature)
 								{
-									switch (OnFeedback(FeedbackStatus.Info, string.Format("Surface temperature ({0} °C) is not okay!", panelTemperature), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry))
+									switch (OnFeedback(FeedbackStatus.Information, string.Format("Surface temperature ({0} °C) is not okay!", panelTemperature), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry))
 									{
 										case FeedbackChoice.Ignore:
 											break;
@@ -273,7 +273,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 									++cycle;
 							}
 
-							if (averaged && !committed && OnFeedback(FeedbackStatus.Info, "Ran out of attempts to correct outliers. Accept result?", FeedbackOptions.YesNo, FeedbackChoice.No) != FeedbackChoice.Yes)
+							if (averaged && !committed && OnFeedback(FeedbackStatus.Information, "Ran out of attempts to correct outliers. Accept result?", FeedbackOptions.YesNo, FeedbackChoice.No) != FeedbackChoice.Yes)
 								return null;
 							committed = averaged;
 						}
