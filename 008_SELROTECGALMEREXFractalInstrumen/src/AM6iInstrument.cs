@@ -1106,8 +1106,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 throw new ArgumentNullException("ImageVault", "ImageVault is invalid or empty so saving the pictures is not possible. Enter a valid path for ImageVault and try again or set the Pictures" +
                                                                                 " to False to skip taking pictures.");
 
-            // Ignore ends the loop by turning Pictures off on the given configuration. A failure
-            // of CreateDirectory on Retry propagates to the caller.
+            // Ignore ends the loop by turning Pictures off on the given configuration, any other
+            // answer but Retry ends it with false. A failure of CreateDirectory on Retry
+            // propagates to the caller.
             while (config.Pictures && (string.IsNullOrWhiteSpace(Path.GetPathRoot(imageVault)) ||
                                        !Directory.Exists(imageVault.TrimEnd(Path.DirectorySeparatorChar))))
             {
@@ -1129,8 +1130,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         retVal = false;
                         break;
                     default:
-                        retVal = false;
-                        break;
+                        return false;
                 }
             }
 

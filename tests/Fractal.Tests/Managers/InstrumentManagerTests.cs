@@ -194,5 +194,31 @@ namespace Fractal.Tests.Managers
                 Assert.Equal(FeedbackStatus.Canceled, statuses.Last());
             }
         }
+        /// <summary>
+        /// "Abort to Cancel" at the image-vault prompt: asked once, not again and again.
+        /// </summary>
+        [Fact]
+        public void AbortAtTheImageVaultPromptIsNotAskedAgain()
+        {
+            using (var instrument = AM6iManager.Detect(false).Single())
+            {
+                Assert.True(instrument.Calibrate());
+                Fast(instrument.Configuration, 1);
+                instrument.Configuration.Pictures = true;
+                instrument.Configuration.ImageVault = "no-root";
+                int vaultPrompts = 0;
+                instrument.Feedback += (sender, e) =>
+                {
+                    if (e.Options != FeedbackOptions.AbortRetryIgnore)
+                        return;
+                    bool vault = e.Information.StartsWith("Image storage location");
+                    // A second vault prompt is answered Ignore so that a failing run still ends.
+                    e.Response = vault && ++vaultPrompts > 1 ? FeedbackChoice.Ignore : FeedbackChoice.Abort;
+                };
+
+                Assert.Null(instrument.Measure("Panel"));
+                Assert.Equal(1, vaultPrompts);
+            }
+        }
     }
 }
