@@ -26,7 +26,7 @@ namespace AN.Drivers.BYK
             SurfaceTemperature = 23;
             PincontrolEnabled = true;
             Contact = true;
-            LiftTime = TimeSpan.FromMilliseconds(50);
+            LiftTime = TimeSpan.FromMilliseconds(200);
             QCalInterval = TimeSpan.FromDays(7);
             Info = new BYKmacInstrument
             {
