@@ -756,15 +756,67 @@ namespace SELROTEC.GALMEREX.Fractal {
             });
             var iter = 400;
             return prim ?
-                Optimizers.LBFGSB.Minimize(iter, null, fun, 1e-010,
-                Optimizers.NumericalDerivatives.GradientPrecise(fun, 1e-8, context.Limits), 1e-011,
-                context.Limits, CurrentRecipe.Values, 1e-008, Math.Min(CurrentRecipe.Values.Length, 5)
-                ) :
+                minimizeSumBounded(fun, iter) :
                 Optimizers.LBFGSB.Minimize(iter, null, fun, 1e-010,
                 Optimizers.NumericalDerivatives.GradientPrecise(fun, 1e-8, context.Limits), 1e-011,
                 context.Limits, CurrentRecipe.Values, 1e-008, Math.Min(CurrentRecipe.Values.Length, 5)
                 )
                 ;
+        }
+
+        /// <summary>
+        /// Sum-bounded members must add up to SumBound, which the bound-only LBFGSB cannot hold by
+        /// itself. LBFGSB therefore searches fractions y in [0,1] for all but one sum-bounded
+        /// member, which Mixture.Initialize maps onto amounts inside their limits (excluded
+        /// members pinned at 0) that add up to SumBound; the other members keep their amounts.
+        /// </summary>
+        Optimizers.Minimum<double[], double> minimizeSumBounded(Optimizers.Function<double[], double> fun, int iter)
+        {
+            var limits = CurrentRecipe.GetLimits(context.Limits);
+            var start = (double[])CurrentRecipe.Values.Clone();
+            var bounded = Enumerable.Range(0, limits.Length).Where(i => context.SumBounded[i]).ToArray();
+            var free = Enumerable.Range(0, limits.Length).Where(i => !context.SumBounded[i]).ToArray();
+            var boundedLimits = bounded.Select(i => limits[i]).ToArray();
+            var k = bounded.Length;
+
+            var y = new double[k - 1 + free.Length];
+            var yLimits = new Limit[y.Length];
+            double restLower = boundedLimits.Sum(l => l.Lower), restUpper = boundedLimits.Sum(l => l.Upper), remaining = this.SumBound;
+            for (var j = 0; j < k - 1; j++)
+            {
+                // The inverse of the mapping in Mixture.Initialize.
+                restLower -= boundedLimits[j].Lower;
+                restUpper -= boundedLimits[j].Upper;
+                var lo = Math.Max(boundedLimits[j].Lower, remaining - restUpper);
+                var hi = Math.Min(boundedLimits[j].Upper, remaining - restLower);
+                y[j] = hi > lo && !double.IsInfinity(hi - lo) ? Math.Min(1, Math.Max(0, (start[bounded[j]] - lo) / (hi - lo))) : 0.5;
+                remaining -= hi > lo && !double.IsInfinity(hi - lo) ? lo + y[j] * (hi - lo) : lo;
+                yLimits[j] = Limit.RatioLimited;
+            }
+            for (var j = 0; j < free.Length; j++)
+            {
+                y[k - 1 + j] = start[free[j]];
+                yLimits[k - 1 + j] = limits[free[j]];
+            }
+
+            Func<double[], double[]> map = v =>
+            {
+                var x = (double[])start.Clone();
+                var a = new double[k];
+                if (!Mixture.Initialize(this.SumBound, boundedLimits, v, a, 1e-9))
+                    return null;
+                for (var j = 0; j < k; j++) x[bounded[j]] = a[j];
+                for (var j = 0; j < free.Length; j++) x[free[j]] = v[k - 1 + j];
+                return x;
+            };
+            if (map(y) == null)
+                return new Optimizers.Minimum<double[], double>(null, double.PositiveInfinity, Optimizers.MinimizationInfo.FalseStart | Optimizers.MinimizationInfo.NoIterations);
+            var reduced = new Optimizers.Function<double[], double>(v => fun(map(v)));
+            var min = Optimizers.LBFGSB.Minimize(iter, null, reduced, 1e-010,
+                Optimizers.NumericalDerivatives.GradientPrecise(reduced, 1e-8, yLimits), 1e-011,
+                yLimits, y, 1e-008, Math.Min(y.Length, 5));
+            var best = min.X == null ? null : map(min.X);
+            return new Optimizers.Minimum<double[], double>(best, best == null ? double.PositiveInfinity : fun(best), min.Info);
         }
 
         int pickNextMember(double amtWeight, double klrWeight, double finWeight, out State[] order)

@@ -130,9 +130,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
                 // small dosing errors.
                 var scaling = new CmcScaling(Lab[0], Lab[1], Lab[2], wSharp);
 
-                // The first weight entry is used for every geometry, not the weights of the
-                // current geometry.
-                var weightsPerGeometry = _lchWeights.First().Value;
+                var weightsPerGeometry = _lchWeights[geometry.Key];
                 double[,] cov_SeT__WsSn = new double[,] {
                     { 1.0/(weightsPerGeometry.l * scaling.Sl), 0.0                               , 0.0                               },
                     { 0.0                               , 1.0/(weightsPerGeometry.c * scaling.Sc), 0.0                         },

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Fractal.Tests.Recipe
 {
+    [Collection("Recipe")]
     public class RecipeSmokeTests
     {
         /// <summary>

@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SELROTEC.GALMEREX.Fractal;
+using SELROTEC.GALMEREX.Fractal.Extensions;
+using SELROTEC.GALMEREX.Fractal.Instruments;
+using SELROTEC.GALMEREX.Fractal.Optimizers;
+using Xunit;
+using Range = SELROTEC.GALMEREX.Fractal.Range;
+
+namespace Fractal.Tests.Recipe
+{
+    [Collection("Recipe")]
+    public class RecipeJobTests
+    {
+        static readonly Geometry Geo = DF100InFactory.Geo;
+
+        static GeometriesBase<R> Plain(double r)
+        {
+            return DF100InFactory.Create(new R(0, Paints.Range, Enumerable.Repeat(r, Paints.Range.Count).ToArray()));
+        }
+
+        static double MaxDiff(GeometriesBase<R> a, GeometriesBase<R> b)
+        {
+            return a.Max(p => p.Value.Select((v, i) => Math.Abs(v - b[p.Key][i])).Max());
+        }
+
+        /// <summary>
+        /// KMA: a thin film shows its background (darker over black than over white) and turns
+        /// into the KM prediction when thick; the hiding thickness found by Brent is where the
+        /// black/white difference reaches the target.
+        /// </summary>
+        [Fact]
+        public void KmaPredictsThinFilmsAndHidingThickness()
+        {
+            var product = Paints.Product();
+            var kma = Paints.Fill(new KMA(new DF100InFactory(), Paints.Saunderson(), product));
+            var km = Paints.Km(product);
+            var mix = Paints.Mix(product, 0.5, 0.3, 0.2);
+            var overBlack = kma.Predict(mix, Plain(0), 2f)[Geo];
+            var overWhite = kma.Predict(mix, Plain(1), 2f)[Geo];
+            for (int i = 0; i < Paints.Range.Count; i++)
+                Assert.True(overBlack[i] < overWhite[i] - 1e-3);
+            Assert.True(MaxDiff(kma.Predict(mix, Plain(0), 1e4f), km.Predict(mix)) < 1e-9);
+
+            Func<GeometriesBase<R>, GeometriesBase<R>, double> error = (a, b) => 100 * MaxDiff(a, b);
+            var h = kma.PredictHidingThickness(mix, error, Limit.Positive, Model.HidingCriterion.BlackAndWhite, 1);
+            Assert.Equal(1, error(kma.Predict(mix, Plain(0), (float)h), kma.Predict(mix, Plain(1), (float)h)), 3);
+        }
+
+        /// <summary>SSM turns Duncan's mixed S/K straight into paint-side reflectance.</summary>
+        [Fact]
+        public void SsmPredictsScatterOverAbsorption()
+        {
+            var product = Paints.Product();
+            var ssm = Paints.Fill(new SSM(new DF100InFactory(), Paints.Saunderson(), product));
+            var r = ssm.Predict(Paints.Mix(product, 0.9, 0.1, 0))[Geo];
+            for (int i = 0; i < Paints.Range.Count; i++)
+            {
+                var k = 0.9 * 0.01 + 0.1 * (0.05 + 2.0 * Paints.T(i) * Paints.T(i));
+                Assert.Equal(ssm.Saunderson[Geo].ApplyToAir((0.9 * 1.0 + 0.1 * 0.1) / k, i), r[i], 12);
+            }
+        }
+
+        /// <summary>
+        /// A model without the yellow toner builds a pseudo ingredient from white/yellow samples:
+        /// it gets yellow's K and S back and predicts the samples.
+        /// </summary>
+        [Fact]
+        public void PseudoSubsetStandsInForAnUnmodelledToner()
+        {
+            var product = Paints.Product();
+            var full = Paints.Km(product);
+            var partial = new KM(new DF100InFactory(), Paints.Saunderson(), product);
+            partial.Add("White", full["White"]);
+            partial.Add("Blue", full["Blue"]);
+            var samples = new[] { 0.9, 0.7, 0.4 }.Select(w => Paints.Mix(product, w, 0, 1 - w))
+                .Select(m => new KeyValuePair<Mixture, GeometriesBase<R>>(m, full.Predict(m))).ToList();
+
+            var pseudo = partial.CreatePseudoSubset("Formula", samples);
+            Assert.Equal(3, pseudo.Count);
+            for (int i = 0; i < Paints.Range.Count; i++)
+            {
+                Assert.Equal(full["Yellow"].K[Geo][i], pseudo["Formula"].K[Geo][i], 6);
+                Assert.Equal(full["Yellow"].S[Geo][i], pseudo["Formula"].S[Geo][i], 6);
+            }
+            var again = new Mixture(product, new[] { "White", "Formula", "Blue" }, new[] { 0.5, 0.3, 0.2 });
+            Assert.True(MaxDiff(pseudo.Predict(again), full.Predict(Paints.Mix(product, 0.5, 0.2, 0.3))) < 1e-6);
+        }
+
+        static Mixture Start(Product product)
+        {
+            return new Mixture(product.Create("White", "Blue", "Yellow"), new double[3]);
+        }
+
+        /// <summary>Paglis with the MatchPaglis adapter and its gradient recovers a recipe from its predicted reflectance.</summary>
+        [Fact]
+        public void PaglisMatchRecoversTheRecipe()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var target = km.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
+            var start = Start(product);
+            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
+            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, km, target), 1e-14, Paints.Range.Count,
+                Adapters.MatchPaglisGradient(start, 1, km), 1e-14, limits, new[] { 0.2, 0.4, 0.4 }, 1e-12);
+            Assert.True(min.Info.Okay(), min.Info.ToString());
+            // Order of start.Ingredients: Blue, White, Yellow.
+            Assert.Equal(0.3, min.X[0], 4);
+            Assert.Equal(0.6, min.X[1], 4);
+            Assert.Equal(0.1, min.X[2], 4);
+        }
+
+        /// <summary>NelderMead under a sum bound (starting simplex from Mixture.Initialize) recovers the recipe.</summary>
+        [Fact]
+        public void NelderMeadMatchRecoversTheRecipe()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var target = km.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
+            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
+            var min = NelderMead.Minimize(new Randomizer(7u), 4, 3000, null, Adapters.Match(Start(product), 1, km, target),
+                1e-16, 1e-20, 1e-12, limits, 1.0);
+            Assert.Equal(1, min.X.Sum(), 9);
+            Assert.Equal(0.3, min.X[0], 3);
+            Assert.Equal(0.6, min.X[1], 3);
+            Assert.Equal(0.1, min.X[2], 3);
+        }
+
+        /// <summary>
+        /// Spitfire searches which toners to include; the members are sum bounded, so the amounts
+        /// it reports add up to SumBound (KM only sees ratios, so without the bound any multiple
+        /// of the recipe fits as well).
+        /// </summary>
+        [Fact]
+        public void SpitfireFindsTheTonersAndKeepsTheSumBound()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var search = new Search(km, km.Predict(Paints.Mix(product, 0.7, 0.3, 0)));
+            search.Start();
+            Assert.NotNull(search.Best);
+            Assert.Equal(1, search.Best.Sum(), 6);
+            Assert.Equal(0.3, search.Best[0], 3);
+            Assert.Equal(0.7, search.Best[1], 3);
+            Assert.Equal(0, search.Best[2], 3);
+        }
+
+        sealed class Search : Spitfire<GeometriesBase<R>>
+        {
+            static readonly string[] Names = { "Blue", "White", "Yellow" };
+            readonly Model model;
+            public double[] Best;
+            double bestError = double.PositiveInfinity;
+
+            public Search(Model model, GeometriesBase<R> target)
+                : base(1, new Context(Enumerable.Repeat(Limit.RatioLimited, 3).ToArray(), new[] { true, true, true }, new int[3], new[] { "all" }, null),
+                       target, new Recipe(new State[3], new[] { 0.2, 0.5, 0.3 }))
+            {
+                this.model = model;
+            }
+
+            protected override GeometriesBase<R> GetPrediction(Recipe recipe)
+            {
+                var values = recipe.Values.Select((v, i) => recipe.States[i] == State.Ex ? 0 : Math.Max(0, v)).ToArray();
+                return model.Predict(new Mixture(model.Product, Names, values));
+            }
+
+            protected override double Error(GeometriesBase<R> candidate)
+            {
+                return candidate == null ? double.PositiveInfinity : 1e4 * candidate[Geo].Select((v, i) => (v - target[Geo][i]) * (v - target[Geo][i])).Sum();
+            }
+
+            public override bool FilterRecipe(Recipe recipe, GeometriesBase<R> candidate) { return true; }
+
+            protected override void SolutionFound(int Class, Recipe recipe, GeometriesBase<R> candidate, bool filtersOK, bool bestOverall)
+            {
+                var e = Error(candidate);
+                if (e < bestError)
+                {
+                    bestError = e;
+                    Best = recipe.Values.Select((v, i) => recipe.States[i] == State.Ex ? 0 : v).ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sensitivity: more white lightens, more blue darkens, and the overall sensitivity (the
+        /// largest singular value) bounds the Lab slope of every single toner.
+        /// </summary>
+        [Fact]
+        public void SensitivityOfARecipe()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var mix = Paints.Mix(product, 0.6, 0.3, 0.1);
+            var ex = km.SensitivityEx(mix, CMF.D65_10);
+            Assert.True(ex.PartialSensitivity[Geo]["White"].Value.d0 > 0);
+            Assert.True(ex.PartialSensitivity[Geo]["Blue"].Value.d0 < 0);
+            var s = km.Sensitivity(mix, CMF.D65_10);
+            Assert.Equal(3, s.PartialSensitivity[Geo].Count);
+            foreach (var p in ex.PartialSensitivity[Geo])
+            {
+                var lab = p.Value.Value;
+                Assert.True(s.PartialSensitivity[Geo][p.Key] > 0);
+                Assert.True(Math.Sqrt(lab.d0 * lab.d0 + lab.d1 * lab.d1 + lab.d2 * lab.d2) <= s.OverallSensitivity[Geo] * 1.01, p.Key);
+            }
+        }
+
+        static KM Ma60Model(Product product)
+        {
+            var r = MA60Factory.Range;
+            var sa = MA60Factory.Create(new Saunderson(MA60Factory.Geo15, r, 1.5, 0.04), new Saunderson(MA60Factory.Geo25, r, 1.5, 0.04),
+                new Saunderson(MA60Factory.Geo45, r, 1.5, 0.04), new Saunderson(MA60Factory.Geo75, r, 1.5, 0.04));
+            var km = new KM(new MA60Factory(), sa, product);
+            Func<Func<int, double>, GeometriesBase<Spectrum>> spectra = f =>
+            {
+                var s = new Spectrum(r, Enumerable.Range(0, r.Count).Select(f).ToArray());
+                return MA60Factory.Create(s, s, s, s);
+            };
+            km.Add("White", new Coefficients(spectra(i => 0.01), spectra(i => 1.0)));
+            km.Add("Blue", new Coefficients(spectra(i => 0.05 + 2.0 * i * i / 34.0 / 34.0), spectra(i => 0.1)));
+            km.Add("Yellow", new Coefficients(spectra(i => 0.02 + 2.0 * Math.Pow(1 - i / 34.0, 3)), spectra(i => 0.15)));
+            return km;
+        }
+
+        /// <summary>
+        /// The robustness of geometry g depends on g's own CMC weights: computing with one set of
+        /// weights per geometry gives for g what uniform weights equal to g's give.
+        /// </summary>
+        [Fact]
+        public void RobustnessUsesEachGeometrysWeights()
+        {
+            var product = Paints.Product();
+            var km = Ma60Model(product);
+            var toners = product.Create("White", "Blue", "Yellow");
+            var concs = new[] { 0.3, 0.6, 0.1 };
+            LCHweights w(double l) { return new LCHweights(1, l, 1, 1); }
+            var mixed = new RobustnessCalculator(km, CMF.D65_10, toners, MA60Factory.Create(w(1), w(2), w(0.5), w(1.5))).Calculate(concs);
+            var uniform = new RobustnessCalculator(km, CMF.D65_10, toners, MA60Factory.Create(w(2), w(2), w(2), w(2))).Calculate(concs);
+            Assert.True(mixed[MA60Factory.Geo25] > 0);
+            Assert.Equal(uniform[MA60Factory.Geo25], mixed[MA60Factory.Geo25], 12);
+            Assert.NotEqual(uniform[MA60Factory.Geo15], mixed[MA60Factory.Geo15], 6);
+            var byDosing = new RobustnessCalculator(km, CMF.D65_10, toners, MA60Factory.Wade2008).Calculate(concs, RobustnessMethod.dEab);
+            Assert.True(byDosing > 0);
+        }
+
+        /// <summary>The strongest toner comes first, the rest by sequence number.</summary>
+        [Fact]
+        public void TonerSortingOfARecipe()
+        {
+            var product = new Product(8, "Sorted", "S");
+            product.AddIngredient("A", new IngredientInfo(IngredientType.Solid, 1, ColorGroup.White, Availability.Alive, 1, false, 0, 3));
+            product.AddIngredient("B", new IngredientInfo(IngredientType.Solid, 1, ColorGroup.Blue, Availability.Alive, 2, false, 0, 2));
+            product.AddIngredient("C", new IngredientInfo(IngredientType.Solid, 1, ColorGroup.Yellow, Availability.Alive, 3, false, 0, 1));
+            var sorted = new Mixture(product, new[] { "A", "B", "C" }, new[] { 0.2, 0.5, 0.3 }).SortToners().Select(t => t.Name);
+            Assert.Equal(new[] { "B", "C", "A" }, sorted);
+        }
+
+        /// <summary>A batch whose K/S is the standard's divided by 0.8 has colour strength 0.8 and no colour difference left.</summary>
+        [Fact]
+        public void ColourStrengthOfABatch()
+        {
+            var range = Paints.Range;
+            var standardKs = new Spectrum(range, Enumerable.Range(0, range.Count).Select(i => 0.1 + 2 * Paints.T(i) * Paints.T(i)).ToArray());
+            var template = new R(0.04, range, new double[range.Count]);
+            var saunderson = ColorstrengthExtensions.DefaultDiffuseSaunderson(template);
+            Func<Spectrum, R> toAir = ks => saunderson.Apply(new Spectrum(range, ks.Select(q => KM.PredictReflectance(0, q, 1)).ToArray()));
+            var standard = toAir(standardKs);
+            var batch = toAir(standardKs / 0.8);
+            var strength = batch.ColorStrengthdECielab(standard, saunderson, CMF.D65_10);
+            Assert.Equal(0.8, strength.Item1, 6);
+            Assert.Equal(0, strength.Item2, 4);
+        }
+
+        /// <summary>A stored product loads back with its ingredients and models, which predict as before.</summary>
+        [Fact]
+        public void StoredProductLoadsBack()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var kma = Paints.Fill(new KMA(new DF100InFactory(), Paints.Saunderson(), product));
+            var mix = Paints.Mix(product, 0.5, 0.3, 0.2);
+            var path = Path.Combine(Path.GetTempPath(), "recipe-" + Guid.NewGuid().ToString("N") + ".product");
+            try
+            {
+                Product.Store(product, path);
+                var loaded = Product.Load(path);
+                Assert.Equal(product.Name, loaded.Name);
+                Assert.Equal(product.GetIngredients(), loaded.GetIngredients());
+                Assert.Equal(2, loaded.Count());
+                var lkm = loaded.GetCurrentModel<KM>();
+                var lkma = loaded.GetCurrentModel<KMA>();
+                Assert.Equal(km.Version, lkm.Version);
+                var lmix = new Mixture(loaded, new[] { "White", "Blue", "Yellow" }, new[] { 0.5, 0.3, 0.2 });
+                Assert.Equal(0, MaxDiff(km.Predict(mix), lkm.Predict(lmix)), 12);
+                Assert.Equal(0, MaxDiff(kma.Predict(mix, Plain(0), 3f), lkma.Predict(lmix, Plain(0), 3f)), 12);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
