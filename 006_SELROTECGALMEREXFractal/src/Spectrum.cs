@@ -944,19 +944,22 @@ namespace SELROTEC.GALMEREX.Fractal
 					for (var i = to.Offset; i < from.Offset && toIterator < result.Length; i += to.Step)
 						result[toIterator++] = lastTargetValue;
 
-					// With equal steps no interpolation is needed and samples are copied one to
-					// one from the aligned position.
-					if (from.Step == to.Step)
+					// With equal steps on the same grid no interpolation is needed and samples are
+					// copied one to one from the aligned position.
+					if (from.Step == to.Step && (to.Offset - from.Offset) % from.Step == 0)
 					{
 						for (; toIterator < result.Length && fromIterator < source.Length; toIterator++, fromIterator++)
 							result[toIterator] = source[fromIterator];
 					}
 					else if (to.Step <= from.Step || to.Step % from.Step != 0)
 					{
+						// The first target point inside the source, and the source sample at or before it.
+						var first = to.Offset + toIterator * to.Step;
+						fromIterator = (first - from.Offset) / from.Step;
 						if (fromIterator + 1 >= source.Length)
 							throw new ArgumentException("Uh-oh, source is too short to match the ");
 						// Cubic interpolation using the estimated slopes.
-						toIterator = phinterpol(result, toIterator, fromIterator, source, Math.Max(from.Offset, to.Offset), Math.Min(from.End, to.End), from.Step, to.Step);
+						toIterator = phinterpol(result, toIterator, fromIterator, source, from.Offset + fromIterator * from.Step, first, Math.Min(from.End, to.End), from.Step, to.Step);
 					}
 					else
 					{	// 'to' is a coarser multiple of 'from': weighted average of the surrounding values.
@@ -1014,7 +1017,7 @@ namespace SELROTEC.GALMEREX.Fractal
 		/// Returns the index of the next unwritten result element, so the caller can fill what
 		/// remains after the overlap.
 		/// </summary>
-		private static int phinterpol(double[] result, int toIterator, int fromIterator, double[] f, int a, int b, byte fromStep, byte toStep)
+		private static int phinterpol(double[] result, int toIterator, int fromIterator, double[] f, int a, int first, int b, byte fromStep, byte toStep)
 		{
 			try
 			{
@@ -1032,7 +1035,7 @@ namespace SELROTEC.GALMEREX.Fractal
 					   dfl = slopes[fromIterator],
 					   dfr = slopes[fromIterator + 1];
 
-				int i = a;
+				int i = first;
 				for (int k = a; k <= b; k += fromStep)
 				{
 					double width = right - left;

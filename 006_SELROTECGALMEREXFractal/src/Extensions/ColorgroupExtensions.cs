@@ -60,11 +60,11 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
 
             switch (result)
             {
-                case 0b000: return Fractal.ColorGroup.Blue;
+                case 0b000: return Fractal.ColorGroup.White;
                 case 0b001: return Fractal.ColorGroup.Red;
                 case 0b010: return Fractal.ColorGroup.Green;
                 case 0b011: return Fractal.ColorGroup.Yellow;
-                case 0b100: return Fractal.ColorGroup.White;
+                case 0b100: return Fractal.ColorGroup.Blue;
                 case 0b101: return Fractal.ColorGroup.Magenta;
                 case 0b110: return Fractal.ColorGroup.Cyan;
                 case 0b111: return Fractal.ColorGroup.Grey;
