@@ -36,6 +36,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         private static readonly BooleanSwitch Tracing = new BooleanSwitch("AM6i instrument", "AM6i instrument representation");
 
         private readonly AM6iDriver _driver;
+        private readonly BYKConnection _connection;
         private readonly int _serialNumber = -1;
         private readonly string _instrumentId;
 
@@ -50,6 +51,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 AM6iFactory.Range, AM6iFactory.Range, AM6iFactory.Range, AM6iFactory.Range), BykShared.Lock)
         {
             _driver = new AM6iDriver(true);
+            _connection = connection;
             // The id is "-1" until a connection gives a serial number. It stays "-1" when
             // connecting fails.
             _instrumentId = _serialNumber.ToString(CultureInfo.InvariantCulture);
@@ -243,6 +245,24 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                     return _driver.IsConnected();
                 }
             }
+        }
+
+        /// <summary>
+        /// Connects again over the connection this instance was made for.
+        /// </summary>
+        public override bool Connect()
+        {
+            lock (pad)
+            {
+                _driver.Connect(_connection);
+                return _driver.IsConnected();
+            }
+        }
+
+        public override void Disconnect()
+        {
+            lock (pad)
+                _driver.Disconnect();
         }
 
         private FeedbackChoice OnFeedback(FeedbackStatus status, string information = null, FeedbackOptions? options = null,
@@ -1038,7 +1058,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // becomes "D:\Img\B7\AM6i\1234\" followed by the current yyyyMMdd date. {DATE} uses
             // the short date format of the current culture.
             string to = config.ImageVault.Replace("{BATCH}", config.Batch).Replace("{INSTRUMENTID}", instrumentSerialNr).Replace("{DATE}", DateTime.Today.ToShortDateString());
-            string tof = to + "\\" + instrumentName + "\\" + instrumentSerialNr + "\\" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            string tof = Path.Combine(to, instrumentName, instrumentSerialNr, DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             if (!Directory.Exists(tof))
                 Directory.CreateDirectory(tof);
             return tof;
@@ -1086,8 +1106,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 throw new ArgumentNullException("ImageVault", "ImageVault is invalid or empty so saving the pictures is not possible. Enter a valid path for ImageVault and try again or set the Pictures" +
                                                                                 " to False to skip taking pictures.");
 
-            // Ignore ends the loop by turning Pictures off on the given configuration. A failure
-            // of CreateDirectory on Retry propagates to the caller.
+            // Ignore ends the loop by turning Pictures off on the given configuration, any other
+            // answer but Retry ends it with false. A failure of CreateDirectory on Retry
+            // propagates to the caller.
             while (config.Pictures && (string.IsNullOrWhiteSpace(Path.GetPathRoot(imageVault)) ||
                                        !Directory.Exists(imageVault.TrimEnd(Path.DirectorySeparatorChar))))
             {
@@ -1109,8 +1130,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         retVal = false;
                         break;
                     default:
-                        retVal = false;
-                        break;
+                        return false;
                 }
             }
 
