@@ -56,6 +56,26 @@ namespace Fractal.Tests.Colorimetry
             }
             Assert.Equal(100, CMF.D65_10.White.HunterLab.L, 9);
             Assert.Equal(0, CMF.D65_10.White.Luv.u, 9);
+            // Near black (Y/Yn below 216/24389) L* is linear: 24389/27 * 0.005.
+            var dark = new XYZ(0.45, 0.5, 0.55, CMF.D65_10);
+            Assert.Equal(4.516481, dark.Lab.L, 6);
+            Assert.Equal(0.5, dark.Lab.XYZ.Y, 9);
+            Assert.Equal(0.45, dark.Lab.XYZ.X, 9);
+        }
+
+        /// <summary>
+        /// A per-geometry set sums its CMC differences, each geometry with its own weights; a
+        /// geometry without weights makes the sum undefined.
+        /// </summary>
+        [Fact]
+        public void PerGeometryWade()
+        {
+            var g2 = new Geometry(45, 30, 0, 10, false);
+            var sample = new Geometries<Lab> { { Geo45, Lab(73, 25, -18) }, { g2, Lab(60.4626, -34.1751, 39.4387) } };
+            var reference = new Geometries<Lab> { { Geo45, Lab(50, 2.5, 0) }, { g2, Lab(60.2574, -34.0099, 36.2677) } };
+            var w = new Geometries<LCHweights> { { Geo45, new LCHweights(1, 2, 1, 1) }, { g2, new LCHweights(1, 2, 1, 1) } };
+            Assert.Equal(37.92328 + 1.42049, sample.Wade(reference, w), 4);
+            Assert.True(double.IsNaN(sample.Wade(reference, new Geometries<LCHweights> { { Geo45, LCHweights.Empty } })));
         }
 
         /// <summary>
