@@ -157,8 +157,8 @@ namespace SELROTEC.GALMEREX.Fractal {
                // Reads the private decoder state by reflection, for diagnostics only.
                throw new StreamableException("Version " + version + " of " + this.GetType().Name + " cannot be un-streamed.") {
                   Data = {
-                     { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) },
-                     { "stream", typeof(DecodeContext).GetField("b").GetValue(context) }
+                     { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) },
+                     { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }
                   }
                };
             case 1:

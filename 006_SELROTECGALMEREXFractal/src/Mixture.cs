@@ -2105,8 +2105,8 @@ namespace SELROTEC.GALMEREX.Fractal
                         // fields pos and b.
                         Data =
                         {
-                            { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) },
-                            { "stream", typeof(DecodeContext).GetField("b").GetValue(context) }
+                            { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) },
+                            { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }
                         }
                     };
                 }

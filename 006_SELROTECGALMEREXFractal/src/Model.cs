@@ -1275,8 +1275,8 @@ namespace SELROTEC.GALMEREX.Fractal
                     throw new StreamableException("Version " + v + " of " + GetType().Name + " cannot be un-streamed.")
                     {
                         Data = {
-                                {"cursor", typeof(DecodeContext).GetField("pos").GetValue(context)},
-                                {"stream", typeof(DecodeContext).GetField("b").GetValue(context)},
+                                {"cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context)},
+                                {"stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context)},
                             }
                     };
                 // This read order must mirror the writes in Encode exactly: version, Unit, base

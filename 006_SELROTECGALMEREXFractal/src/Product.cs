@@ -759,7 +759,7 @@ namespace SELROTEC.GALMEREX.Fractal
                         break;
                     default:
                         throw new StreamableException("Version " + version + " of " + this.GetType().Name + " cannot be un-streamed.")
-                        { Data = { { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) }, { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } } };
+                        { Data = { { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }, { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } } };
                 }
             }
             catch (Exception e)

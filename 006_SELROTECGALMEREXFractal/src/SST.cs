@@ -426,7 +426,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                         // The cursor and buffer are attached through reflection on the
                         // DecodeContext fields "pos" and "b" so a failed read can be located in
                         // the stream.
-                        throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) }, { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } } };
+                        throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }, { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } } };
                 }
             } catch (Exception e) {
                 // A null context shows up first as a failure on ReadInt32. It is reported as
@@ -764,7 +764,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                             this.CIEh110 = context.ReadDouble();
                             break;
                         default:
-                            throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) }, { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } } };
+                            throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }, { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } } };
                     }
                 } catch (Exception e)
                 {
@@ -1038,7 +1038,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                             this.FactorGeo75 = context.ReadDouble();
                             break;
                         default:
-                            throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) }, { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } } };
+                            throw new StreamableException(String.Format("Version {0} of {1} cannot be un-streamed.", version, GetType().Name)) { Data = { { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }, { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } } };
                     }
                 } catch (Exception e) {
                     if (context == null) throw new ArgumentNullException("context", e);

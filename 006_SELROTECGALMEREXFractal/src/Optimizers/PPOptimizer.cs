@@ -71,7 +71,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
         /// <remarks>
         /// Folder must exists already!
         /// </remarks>
-        public string LogFilename = @"c:\OPT.OUT";
+        public string LogFilename = OperatingSystem.IsWindows() ? @"c:\OPT.OUT" : System.IO.Path.Combine(System.IO.Path.GetTempPath(), "OPT.OUT");
         DateTime started = DateTime.MinValue;
         TimeSpan duration = TimeSpan.Zero;
         public TimeSpan Duration
@@ -162,10 +162,8 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
             if (Covariances == null || Covariances.Length != n)
                 Covariances = new double[n];
 
-            // YValues is read here before its null check, so a null YValues fails at this line
-            // with NullReferenceException.
-            nrValues = YValues.Length;
             if (YValues == null) throw new ArgumentNullException("YValues");
+            nrValues = YValues.Length;
             if (YValues.Length != nrValues) throw new ArgumentException("Invalid Y-values provided");
 
             // Without a gradient delegate, the optimizer falls back to numerical derivatives,
