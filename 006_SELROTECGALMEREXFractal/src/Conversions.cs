@@ -179,18 +179,27 @@ namespace SELROTEC.GALMEREX.Fractal
 		/// <summary>DIN99o (DIN 6176).</summary>
 		public static void Lab2Lab9o(Lab c, out double L, out double a, out double b) => Din99(c.L, c.a, c.b, 303.67, 0.0039, 26, 0.83, 1 / 0.0435, 0.075, out L, out a, out b, true);
 
-		/// <summary>DIN99c (Cui et al. 2002): Lab of X′ = 1.1X − 0.1Z.</summary>
+		/// <summary>DIN99c (Cui et al. 2002): Lab of X′ = 1.1X − 0.1Z (the white likewise).</summary>
 		public static void XYZ2Lab9c(XYZ c, out double L, out double a, out double b)
 		{
-			var lab = Lab(new XYZ(1.1 * c.X - 0.1 * c.Z, c.Y, c.Z, c.CMF));
-			Din99(lab.L, lab.a, lab.b, 317.65, 0.0037, 0, 0.94, 23.0, 0.066, out L, out a, out b, false);
+			ModifiedLab(c, 1.1, out var l, out var a0, out var b0);
+			Din99(l, a0, b0, 317.65, 0.0037, 0, 0.94, 23.0, 0.066, out L, out a, out b, false);
 		}
 
-		/// <summary>DIN99d (Cui et al. 2002): Lab of X′ = 1.12X − 0.12Z.</summary>
+		/// <summary>DIN99d (Cui et al. 2002): Lab of X′ = 1.12X − 0.12Z (the white likewise).</summary>
 		public static void XYZ2Lab9d(XYZ c, out double L, out double a, out double b)
 		{
-			var lab = Lab(new XYZ(1.12 * c.X - 0.12 * c.Z, c.Y, c.Z, c.CMF));
-			Din99(lab.L, lab.a, lab.b, 325.22, 0.0036, 50, 1.14, 22.5, 0.06, out L, out a, out b, true);
+			ModifiedLab(c, 1.12, out var l, out var a0, out var b0);
+			Din99(l, a0, b0, 325.22, 0.0036, 50, 1.14, 22.5, 0.06, out L, out a, out b, true);
+		}
+
+		static void ModifiedLab(XYZ c, double k, out double L, out double a, out double b)
+		{
+			var w = c.CMF.White;
+			double fx = F((k * c.X - (k - 1) * c.Z) / (k * w.X - (k - 1) * w.Z)), fy = F(c.Y / w.Y), fz = F(c.Z / w.Z);
+			L = 116 * fy - 16;
+			a = 500 * (fx - fy);
+			b = 200 * (fy - fz);
 		}
 
 		/// <summary>CIEDE2000 a′ = a*(1 + G), G from the colour's own C*ab.</summary>
@@ -359,7 +368,7 @@ namespace SELROTEC.GALMEREX.Fractal
 			double x = s == 0 ? 0 : c.X / s, y = s == 0 ? 0 : c.Y / s;
 			double Y0 = c.Y * (4.4934 * x * x + 4.3034 * y * y - 4.276 * x * y - 1.3744 * x - 2.5643 * y + 1.8103);
 			double Lp = 5.9 * (Math.Cbrt(Y0) - 2.0 / 3 + 0.042 * Math.Cbrt(Y0 - 30)), k = Lp / (5.9 * (Math.Cbrt(Y0) - 2.0 / 3));
-			double R = Math.Cbrt(0.7790 * c.X + 0.4194 * c.Y - 0.1648 * c.Z), G = Math.Cbrt(-0.4493 * c.X + 1.3265 * c.Y + 0.0927 * c.Z),
+			double R = Math.Cbrt(0.7990 * c.X + 0.4194 * c.Y - 0.1648 * c.Z), G = Math.Cbrt(-0.4493 * c.X + 1.3265 * c.Y + 0.0927 * c.Z),
 				B = Math.Cbrt(-0.1149 * c.X + 0.3394 * c.Y + 0.7170 * c.Z);
 			L = (Lp - 14.3993) / Math.Sqrt(2);
 			j = k * (1.7 * R + 8 * G - 9.7 * B);

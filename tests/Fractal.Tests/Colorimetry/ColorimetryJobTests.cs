@@ -64,6 +64,35 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
+        /// OSA-UCS: the grey of the D65/10 white chromaticity with Y0 = 30 is the origin
+        /// (L = j = g = 0); the DIN99 spaces put the white at L99 = 100.
+        /// </summary>
+        [Fact]
+        public void UniformSpacesReferencePoints()
+        {
+            var w = CMF.D65_10.White;
+            double s = w.X + w.Y + w.Z, x = w.X / s, y = w.Y / s;
+            var Y = 30 / (4.4934 * x * x + 4.3034 * y * y - 4.276 * x * y - 1.3744 * x - 2.5643 * y + 1.8103);
+            Conversions.XYZ2Ljg(new XYZ(w.X * Y / 100, Y, w.Z * Y / 100, CMF.D65_10), out var L, out var j, out var g, out var C);
+            Assert.Equal(0, L, 3);
+            Assert.Equal(0, j, 2);
+            Assert.Equal(0, g, 2);
+            Assert.Equal(0, C, 2);
+            // Each DIN99 variant maps the white (L* = 100) to L99 = 100 on the neutral axis.
+            Assert.Equal(100, w.Lab9.L, 2);
+            Conversions.Lab2Lab9b(w.Lab, out L, out j, out g);
+            Assert.Equal(100, L, 2);
+            Conversions.Lab2Lab9o(w.Lab, out L, out j, out g);
+            Assert.Equal(100, L, 2);
+            Conversions.XYZ2Lab9c(w, out L, out j, out g);
+            Assert.Equal(100, L, 2);
+            Assert.Equal(0, j, 9);
+            Conversions.XYZ2Lab9d(w, out L, out j, out g);
+            Assert.Equal(100, L, 2);
+            Assert.Equal(0, j, 9);
+        }
+
+        /// <summary>
         /// A per-geometry set sums its CMC differences, each geometry with its own weights; a
         /// geometry without weights makes the sum undefined.
         /// </summary>
