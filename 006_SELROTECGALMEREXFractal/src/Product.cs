@@ -649,10 +649,8 @@ namespace SELROTEC.GALMEREX.Fractal
                 // "X.m.product".
                 using (
                     var fs =
-                        File.OpenRead(string.Format("{0}\\{1}.{2}.product",
-                            Path.GetDirectoryName(typeof(T).Assembly.Location),
-                            typeof(T).Assembly.GetName().Name,
-                            modification)))
+                        File.OpenRead(Path.Combine(Path.GetDirectoryName(typeof(T).Assembly.Location),
+                            string.Format("{0}.{1}.product", typeof(T).Assembly.GetName().Name, modification))))
                     return new DecodeContext(fs).Decode<Product>();
             }
             catch (Exception e)

@@ -302,5 +302,25 @@ namespace Fractal.Tests.Recipe
                 File.Delete(path);
             }
         }
+
+        /// <summary>A product stored next to the library is found by Load&lt;T&gt; and by DiscoverStored.</summary>
+        [Fact]
+        public void ProductNextToTheLibraryIsFound()
+        {
+            var product = Paints.Product();
+            Paints.Km(product);
+            var modification = Guid.NewGuid().ToString("N");
+            var path = Path.Combine(Path.GetDirectoryName(typeof(Product).Assembly.Location), "Fractal." + modification + ".product");
+            try
+            {
+                Product.Store(product, path);
+                Assert.Equal(product.Name, Product.Load<Product>(modification).Name);
+                Assert.Contains(Product.DiscoverStored(), p => p.Name == product.Name && p.GetCurrentModel<KM>() != null);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
