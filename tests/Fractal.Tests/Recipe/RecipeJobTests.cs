@@ -322,5 +322,55 @@ namespace Fractal.Tests.Recipe
                 File.Delete(path);
             }
         }
+
+        static AM6i<T> Am6i<T>(Func<Geometry, T> f)
+        {
+            var g = AM6iFactory.Geometries;
+            return AM6iFactory.Create(f(g[0]), f(g[1]), f(g[2]), f(g[3]), f(g[4]), f(g[5]));
+        }
+
+        /// <summary>
+        /// SST (effect paints): glint and diffuse coarseness are the texture weights times the
+        /// mixture's factors (metal and solid amounts here), and the coarseness combines them;
+        /// a stored SST predicts the same after loading.
+        /// </summary>
+        [Fact]
+        public void SstPredictsTextureOfEffectPaints()
+        {
+            var product = new Product(9, "Effects", "E");
+            product.AddIngredient("Silver", new IngredientInfo(IngredientType.Metallic, 2.5, ColorGroup.Grey, Availability.Alive, 1, false, 0));
+            product.AddIngredient("White", new IngredientInfo(IngredientType.Solid, 4.0, ColorGroup.White, Availability.Alive, 2, false, 0));
+            var r = AM6iFactory.Range;
+            Func<Func<Geometry, double>, AM6i<Spectrum>> spectra = f => Am6i(g => new Spectrum(r, Enumerable.Repeat(f(g), r.Count).ToArray()));
+            var saunderson = Am6i(g => new Saunderson(g, r, 1.5, 0.04));
+            var texture = new Geometries<SST.Parameters>
+            {
+                { SST.AM6iGeoCamera25, new SST.WritableParameters("25") { Offset = 0.5, SumMetals = 2 } },
+                { SST.AM6iGeoCamera45, new SST.WritableParameters("45") { Offset = 0.1 } },
+                { SST.AM6iGeoCamera75, new SST.WritableParameters("75") { Offset = 0.2 } },
+                { SST.AM6iGeoCameraDiffuse, new SST.WritableParameters("diffuse") { SumNonEffects = 3 } },
+            };
+            var coarseness = new SST.WritableCoarsenessParameters { Offset = 1, FactorDiffuse = 1, FactorGeo25 = 1, FactorGeo45 = 1, FactorGeo75 = 1 };
+            var sst = new SST(new AM6iFactory(), saunderson, product, texture, coarseness);
+            sst.Add("Silver", new Coefficients(spectra(g => 0.2 + g.AngleOut / 100), spectra(g => 0.5)));
+            sst.Add("White", new Coefficients(spectra(g => 0.01), spectra(g => 1.0)));
+            var mix = new Mixture(product, new[] { "Silver", "White" }, new[] { 0.4, 0.6 });
+
+            Assert.Equal(1.3, sst.PredictGlintImpressions(mix)[SST.AM6iGeoCamera25], 12);
+            Assert.Equal(1.8, sst.PredictDiffuseCoarseness(mix)[SST.AM6iGeoCameraDiffuse], 12);
+            Assert.Equal(4.4, sst.PredictCoarseness(mix), 12);
+
+            var path = Path.Combine(Path.GetTempPath(), "recipe-" + Guid.NewGuid().ToString("N") + ".product");
+            try
+            {
+                Product.Store(product, path);
+                var loaded = Product.Load(path).GetCurrentModel<SST>();
+                Assert.Equal(4.4, loaded.PredictCoarseness(new Mixture(loaded.Product, new[] { "Silver", "White" }, new[] { 0.4, 0.6 })), 12);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
