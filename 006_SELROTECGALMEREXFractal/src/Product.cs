@@ -649,10 +649,8 @@ namespace SELROTEC.GALMEREX.Fractal
                 // "X.m.product".
                 using (
                     var fs =
-                        File.OpenRead(string.Format("{0}\\{1}.{2}.product",
-                            Path.GetDirectoryName(typeof(T).Assembly.Location),
-                            typeof(T).Assembly.GetName().Name,
-                            modification)))
+                        File.OpenRead(Path.Combine(Path.GetDirectoryName(typeof(T).Assembly.Location),
+                            string.Format("{0}.{1}.product", typeof(T).Assembly.GetName().Name, modification))))
                     return new DecodeContext(fs).Decode<Product>();
             }
             catch (Exception e)
@@ -759,7 +757,7 @@ namespace SELROTEC.GALMEREX.Fractal
                         break;
                     default:
                         throw new StreamableException("Version " + version + " of " + this.GetType().Name + " cannot be un-streamed.")
-                        { Data = { { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) }, { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } } };
+                        { Data = { { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) }, { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } } };
                 }
             }
             catch (Exception e)
