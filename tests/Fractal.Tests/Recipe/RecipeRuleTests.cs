@@ -27,6 +27,26 @@ namespace Fractal.Tests.Recipe
         }
 
         /// <summary>
+        /// Rules transform a recipe in order: a specific rule swaps its pattern for a replacement
+        /// as often as the mix holds it, a factor rule scales a type, a normalization rule the sum.
+        /// </summary>
+        [Fact]
+        public void RulesTransformARecipe()
+        {
+            var product = Paints.Product();
+            var rules = new IRule[]
+            {
+                new SpecificRule(new Mixture(product, new[] { "Blue", "Yellow" }, new[] { 0.1, 0.1 }), new Mixture(product["Blue", 0.2])),
+                new FactorRule(IngredientType.Solid, 2),
+                new NormalizationRule(1),
+            };
+            var result = Paints.Mix(product, 0.6, 0.3, 0.1).Transform(rules);
+            Assert.Equal(0.4, result["Blue"], 12);
+            Assert.Equal(0.6, result["White"], 12);
+            Assert.Equal(0, result["Yellow"], 12);
+        }
+
+        /// <summary>
         /// Limits that cannot reach the sum give no mixture; otherwise x picks, member by member,
         /// a fraction of what the sum and the later limits leave open.
         /// </summary>
