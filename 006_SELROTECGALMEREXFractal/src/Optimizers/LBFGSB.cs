@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.Optimization;
 
@@ -41,38 +42,50 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
 			if (epsX < 0 || double.IsNaN(epsX))
 				return new Minimum<double[], double>(null, double.NaN, MinimizationInfo.NoIterations | MinimizationInfo.IncorrectParameter | MinimizationInfo.IncorrectEpsX);
 
-			var lower = Vector<double>.Build.Dense(x.Length, i => limits[i].Lower);
-			var upper = Vector<double>.Build.Dense(x.Length, i => limits[i].Upper);
-			var start = Vector<double>.Build.Dense(x.Length, i => Math.Min(limits[i].Upper, Math.Max(limits[i].Lower, x[i])));
+			var start = new double[x.Length];
+			for (int i = 0; i < x.Length; i++) start[i] = Math.Min(limits[i].Upper, Math.Max(limits[i].Lower, x[i]));
+			// Parameters whose limits pin them (lower = upper) stay out of the search; BfgsB does
+			// not converge with such a bound.
+			var free = Enumerable.Range(0, x.Length).Where(i => limits[i].Lower < limits[i].Upper).ToArray();
+			if (free.Length == 0)
+				return new Minimum<double[], double>(start, function((double[])start.Clone()), MinimizationInfo.ConvergenceOnParameter);
+			var lower = Vector<double>.Build.Dense(free.Length, i => limits[free[i]].Lower);
+			var upper = Vector<double>.Build.Dense(free.Length, i => limits[free[i]].Upper);
+			Func<Vector<double>, double[]> expand = v =>
+			{
+				var p = (double[])start.Clone();
+				for (int i = 0; i < free.Length; i++) p[free[i]] = v[i];
+				return p;
+			};
 
 			// The best point met is kept, so a failing line search still returns something usable.
-			double[] best = start.ToArray();
+			double[] best = (double[])start.Clone();
 			double bestY = double.PositiveInfinity;
 			Func<Vector<double>, double> value = v =>
 			{
-				var p = v.ToArray();
+				var p = expand(v);
 				var y = function(p);
 				if (y < bestY) { bestY = y; best = p; }
 				return y;
 			};
 			Func<Vector<double>, Vector<double>> slope = v =>
 			{
-				var p = v.ToArray();
+				var p = expand(v);
 				var y = function(p);
 				if (y < bestY) { bestY = y; best = (double[])p.Clone(); }
 				var g = gradient(p, y, epsG);
 				if (step != null) step(p);
-				return Vector<double>.Build.DenseOfArray(g);
+				return Vector<double>.Build.Dense(free.Length, i => g[free[i]]);
 			};
 
 			MinimizationInfo info;
 			try
 			{
 				var minimizer = new BfgsBMinimizer(epsG, epsX, epsF, steps);
-				var result = minimizer.FindMinimum(ObjectiveFunction.Gradient(value, slope), lower, upper, start);
+				var result = minimizer.FindMinimum(ObjectiveFunction.Gradient(value, slope), lower, upper, Vector<double>.Build.Dense(free.Length, i => start[free[i]]));
 				info = map(result.ReasonForExit);
 				var y = result.FunctionInfoAtMinimum.Value;
-				if (y <= bestY) { bestY = y; best = result.MinimizingPoint.ToArray(); }
+				if (y <= bestY) { bestY = y; best = expand(result.MinimizingPoint); }
 			}
 			catch (MaximumIterationsException)
 			{

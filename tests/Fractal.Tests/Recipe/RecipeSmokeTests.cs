@@ -45,11 +45,12 @@ namespace Fractal.Tests.Recipe
         public void LbfgsbStaysInsideItsBounds()
         {
             Function<double[], double> f = x => (x[0] - 2) * (x[0] - 2) + (x[1] + 1) * (x[1] + 1) + x[0] * x[1];
-            var limits = new[] { new Limit(0, 1), new Limit(0, 1) };
-            var min = LBFGSB.Minimize(100, null, f, 1e-12, NumericalDerivatives.GradientPrecise(f, 1e-6, limits), 1e-10, limits, new[] { 0.5, 0.5 }, 1e-10, 5);
-            Assert.Equal(1, min.X[0], 6);
-            Assert.Equal(0, min.X[1], 6);
+            // The third parameter is pinned by its limits.
+            var limits = new[] { new Limit(0, 1), new Limit(0, 1), new Limit(0.2, 0.2) };
+            var min = LBFGSB.Minimize(100, null, f, 1e-12, NumericalDerivatives.GradientPrecise(f, 1e-6, limits), 1e-10, limits, new[] { 0.5, 0.5, 0.5 }, 1e-10, 5);
+            Assert.Equal(new[] { 1, 0, 0.2 }, min.X, new Tolerance(1e-6));
             Assert.Equal(2, min.Y, 6);
+            Assert.NotEqual(MinimizationInfo.MaximumIterations, min.Info);
         }
 
         /// <summary>
