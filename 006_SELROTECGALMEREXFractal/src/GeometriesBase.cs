@@ -825,8 +825,8 @@ namespace SELROTEC.GALMEREX.Fractal
                         // The cursor and stream are read by reflection on fields named pos and b
                         // and attached to help locate the unknown version byte.
                         Data = { 
-                           { "cursor", typeof(DecodeContext).GetField("pos").GetValue(context) } ,
-                           { "stream", typeof(DecodeContext).GetField("b").GetValue(context) } 
+                           { "cursor", typeof(BufferReader).GetField("pos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } ,
+                           { "stream", typeof(BufferReader).GetField("b", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(context) } 
                         }
                     };
                 }
