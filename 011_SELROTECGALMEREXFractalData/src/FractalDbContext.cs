@@ -311,9 +311,9 @@ namespace SELROTEC.GALMEREX.Fractal.Data
                     // Only reached when the context tracks no tag with this name, so the tag is
                     // looked up in the database.
                     Tag tag = this.TagSet.FirstOrDefault(ti => ti.Name == name);
-                    // When the database has no tag of this name, the method returns at once and
-                    // the names still left in the list are not processed.
-                    if (tag == null) return;
+                    // When the database has no tag of this name, the entities keep their own tag
+                    // and the next name is processed.
+                    if (tag == null) continue;
 
                     foreach (ITaggedData entity in entities)
                     {
@@ -389,9 +389,9 @@ namespace SELROTEC.GALMEREX.Fractal.Data
                     // Only reached when the context tracks no tag with this name, so the tag is
                     // looked up in the database.
                     Tag tag = this.TagSet.FirstOrDefault(ti => ti.Name == name);
-                    // When the database has no tag of this name, the method returns at once and
-                    // the names still left in the list are not processed.
-                    if (tag == null) return;
+                    // When the database has no tag of this name, the entities keep their own tag
+                    // and the next name is processed.
+                    if (tag == null) continue;
 
                     foreach (Measurement entity in this.MeasurementSet.Local)
                     {

@@ -15,17 +15,17 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         /// Stores the L, a and b values of the given colour together with the C and h values of its
         /// LCh form, so that these values can be read without converting the colour again.
         /// </summary>
-        public Perception(Int32 set, Int32 measurementID, Int32 geometry, Lab lab)
+        public Perception(Int32 Set, Int32 MeasurementID, Int32 Geometry, Lab LabData)
         {
-            this.Set = set;
-            this.MeasurementID = measurementID;
-            this.Geometry = geometry;
+            this.Set = Set;
+            this.MeasurementID = MeasurementID;
+            this.Geometry = Geometry;
 
-            this.L = lab.L;
-            this.a = lab.a;
-            this.b = lab.b;
+            this.L = LabData.L;
+            this.a = LabData.a;
+            this.b = LabData.b;
 
-            LCh cha = lab.LCh;
+            LCh cha = LabData.LCh;
 
             this.C = cha.C;
             this.h = cha.h;

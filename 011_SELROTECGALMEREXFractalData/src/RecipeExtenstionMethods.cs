@@ -13,22 +13,21 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         /// Deferred: the layers query runs only when enumerated, and each enumeration runs it again
         /// against the context.
         /// </summary>
-        public static IEnumerable<SELROTEC.GALMEREX.Fractal.Mixture> ToFractal(this IQueryable<Layer> layers)
+        public static IEnumerable<SELROTEC.GALMEREX.Fractal.Mixture> ToFractal(this IQueryable<Layer> layers, SELROTEC.GALMEREX.Fractal.IIngredientProvider product)
         {
             foreach (var l in layers)
-                yield return ((SELROTEC.GALMEREX.Fractal.ILayer)l).ToFractal();
+                yield return ((SELROTEC.GALMEREX.Fractal.ILayer)l).ToFractal(product);
         }
 
         public static IQueryable<Recipe> IncludeAll(this IQueryable<Recipe> recipes)
         {
-            // Every related set a recipe can show is fetched in one query; the joined result can
-            // grow large because sprayouts and their measurements multiply rows.
+            // Every related set a recipe can show is fetched in one query, except the sprayouts'
+            // own children: together they need APPLY joins, which SQLite does not support, so
+            // RecipeRepository.FindMany loads them in a second query (PanelExtenstionMethods.IncludeAll).
             return recipes
                 .Include(r => r.Tags).Include(r => r.Primer.Toners).Include(r => r.Basecoat.Toners).Include(r => r.Secondcoat.Toners)
                 .Include(r => r.Predictions.Select(m => m.Tags)).Include(r => r.Predictions.Select(m => m.InstrumentInfo))
-                .Include(r => r.Sprayouts.Select(s => s.Tags)).Include(r => r.Sprayouts.Select(s => s.Barcodes))
-                .Include(r => r.Sprayouts.Select(s => s.Measurements))
-                .Include(r => r.Sprayouts.Select(s => s.Measurements.Select(m => m.Tags))).Include(r => r.Sprayouts.Select(s => s.Measurements.Select(m => m.InstrumentInfo)));
+                .Include(r => r.Sprayouts);
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         /// <summary>
         /// Builds a deferred query and runs nothing against the database until it is enumerated.
         /// </summary>
-        public static IQueryable<TEntity> SearchByTags<TEntity>(IQueryable<TEntity> entities, IEnumerable<string> included, IEnumerable<string> excluded, bool excludeUntagged) where TEntity : class, ITaggedData
+        public static IQueryable<TEntity> SearchByTags<TEntity>(this IQueryable<TEntity> entities, IEnumerable<string> included, IEnumerable<string> excluded, bool excludeUntagged) where TEntity : class, ITaggedData
         {
             // Both counts enumerate the filter lists once here. The lists are also used inside the
             // queries, where each Contains or join against them is evaluated when the query runs.
@@ -91,7 +91,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         /// Counts how many matching entities carry each tag, for the same include and exclude
         /// filters as SearchByTags.
         /// </summary>
-        public static IQueryable<TagCount> SearchTags<TEntity>(IQueryable<TEntity> entities, IEnumerable<string> included, IEnumerable<string> excluded) where TEntity : class, ITaggedData
+        public static IQueryable<TagCount> SearchTags<TEntity>(this IQueryable<TEntity> entities, IEnumerable<string> included, IEnumerable<string> excluded) where TEntity : class, ITaggedData
         {
             int inCount = included.Count(), exCount = excluded.Count();
 

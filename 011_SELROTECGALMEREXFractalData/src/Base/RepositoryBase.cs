@@ -101,12 +101,12 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Base
         }
 
         /// <summary>
-        /// Always adds, then saves every pending change in the context, not just this entity.
-        /// Passing an already tracked entity marks it as added again.
+        /// Adds the entity unless the context already tracks it, then saves every pending change in
+        /// the context, not just this entity.
         /// </summary>
         public TEntity Save(TEntity entity)
         {
-            Add(entity);
+            if (DatabaseContext.Entry(entity).State == EntityState.Detached) Add(entity);
             DatabaseContext.SaveChanges();
             return entity;
         }

@@ -28,21 +28,19 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Configurations
                 
             Property(p => p.Created).IsRequired().HasColumnType("DateTime");
             
-			// Colour data is required and capped at 8000 bytes, the VarBinary limit.
+			// Colour data is required and capped at 8000 bytes. The binary store type is left to
+			// the provider (SQLite has no VarBinary or image).
 			Property(m => m.CoreColorData)
 				.IsRequired()
-				.HasColumnType("VarBinary")
 				.HasMaxLength(8000);
 	       
-			// Texture data uses the image type because it can exceed what VarBinary(8000) holds.
+			// Texture data has no length limit because it can exceed 8000 bytes.
 			Property(m => m.CoreTextureData)
-				.IsOptional()
-				.HasColumnType("image");
+				.IsOptional();
 	       
 			// Gloss data is optional and limited to 100 bytes.
 			Property(m => m.CoreGlossData)
 				.IsOptional()
-				.HasColumnType("VarBinary")
 				.HasMaxLength(100);
 
 			Property(m => m.InstrumentId)

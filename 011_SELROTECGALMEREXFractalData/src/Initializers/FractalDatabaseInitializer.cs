@@ -62,30 +62,30 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Initializers
 
         /// <summary>
         /// One failed index stops the rest, since all share a single try and the failure is
-        /// ignored.
+        /// ignored. Index names carry the table name, as some databases need them unique.
         /// </summary>
         public virtual void AddPerformanceIndexes(TDbContext context)
         {
             try
             {
                 // measurements
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Measurements", "Name"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Measurements", "Creator"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Measurements", "Created"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Measurements", "InstrumentType"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Measurements", "InstrumentID"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Measurements", "Name"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Measurements", "Creator"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Measurements", "Created"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Measurements", "InstrumentType"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Measurements", "InstrumentID"));
 
                 // panels
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Panels", "Name"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Panels", "Creator"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Panels", "Created"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Panels", "Name"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Panels", "Creator"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Panels", "Created"));
 
                 // recipes
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Recipes", "Creator"));
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Recipes", "Created"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Recipes", "Creator"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Recipes", "Created"));
 
                 // toners
-                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{1} ON {0} ({1});", "Toners", "Name"));
+                context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX IX_{0}_{1} ON {0} ({1});", "Toners", "Name"));
             }
             catch
             {

@@ -2,6 +2,7 @@ using System;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Data.Entity.Migrations;
 using System.Data.Entity.Migrations.Infrastructure;
 
@@ -31,8 +32,8 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Initializers
                 context.Database.Connection.ConnectionString);
 
             string connectionString = context.Database.Connection.ConnectionString;
-            // Anything other than SqlConnection is treated as SQL Server Compact 4.0.
-            string providerName = context.Database.Connection is System.Data.SqlClient.SqlConnection ? "System.Data.SqlClient" : "System.Data.SqlServerCe.4.0";
+            // Any other connection is named by the provider registered for its factory.
+            string providerName = context.Database.Connection is System.Data.SqlClient.SqlConnection ? "System.Data.SqlClient" : DbConfiguration.DependencyResolver.GetService<IProviderInvariantName>(DbProviderFactories.GetFactory(context.Database.Connection)).Name;
 
             _configuration.TargetDatabase = 
                 new DbConnectionInfo(connectionString, providerName);

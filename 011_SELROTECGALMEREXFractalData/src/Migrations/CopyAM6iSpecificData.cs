@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
-using System.Data.SqlServerCe;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
@@ -12,13 +11,13 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
 {
     /// <summary>
     /// Carries texture readings from the old MeasurementsAM6i table into the InstrumentSpecificData
-    /// column of Measurements, on full or embedded SQL Server.
+    /// column of Measurements, on full SQL Server or, through plain ADO.NET, on any other
+    /// connection (embedded SQL Server's connection is one).
     /// </summary>
     public class CopyAM6iSpecificData
     {
         /// <summary>
-        /// Returns readings keyed by measurement ID. Any connection other than SqlConnection or
-        /// SqlCeConnection throws NotSupportedException.
+        /// Returns readings keyed by measurement ID.
         /// </summary>
         public static Dictionary<int, AM6iSpecificData> ReadTextureData(DbConnection connection)
         {
@@ -28,13 +27,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
                 return ReadTextureData(sqlConnection);
             }
 
-            var sqlCeConnection = connection as SqlCeConnection;
-            if (sqlCeConnection != null)
-            {
-                return ReadTextureData(sqlCeConnection);
-            }
-
-            throw new NotSupportedException(string.Format("database type {0} not supported.", connection.GetType().Name));
+            return ReadTextureDataAdo(connection);
         }
 
         /// <summary>
@@ -50,14 +43,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
                 return;
             }
 
-            var sqlCeConnection = connection as SqlCeConnection;
-            if (sqlCeConnection != null)
-            {
-                WriteTextureData(sqlCeConnection, textureData);
-                return;
-            }
-
-            throw new NotSupportedException(string.Format("database type {0} not supported.", connection.GetType().Name));
+            WriteTextureDataAdo(connection, textureData);
         }
 
         /// <summary>
@@ -73,14 +59,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
                 return;
             }
 
-            var sqlCeConnection = connection as SqlCeConnection;
-            if (sqlCeConnection != null)
-            {
-                UpdateInstrumentTypeDiscriminator(sqlCeConnection);
-                return;
-            }
-
-            throw new NotSupportedException(string.Format("database type {0} not supported.", connection.GetType().Name));
+            UpdateInstrumentTypeDiscriminatorAdo(connection);
         }
 
         private static Dictionary<int, AM6iSpecificData> ReadTextureData(SqlConnection connection)
@@ -149,11 +128,12 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
             return textureData;
         }
 
-        private static Dictionary<int, AM6iSpecificData> ReadTextureData(SqlCeConnection connection)
+        private static Dictionary<int, AM6iSpecificData> ReadTextureDataAdo(DbConnection connection)
         {
-            var command = new SqlCeCommand(@"
+            var command = connection.CreateCommand();
+            command.CommandText = @"
             SELECT ID, DiffuseCoarseness, Coarseness, Glints25, Glints45, Glints75, ImagesPath, ImageDiffuse8, Image15, Image45, Image75
-            FROM MeasurementsAM6i");
+            FROM MeasurementsAM6i";
 
             var textureData = new Dictionary<int, AM6iSpecificData>();
             command.Connection = connection;
@@ -238,23 +218,23 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
             command.Connection.Close();
         }
 
-        private static void WriteTextureData(SqlCeConnection connection, Dictionary<int, AM6iSpecificData> textureData)
+        private static void WriteTextureDataAdo(DbConnection connection, Dictionary<int, AM6iSpecificData> textureData)
         {
-            var command = new SqlCeCommand(@"
+            var command = connection.CreateCommand();
+            command.CommandText = @"
             update Measurements
             set InstrumentSpecificData = @InstrumentSpecificData
-            where ID = @id");
-            command.Connection = connection;
+            where ID = @id";
             command.Connection.Open();
 
             foreach (var kv in textureData)
             {
                 command.Parameters.Clear();
-                command.Parameters.AddWithValue("@id", kv.Key);
+                AddParameter(command, "@id", kv.Key);
 
                 var builder = new StringBuilder();
                 Serializer.Serialize(new StringWriter(builder), kv.Value);
-                command.Parameters.AddWithValue("@InstrumentSpecificData", builder.ToString());
+                AddParameter(command, "@InstrumentSpecificData", builder.ToString());
 
                 command.ExecuteNonQuery();
             }
@@ -276,16 +256,25 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Migrations
             command.Connection.Close();
         }
 
-        private static void UpdateInstrumentTypeDiscriminator(SqlCeConnection connection)
+        private static void UpdateInstrumentTypeDiscriminatorAdo(DbConnection connection)
         {
-            var command = new SqlCeCommand(@"
+            var command = connection.CreateCommand();
+            command.CommandText = @"
             update Measurements
             set InstrumentTypeDiscriminator = InstrumentType
-            where InstrumentType IN ('AM3', 'AM6i', 'ColorChecker')") { Connection = connection };
+            where InstrumentType IN ('AM3', 'AM6i', 'ColorChecker')";
 
             command.Connection.Open();
             command.ExecuteNonQuery();
             command.Connection.Close();
+        }
+    
+        private static void AddParameter(DbCommand command, string name, object value)
+        {
+            var parameter = command.CreateParameter();
+            parameter.ParameterName = name;
+            parameter.Value = value;
+            command.Parameters.Add(parameter);
         }
     }
 }

@@ -57,10 +57,9 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories {
                     code => code,
                     (bar, code) => new { bar = bar, code = code }
                 ).GroupBy(p => p.bar.recipeID, p => p.bar);
-            // One code found on two panels of the same recipe counts as two hits, so exact can be
-            // satisfied without every given code being present.
+            // Exact counts each code once per recipe, even when it is found on several panels.
             if (exact)
-                bbr = bbr.Where(g => g.Count() == inCount);
+                bbr = bbr.Where(g => g.Select(b => b.Barcode).Distinct().Count() == inCount);
             return bbr.Join(recipes, g => g.Key, r => r.ID, (g, r) => r);
         }
     }

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using SELROTEC.GALMEREX.Fractal;
 using SELROTEC.GALMEREX.Fractal.Extensions;
-using SELROTEC.GALMEREX.Fractal.Repositories;
 using SELROTEC.GALMEREX.Fractal.Instruments;
 
 namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
@@ -900,10 +899,10 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
             {
                 Lab lab = calculator(kv.Key, kv.Value);
                 cmcs.Add(kv.Key, new CmcScaling(
-                    l: lab.L,
+                    L: lab.L,
                     a: lab.a,
                     b: lab.b,
-                    C: lab.LCh.C));
+                    Cab: lab.LCh.C));
             }
 
             // Construct a parameter in order to dissect the geometry information.
@@ -1178,17 +1177,18 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
 
         /// <summary>
         /// This is evaluated lazily, with one database query per id in the given order. Duplicate
-        /// ids yield the same measurement more than once. An id with no measurement throws from
-        /// First when it is reached.
+        /// ids yield the same measurement more than once. An id with no measurement is skipped, as
+        /// Find skips it.
         /// </summary>
         public override IEnumerable<Measurement> FindMany(params int[] id)
         {
             foreach (var item in id)
             {
-                yield return DatabaseContext
+                var measurement = DatabaseContext
                     .MeasurementSet
                     .IncludeAll()
-                    .First(r => r.ID == item);
+                    .FirstOrDefault(r => r.ID == item);
+                if (measurement != null) yield return measurement;
             }
         }
     }

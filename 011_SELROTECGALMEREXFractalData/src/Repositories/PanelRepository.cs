@@ -37,13 +37,16 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
         }
 
         /// <summary>
-        /// Lazy: each id runs its own query only when enumerated, and First throws if an id has no
-        /// panel.
+        /// Lazy: each id runs its own query only when enumerated; an id with no panel is skipped,
+        /// as Find skips it.
         /// </summary>
         public override IEnumerable<Panel> FindMany(params int[] id)
         {
             foreach (var i in id)
-                yield return DatabaseContext.PanelSet.IncludeAll().First(r => r.ID == i);
+            {
+                var panel = DatabaseContext.PanelSet.IncludeAll().FirstOrDefault(r => r.ID == i);
+                if (panel != null) yield return panel;
+            }
         }
     }
 }

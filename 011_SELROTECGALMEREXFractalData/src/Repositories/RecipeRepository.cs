@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -70,24 +71,28 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
                     this.DatabaseContext.PanelSet.Remove(sprayout);
                 }
 
-            // Layers are removed with the recipe, so no layer may be shared by another recipe.
-            if (entity.Primer != null)
-                this.DatabaseContext.LayerSet.Remove(entity.Primer);
-
-            if (entity.Basecoat != null)
-                this.DatabaseContext.LayerSet.Remove(entity.Basecoat);
-
-            if (entity.Secondcoat != null)
-                this.DatabaseContext.LayerSet.Remove(entity.Secondcoat);
+            // Layers are removed with the recipe, so no layer may be shared by another recipe. All
+            // three are read first: removing one makes EF clear the recipe's other layer references.
+            var layers = new[] { entity.Primer, entity.Basecoat, entity.Secondcoat };
+            foreach (var layer in layers)
+                if (layer != null)
+                    this.DatabaseContext.LayerSet.Remove(layer);
 
             base.Remove(entity);
         }
 
         public override IEnumerable<Recipe> FindMany(params int[] id)
         {
-            // Same lazy, throwing behaviour as PanelRepository.FindMany.
+            // Same lazy, skipping behaviour as PanelRepository.FindMany. The sprayouts' own
+            // children come in a second query, since one query for all of them needs APPLY joins,
+            // which SQLite does not support.
             foreach (var i in id)
-                yield return DatabaseContext.RecipeSet.IncludeAll().First(r => r.ID == i);
+            {
+                var recipe = DatabaseContext.RecipeSet.IncludeAll().FirstOrDefault(r => r.ID == i);
+                if (recipe == null) continue;
+                DatabaseContext.RecipeSet.Where(r => r.ID == i).SelectMany(r => r.Sprayouts).IncludeAll().Load();
+                yield return recipe;
+            }
         }
     }
 }
