@@ -142,6 +142,10 @@ namespace SELROTEC.GALMEREX.Fractal.Data
 
             // Tag
             modelBuilder.Configurations.Add(new Configurations.TagConfiguration());
+
+            // Texture readings are never a table of their own; the measurement types the model
+            // takes in without a configuration (such as CALLABEX) would otherwise map them.
+            modelBuilder.Ignore<BYKmacTextureData>();
         }
 
         /// <summary>

@@ -21,13 +21,12 @@ namespace SELROTEC.GALMEREX.Fractal.Data
 
         public static IQueryable<Recipe> IncludeAll(this IQueryable<Recipe> recipes)
         {
-            // Every related set a recipe can show is fetched in one query, except the sprayouts'
-            // own children: together they need APPLY joins, which SQLite does not support, so
-            // RecipeRepository.FindMany loads them in a second query (PanelExtenstionMethods.IncludeAll).
+            // Every related set a recipe can show is fetched in one query, except the sprayouts:
+            // with them the query needs APPLY joins, which SQLite does not support, so
+            // RecipeRepository.FindMany loads them with their children in a second query.
             return recipes
                 .Include(r => r.Tags).Include(r => r.Primer.Toners).Include(r => r.Basecoat.Toners).Include(r => r.Secondcoat.Toners)
-                .Include(r => r.Predictions.Select(m => m.Tags)).Include(r => r.Predictions.Select(m => m.InstrumentInfo))
-                .Include(r => r.Sprayouts);
+                .Include(r => r.Predictions.Select(m => m.Tags)).Include(r => r.Predictions.Select(m => m.InstrumentInfo));
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
 
         public override IEnumerable<Recipe> FindMany(params int[] id)
         {
-            // Same lazy, skipping behaviour as PanelRepository.FindMany. The sprayouts' own
+            // Same lazy, skipping behaviour as PanelRepository.FindMany. The sprayouts and their
             // children come in a second query, since one query for all of them needs APPLY joins,
             // which SQLite does not support.
             foreach (var i in id)

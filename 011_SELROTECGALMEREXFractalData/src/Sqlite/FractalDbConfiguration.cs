@@ -6,12 +6,15 @@ using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
 using System.IO;
+using System.Linq;
 
 namespace SELROTEC.GALMEREX.Fractal.Data
 {
     /// <summary>
     /// Registers the SQLite provider in code, since there is no app.config to name it. EF finds this
-    /// class in the context's assembly; SqlClient stays registered by default.
+    /// class in the context's assembly; SqlClient stays registered by default. No migration SQL
+    /// generator is registered for SQLite: EF would then build a new database by running the code
+    /// migrations, which are for SQL Server; the provider services below build it from the model.
     /// </summary>
     public class FractalDbConfiguration : DbConfiguration
     {
@@ -20,13 +23,13 @@ namespace SELROTEC.GALMEREX.Fractal.Data
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices("System.Data.SQLite", new SqliteFileProviderServices((DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices))));
-            SetMigrationSqlGenerator("System.Data.SQLite", () => new SqliteMigrationSqlGenerator());
         }
     }
 
     /// <summary>
     /// The SQLite provider services, plus what they lack for a file database: a database exists when
-    /// its file holds data, and creating one creates the file. Everything else goes to the provider.
+    /// its file holds data, and creating one creates the file with the tables of the model (what
+    /// Database.Create and CreateIfNotExists ask for). Everything else goes to the provider.
     /// </summary>
     internal sealed class SqliteFileProviderServices : DbProviderServices
     {
@@ -62,6 +65,20 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         {
             string file = FileOf(connection);
             if (file != null && !File.Exists(file)) SQLiteConnection.CreateFile(file);
+
+            bool opened = connection.State != System.Data.ConnectionState.Open;
+            if (opened) connection.Open();
+            using (DbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = DbCreateDatabaseScript(null, storeItemCollection);
+                command.ExecuteNonQuery();
+            }
+            if (opened) connection.Close();
+        }
+
+        protected override string DbCreateDatabaseScript(string providerManifestToken, StoreItemCollection storeItemCollection)
+        {
+            return string.Join(";\n", new SqliteMigrationSqlGenerator().Generate(storeItemCollection).Select(s => s.Sql)) + ";";
         }
 
         protected override void DbDeleteDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)

@@ -1,30 +1,67 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
-using System.Data.Entity;
-using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Metadata.Edm;
-using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Data.Entity.Migrations.Model;
 using System.Data.Entity.Migrations.Sql;
-using System.Globalization;
 using System.Linq;
 
 namespace SELROTEC.GALMEREX.Fractal.Data
 {
     /// <summary>
-    /// Writes the SQLite statements for a database built from the current model: tables with their
-    /// keys and foreign keys inline (SQLite cannot add a constraint later), indexes named per table
-    /// (SQLite index names are database-wide), and the migration history rows.
+    /// Writes the SQLite statements that build a database: tables with their keys and foreign keys
+    /// inline (SQLite cannot add a constraint later) and indexes named per table (SQLite index names
+    /// are database-wide). The operations come from the store model of the context.
     /// </summary>
     public class SqliteMigrationSqlGenerator : MigrationSqlGenerator
     {
+        /// <summary>
+        /// The operations that create the tables of a store model: one table per entity set, a
+        /// foreign key and an index per referential constraint.
+        /// </summary>
+        public IEnumerable<MigrationStatement> Generate(StoreItemCollection storeItemCollection)
+        {
+            var container = storeItemCollection.GetItems<EntityContainer>().Single();
+            var operations = new List<MigrationOperation>();
+
+            foreach (var set in container.BaseEntitySets.OfType<EntitySet>())
+            {
+                var table = new CreateTableOperation(set.Table ?? set.Name) { PrimaryKey = new AddPrimaryKeyOperation() };
+                foreach (var property in set.ElementType.Properties)
+                    table.Columns.Add(new ColumnModel(property.PrimitiveType.PrimitiveTypeKind, property.TypeUsage)
+                    {
+                        Name = property.Name,
+                        StoreType = property.TypeName,
+                        IsNullable = property.Nullable,
+                        MaxLength = property.IsMaxLength ? null : property.MaxLength,
+                        IsIdentity = property.IsStoreGeneratedIdentity
+                    });
+                foreach (var key in set.ElementType.KeyProperties)
+                    table.PrimaryKey.Columns.Add(key.Name);
+                operations.Add(table);
+            }
+
+            foreach (var set in container.BaseEntitySets.OfType<AssociationSet>().Where(a => a.ElementType.Constraint != null))
+            {
+                var constraint = set.ElementType.Constraint;
+                var foreignKey = new AddForeignKeyOperation
+                {
+                    PrincipalTable = TableOf(set.AssociationSetEnds[constraint.FromRole.Name].EntitySet),
+                    DependentTable = TableOf(set.AssociationSetEnds[constraint.ToRole.Name].EntitySet),
+                    CascadeDelete = constraint.FromRole.DeleteBehavior == OperationAction.Cascade
+                };
+                foreach (var property in constraint.FromProperties) foreignKey.PrincipalColumns.Add(property.Name);
+                foreach (var property in constraint.ToProperties) foreignKey.DependentColumns.Add(property.Name);
+                operations.Add(foreignKey);
+                operations.Add(foreignKey.CreateCreateIndexOperation());
+            }
+
+            return Generate(operations, null);
+        }
+
         public override IEnumerable<MigrationStatement> Generate(IEnumerable<MigrationOperation> migrationOperations, string providerManifestToken)
         {
             var operations = migrationOperations.ToList();
             var foreignKeys = operations.OfType<AddForeignKeyOperation>().ToList();
-            var services = DbConfiguration.DependencyResolver.GetService<DbProviderServices>("System.Data.SQLite");
-            var manifest = services.GetProviderManifest(providerManifestToken);
             var statements = new List<MigrationStatement>();
 
             foreach (var operation in operations)
@@ -35,18 +72,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data
                 {
                     var index = (CreateIndexOperation)operation;
                     statements.Add(Statement(string.Format("CREATE {0}INDEX {1} ON {2} ({3})", index.IsUnique ? "UNIQUE " : "",
-                        Quote(Name(index.Table) + "_" + index.Name), Quote(Name(index.Table)), string.Join(", ", index.Columns.Select(Quote)))));
-                }
-                else if (operation is HistoryOperation)
-                {
-                    foreach (var tree in ((HistoryOperation)operation).CommandTrees)
-                    {
-                        DbCommand command = services.CreateCommandDefinition(manifest, tree).CreateCommand();
-                        string sql = command.CommandText;
-                        foreach (DbParameter parameter in command.Parameters.Cast<DbParameter>().OrderByDescending(p => p.ParameterName.Length))
-                            sql = sql.Replace(parameter.ParameterName, Literal(parameter.Value));
-                        statements.Add(Statement(sql));
-                    }
+                        Quote(index.Table + "_" + index.Name), Quote(index.Table), string.Join(", ", index.Columns.Select(Quote)))));
                 }
                 else if (!(operation is AddForeignKeyOperation))
                     throw new NotSupportedException("SQLite migrations do not support " + operation.GetType().Name + ".");
@@ -66,49 +92,22 @@ namespace SELROTEC.GALMEREX.Fractal.Data
                 lines.Add("PRIMARY KEY (" + string.Join(", ", key.Select(Quote)) + ")");
             foreach (var fk in foreignKeys)
                 lines.Add(string.Format("FOREIGN KEY ({0}) REFERENCES {1} ({2}){3}", string.Join(", ", fk.DependentColumns.Select(Quote)),
-                    Quote(Name(fk.PrincipalTable)), string.Join(", ", fk.PrincipalColumns.Select(Quote)), fk.CascadeDelete ? " ON DELETE CASCADE" : ""));
-            return "CREATE TABLE " + Quote(Name(table.Name)) + " (" + string.Join(", ", lines) + ")";
+                    Quote(fk.PrincipalTable), string.Join(", ", fk.PrincipalColumns.Select(Quote)), fk.CascadeDelete ? " ON DELETE CASCADE" : ""));
+            return "CREATE TABLE " + Quote(table.Name) + " (" + string.Join(", ", lines) + ")";
         }
 
         /// <summary>
-        /// Uses the store type a configuration names, else one the SQLite provider knows for the
-        /// column's kind; System.Data.SQLite reads values back by these declared names.
+        /// The store type of the model (System.Data.SQLite reads values back by these declared
+        /// names), with the length of a bounded text column.
         /// </summary>
         static string ColumnType(ColumnModel column)
         {
-            string type = column.StoreType;
-            if (string.IsNullOrEmpty(type))
-            {
-                switch (column.Type)
-                {
-                    case PrimitiveTypeKind.Boolean: type = "bit"; break;
-                    case PrimitiveTypeKind.Byte: type = "tinyint"; break;
-                    case PrimitiveTypeKind.Int16: type = "smallint"; break;
-                    case PrimitiveTypeKind.Int32: type = "int"; break;
-                    case PrimitiveTypeKind.Int64: type = "integer"; break;
-                    case PrimitiveTypeKind.Single: type = "real"; break;
-                    case PrimitiveTypeKind.Double: type = "float"; break;
-                    case PrimitiveTypeKind.Decimal: type = "decimal"; break;
-                    case PrimitiveTypeKind.DateTime: type = "datetime"; break;
-                    case PrimitiveTypeKind.Guid: type = "uniqueidentifier"; break;
-                    case PrimitiveTypeKind.Binary: type = "blob"; break;
-                    default: type = "nvarchar"; break;
-                }
-            }
-            return column.MaxLength.HasValue && column.Type == PrimitiveTypeKind.String ? type + "(" + column.MaxLength.Value + ")" : type;
+            return column.MaxLength.HasValue && column.Type == PrimitiveTypeKind.String ? column.StoreType + "(" + column.MaxLength.Value + ")" : column.StoreType;
         }
 
-        static string Literal(object value)
+        static string TableOf(EntitySet set)
         {
-            if (value == null || value is DBNull) return "NULL";
-            if (value is byte[]) return "X'" + string.Concat(((byte[])value).Select(b => b.ToString("X2"))) + "'";
-            if (value is string) return "'" + ((string)value).Replace("'", "''") + "'";
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
-        static string Name(string table)
-        {
-            return table.StartsWith("dbo.") ? table.Substring(4) : table;
+            return set.Table ?? set.Name;
         }
 
         static string Quote(string name)

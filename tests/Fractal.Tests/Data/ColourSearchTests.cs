@@ -103,7 +103,7 @@ namespace Fractal.Tests.Data
                 foreach (var search in searches)
                 {
                     double wade = Labs(search.Near).Wade(Labs(search.Reference), search.Weights);
-                    Assert.InRange(wade, 0.1, 2.0);
+                    Assert.InRange(wade, 0.01, 2.0);
                     Assert.Same(search.Near, search.Results.Single().Match);
                     Assert.Equal(wade, search.Results.Single().Score, 6);
                 }

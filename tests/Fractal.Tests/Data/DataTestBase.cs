@@ -57,7 +57,7 @@ namespace Fractal.Tests.Data
             System.IO.File.Delete(File);
         }
 
-        protected static R Spectrum(Range range, double level, double tilt)
+        protected static R Spectrum(SELROTEC.GALMEREX.Fractal.Range range, double level, double tilt)
         {
             return new R(0.0, range, Enumerable.Range(0, range.Count).Select(i => level + tilt * i / range.Count).ToArray());
         }
@@ -77,7 +77,7 @@ namespace Fractal.Tests.Data
 
         protected static Layer Coat(string product, params string[] toners)
         {
-            return new Layer(new LayerData { ProductName = product, LayerThickness = 12.5f, Toners = toners.Select((t, i) => (IToner)new Toner(t, 10.0 * (i + 1))).ToList() });
+            return new Layer(new LayerData { ProductName = product, LayerThickness = 12.5f, Toners = toners.Select((t, i) => (IToner)new SELROTEC.GALMEREX.Fractal.Data.Toner(t, 10.0 * (i + 1))).ToList() });
         }
 
         protected static Panel Sprayout(string name, params string[] barcodes)

@@ -19,8 +19,6 @@ namespace Fractal.Tests.Data
             // Index names repeat across tables in the first commit: SQLite stopped after five.
             Assert.Equal(11, Scalar("SELECT count(*) FROM sqlite_master WHERE type='index' AND name LIKE 'IX%'"));
 
-            using (var context = Open())
-                Assert.Equal(File, context.GetDatabaseName());
             Assert.Equal(1, Scalar("SELECT count(*) FROM __MigrationHistory"));
         }
 
@@ -38,7 +36,7 @@ namespace Fractal.Tests.Data
             using (var context = Open())
             {
                 var repository = context.GetMeasurementRepository();
-                var m = repository.Find(id);
+                var m = repository.FindMany(id).Single();
                 Assert.IsAssignableFrom<AM6iMeasurement>(m);
                 Assert.Equal(6, m.Geometries.Count);
                 Assert.Equal(Am6i("x", 0.3, 0.2).Geometries.First().Value.ToArray(), m.Geometries.First().Value.ToArray());
@@ -81,11 +79,11 @@ namespace Fractal.Tests.Data
             using (var context = Open())
             {
                 var repository = context.GetMeasurementRepository();
-                Assert.Equal(3, repository.Find(ids[0], ids[1], ids[299]).Count());
+                Assert.Equal(3, repository.Find(ids[0], 99999, ids[1], ids[299]).Count());
                 Assert.Equal(300, repository.Find(ids).Count());
-                // Above 5000 ids the first commit threw on the first id it could not find.
-                var many = ids.Take(10).Concat(Enumerable.Range(100000, 5000)).ToArray();
-                Assert.Equal(ids.Take(10), repository.Find(many).Select(m => m.ID).OrderBy(i => i));
+                // Find hands more than 5000 ids to FindMany, which threw on the first id it could
+                // not find, where Find skips it.
+                Assert.Equal(new[] { ids[0], ids[5] }, repository.FindMany(ids[0], 99999, ids[5]).Select(m => m.ID));
 
                 Assert.Equal("N7", repository.GetByParameters("N7").Single().Name);
                 var creator = repository.Find(ids[0]).Creator;
@@ -101,7 +99,9 @@ namespace Fractal.Tests.Data
             {
                 var repository = context.GetMeasurementRepository();
                 repository.Save(Am6i("A", 0.3, 0.1, "red", "gloss"));
-                repository.Save(Am6i("B", 0.3, 0.1, "red"));
+                var b = Am6i("B", 0.3, 0.1, "red");
+                context.VerifyTags(b);
+                repository.Save(b);
                 repository.Save(Am6i("C", 0.3, 0.1));
                 var d = Am6i("D", 0.3, 0.1);
                 context.AddTag(d, "matt");

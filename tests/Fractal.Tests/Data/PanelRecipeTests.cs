@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using SELROTEC.GALMEREX.Fractal.Data;
+using SELROTEC.GALMEREX.Fractal.Data.Repositories;
 using Xunit;
 
 namespace Fractal.Tests.Data
