@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Fractal.Tests.Data
 {
+    using Recipe = SELROTEC.GALMEREX.Fractal.Data.Recipe;
+
     public class DatabaseErrorTests : DataTestBase
     {
         [Fact]

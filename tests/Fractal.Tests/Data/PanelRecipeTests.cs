@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Fractal.Tests.Data
 {
+    using Recipe = SELROTEC.GALMEREX.Fractal.Data.Recipe;
+
     public class PanelRecipeTests : DataTestBase
     {
         [Fact]
