@@ -21,7 +21,6 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         public FractalDbConfiguration()
         {
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices("System.Data.SQLite", new SqliteFileProviderServices((DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices))));
         }
     }
@@ -79,12 +78,6 @@ namespace SELROTEC.GALMEREX.Fractal.Data
         protected override string DbCreateDatabaseScript(string providerManifestToken, StoreItemCollection storeItemCollection)
         {
             return string.Join(";\n", new SqliteMigrationSqlGenerator().Generate(storeItemCollection).Select(s => s.Sql)) + ";";
-        }
-
-        protected override void DbDeleteDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
-        {
-            string file = FileOf(connection);
-            if (file != null) File.Delete(file);
         }
 
         /// <summary>

@@ -90,6 +90,10 @@ namespace Fractal.Tests.Data
                 Assert.Equal("gloss", r1.Sprayouts.Single(s => s.Name == "S1").Measurements.Single().Tags.Single().Name);
                 Assert.Equal("A", r1.Sprayouts.Single(s => s.Name == "S2").Barcodes.Single().Code);
 
+                r1.Predictions.Add(Am6i("pred2", 0.3, 0.1));
+                repository.Save(r1);
+                Assert.Equal(2, context.GetMeasurementRepository().Count(m => m.Name.StartsWith("pred")));
+
                 repository.Remove(r1);
                 repository.SaveChanges();
             }
