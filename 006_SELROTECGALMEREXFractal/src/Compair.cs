@@ -288,7 +288,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double BFD(LCHweights w) {
-			double local1 = Math.Log(2.718281828459045);
+			double local1 = Math.Log10(2.718281828459045);
 			Lab local2 = sample.Lab;
 			Lab local3 = reference.Lab;
 			double local4 = local2.L;
