@@ -31,6 +31,7 @@ namespace PMA.V7500.Driver
         protected readonly EventWaitHandle TareWaitHandle;
         protected readonly EventWaitHandle DisconnectWaitHandle;
         protected readonly ConcurrentQueue<ScaleCommand> Queue;
+        private Task _loop;
 
 
         private ScaleInfo GetScaleInfo(PMAConnector connector)
@@ -57,6 +58,7 @@ namespace PMA.V7500.Driver
 
         public PMA7500Scale()
         {
+            _serialPort = "COM3";
             Queue = new ConcurrentQueue<ScaleCommand>();
             ConnectWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
             DisconnectWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
@@ -71,13 +73,17 @@ namespace PMA.V7500.Driver
 
         #region IScalePlugin Methods
         /// <summary>
-        /// Starts a new loop and blocks until its first connect attempt finishes. The loop sets
+        /// Keeps a connected loop. Otherwise lets an ending loop finish, drops the commands it left,
+        /// starts a new loop and blocks until its first connect attempt finishes. The loop sets
         /// ConnectWaitHandle whether or not that attempt succeeded.
         /// </summary>
         public virtual bool Connect()
         {
             try
             {
+                if (Connected) return true;
+                _loop?.Wait();
+                Queue.Clear();
                 ConnectWaitHandle.Reset();
                 _shouldReconnect = true;
                 RunCommunicationLoop();
@@ -93,11 +99,14 @@ namespace PMA.V7500.Driver
 
         public virtual void Disconnect()
         {
+            // Only a running loop can acknowledge the command.
+            if (_loop == null || _loop.IsCompleted) return;
             DisconnectWaitHandle.Reset();
             // The loop sets the handle before it leaves its using block. The native session is
-            // therefore closed after WaitOne returns, around the following pause.
+            // therefore closed after WaitAny returns, around the following pause. A loop that ends
+            // on its own also ends the wait.
             Queue.Enqueue(new ScaleCommand(CommandType.Disconnect));
-            DisconnectWaitHandle.WaitOne();
+            WaitHandle.WaitAny(new[] { DisconnectWaitHandle, ((IAsyncResult)_loop).AsyncWaitHandle });
             Thread.Sleep(1000);
         }
 
@@ -150,7 +159,7 @@ namespace PMA.V7500.Driver
 
         protected void RunCommunicationLoop()
         {
-            Task.Factory.StartNew(() =>
+            _loop = Task.Factory.StartNew(() =>
             {
                 // SetTargetWeight parses and formats with the thread culture, so this thread
                 // always uses '.' as the decimal separator.
@@ -178,14 +187,9 @@ namespace PMA.V7500.Driver
                                     var weight = connector.ReadWeight();
                                     if (!string.IsNullOrEmpty(weight))
                                     {
-                                        // Removes spaces and the 'g' unit: " 12.5 g" becomes
-                                        // "12.5". If parsing fails, weightD stays 0 and that 0 is
-                                        // still reported.
-                                        weight = weight.Replace(" ", string.Empty);
-                                        weight = weight.Replace("g", string.Empty);
-                                        double.TryParse(weight, NumberStyles.Float, CultureInfo.InvariantCulture,
-                                            out var weightD);
-                                        OnWeightReceived(weightD);
+                                        // In grams: " 12.5 g" gives 12.5. If parsing fails, 0
+                                        // is still reported.
+                                        OnWeightReceived(PMAConnector.ParseWeight(weight));
                                     }
                                     continue;
                                 }
@@ -194,13 +198,14 @@ namespace PMA.V7500.Driver
                                 {
                                     case CommandType.SetWeight:
                                         // "F" gives two decimals under the invariant culture. The
-                                        // connector then rounds the target to one decimal.
-                                        connector.SetTargetWeight(command.Value.ToString("F"));
-                                        SetWeightWaitHandle.Set();
+                                        // connector then rounds the target to one decimal. The
+                                        // caller is released even when the scale fails.
+                                        try { connector.SetTargetWeight(command.Value.ToString("F")); }
+                                        finally { SetWeightWaitHandle.Set(); }
                                         break;
                                     case CommandType.Tare:
-                                        connector.Tare();
-                                        TareWaitHandle.Set();
+                                        try { connector.Tare(); }
+                                        finally { TareWaitHandle.Set(); }
                                         break;
                                     case CommandType.Disconnect:
                                         // Clearing connected ends the inner loop, and leaving the

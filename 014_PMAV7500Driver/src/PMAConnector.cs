@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -122,8 +123,7 @@ namespace PMA.V7500.Driver
 
         public bool IsConnected()
         {
-            var handleValue = int.Parse(handle.ToString());
-            return handleValue > 0;
+            return handle.ToInt64() > 0;
         }
 
         public void Tare()
@@ -149,7 +149,7 @@ namespace PMA.V7500.Driver
         /// The target is relative to the current load. The target is cleared, the weight is read,
         /// and current + value is sent with one decimal. Example: current 12.3, value "5" sends
         /// "TP;W;17.3". If the weight reply is malformed, current counts as 0. Parsing and
-        /// formatting follow the thread culture.
+        /// formatting follow the thread culture, except the weight field (see ParseWeight).
         /// </summary>
         public void SetTargetWeight(string targetWeight)
         {
@@ -159,11 +159,22 @@ namespace PMA.V7500.Driver
             var commands = Command("W").Split(';');
             if (commands.Length == 4)
             {
-                currentWeight = Double.Parse(commands[2]);
+                currentWeight = ParseWeight(commands[2]);
             }
             Command("TP;W;" + (currentWeight + value).ToString("F1"));
         }
 
+
+        /// <summary>
+        /// Reads a weight field in grams, whatever spaces and unit it carries: " 12.5 g" gives 12.5
+        /// and "1.2345 kg" gives 1234.5. A field that does not parse gives 0.
+        /// </summary>
+        internal static double ParseWeight(string field)
+        {
+            var text = field.Replace(" ", string.Empty);
+            double.TryParse(text.TrimEnd('k', 'g'), NumberStyles.Float, CultureInfo.InvariantCulture, out var weight);
+            return text.EndsWith("kg") ? weight * 1000 : weight;
+        }
 
         /// <summary>
         /// kill srvcom process if it is running so we can reconnect with the scale.
@@ -360,7 +371,7 @@ namespace PMA.V7500.Driver
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            if (int.Parse(handle.ToString()) > 0)
+            if (handle.ToInt64() > 0)
             {
                 NativeMethods.CloseHandle(handle);
                 handle = IntPtr.Zero;
