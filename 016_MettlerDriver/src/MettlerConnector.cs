@@ -78,9 +78,10 @@ namespace Mettler.Driver
                 // SerialNumber is set only when an I3 reply is parsed. Connect holds synclock, so
                 // the DataReceived handler waits, and the reply is parsed here on this thread.
                 ReadSerialInfo();
-
-                return IsConnected();
             }
+
+            // Polled outside the lock, so a later I3 reply is parsed by the DataReceived handler.
+            return IsConnected();
         }
 
         public bool IsConnected()
@@ -169,8 +170,6 @@ namespace Mettler.Driver
 
             // Prepends the incomplete line kept from the previous read.
             string completeString = _lastReceivedString + serialPort.ReadExisting();
-
-            serialPort.DiscardInBuffer();
 
             // Distinct reports equal lines within one read only once.
             List<string> lines = completeString.Split(new[] { "\n" }, StringSplitOptions.None).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct().ToList();

@@ -54,6 +54,9 @@ namespace Stubs.Scales
             set { lock (_lock) _load = value; }
         }
 
+        /// <summary>Milliseconds the balance takes to answer each command (0: at once).</summary>
+        public int ReplyDelay { get; set; }
+
         /// <summary>True while the balance sends a weight at every update (after SIR, until S or @).</summary>
         public bool Streaming
         {
@@ -111,6 +114,7 @@ namespace Stubs.Scales
         {
             var words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return;
+            Thread.Sleep(ReplyDelay);
             string reply;
             lock (_lock)
             {

@@ -81,6 +81,15 @@ namespace Fractal.Tests.Scales
         }
 
         [Fact]
+        public void Connect_LateReplies_StillConnects()
+        {
+            using var balance = MettlerBalance.Start();
+            balance.ReplyDelay = 150;
+            using var scale = new MettlerScale(balance.PortPath);
+            Assert.True(scale.Connect());
+        }
+
+        [Fact]
         public void Connect_NoReplyOnThePort_ReturnsFalse()
         {
             using var line = new PseudoTerminal();
