@@ -73,15 +73,19 @@ namespace PMA.V7500.Driver
 
         #region IScalePlugin Methods
         /// <summary>
-        /// Keeps a connected loop. Otherwise lets an ending loop finish, drops the commands it left,
-        /// starts a new loop and blocks until its first connect attempt finishes. The loop sets
-        /// ConnectWaitHandle whether or not that attempt succeeded.
+        /// One loop per scale: a live loop answers for itself. Otherwise lets an ending loop finish,
+        /// drops the commands it left, starts a new loop and blocks until its first connect attempt
+        /// finishes. The loop sets ConnectWaitHandle whether or not that attempt succeeded.
         /// </summary>
         public virtual bool Connect()
         {
             try
             {
-                if (Connected) return true;
+                if (_loop?.IsCompleted == false && _shouldReconnect)
+                {
+                    ConnectWaitHandle.WaitOne();
+                    return Connected;
+                }
                 _loop?.Wait();
                 Queue.Clear();
                 ConnectWaitHandle.Reset();
