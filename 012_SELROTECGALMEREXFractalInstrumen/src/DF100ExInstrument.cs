@@ -39,7 +39,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		{
 			get
 			{
-				return SpecularComponent.Included;
+				return SpecularComponent.SCE;
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// </summary>
         protected override AN.Drivers.SelveRa.Info.SpecularComponent SpecularSetting
         {
-            get { return AN.Drivers.SelveRa.Info.SpecularComponent.Include; }
+            get { return AN.Drivers.SelveRa.Info.SpecularComponent.SCI; }
         }
 
         ///<inheritdoc/>

@@ -107,7 +107,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 							.SelectMany( c => ( c.Value.Select( r => r ) ) )
 							.ToArray();
 
-			var instrInfo = new InstrumentInfo(first.InstrumentInfo.DriverVersions, tstamp, lcal, cuntil, temp1, temp2, isAverage: true);
+			var instrInfo = new InstrumentInfo(first.InstrumentInfo.DriverVersions, tstamp, lcal, cuntil, temp1, temp2, true);
 			this.Average = SF600ExInstrument.Create( name, first.InstrumentId, cal, curve, aperture, null, instrInfo);
 		}
 

@@ -21,7 +21,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
             // must therefore already be usable from the base constructor's state.
             Configuration = new SF600InConfiguration {LastCalibration = LastCalibrated ?? DateTime.MinValue};
         }
-        protected override SpecularComponent SpecularSetting { get { return SpecularComponent.ReinclusionOn; } }
+        protected override SpecularComponent SpecularSetting { get { return SpecularComponent.SCI; } }
         public override string Make { get { return "SelveRa"; } }
         /// <summary>
         /// The trailing space is part of the value. Tracing uses Model as the switch name, so that

@@ -18,6 +18,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
     using SELROTEC.GALMEREX.Fractal.Instruments.Diffuse8;
 
     using Enums = AN.Drivers.SelveRa.Enums;
+    using Range = SELROTEC.GALMEREX.Fractal.Range;
 
     /// <summary>
     ///     The base instrument for selvera.
@@ -36,6 +37,11 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// seen.
         /// </summary>
         private DateTime _lastCalibrated = DateTime.MinValue;
+
+        /// <summary>
+        /// The connection this instrument was built for; Connect attaches it to the driver again.
+        /// </summary>
+        private SelveRaConnection _connection;
 
         /// <summary>
         /// The driver connection is attempted here, but a failed connect is only traced, so an
@@ -126,7 +132,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             get
             {
                 return
-                    SpecularSetting != SpecularComponent.Absorbed
+                    SpecularSetting != SpecularComponent.SCE
                         ? Driver?.CurrentConnection?.ReferenceMeasurementSI != null
                         : Driver?.CurrentConnection?.ReferenceMeasurementSE != null;
             }
@@ -138,6 +144,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// </summary>
         private void Initialize(SelveRaConnection connection)
         {
+            _connection = connection;
             try
             {
                 Driver.Connect(connection);
@@ -471,7 +478,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
                     // Reads the SE record when the specular component is absorbed and SI
                     // otherwise, mirroring IsReferenceFileAvailable.
-                    var calibrationInfo = SpecularSetting == SpecularComponent.Absorbed ? Driver.CurrentConnection.CalibrationMeasurementSE : Driver.CurrentConnection.CalibrationMeasurementSI;
+                    var calibrationInfo = SpecularSetting == SpecularComponent.SCE ? Driver.CurrentConnection.CalibrationMeasurementSE : Driver.CurrentConnection.CalibrationMeasurementSI;
                     if (calibrationInfo == null)
                     {
                         Trace.WriteLineIf(this.Tracing.Enabled, "No last calibration available.", this.InstrumentId);
@@ -604,6 +611,17 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             {
                 return "SelveRa";
             }
+        }
+
+        public override bool Connect()
+        {
+            Driver.Connect(_connection);
+            return Driver.IsConnected();
+        }
+
+        public override void Disconnect()
+        {
+            Driver.Disconnect();
         }
 
         /// <summary>

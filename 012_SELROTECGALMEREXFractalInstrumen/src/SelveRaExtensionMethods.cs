@@ -1,5 +1,7 @@
 namespace SELROTEC.GALMEREX.Fractal.Instruments
 {
+    using SELROTEC.GALMEREX.Fractal.Instruments.Diffuse8;
+
     using Enums = AN.Drivers.SelveRa.Enums;
 
     /// <summary>
@@ -18,27 +20,33 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// </returns>
         public static Aperture ToFractal(this Enums.ApertureSetting aperture)
         {
-            // Maps the driver aperture to the Fractal aperture. UnknownAperture becomes NONE,
-            // while values without a mapping become UNKNOWN.
+            // Maps the driver aperture to the Fractal aperture of the same name; Unknown becomes
+            // Undefined.
             switch (aperture)
             {
-                case Enums.ApertureSetting.D25:
-                    return Aperture.A25;
+                case Enums.ApertureSetting.USAV:
+                    return Aperture.USAV;
 
-                case Enums.ApertureSetting.D8:
-                    return Aperture.A8;
+                case Enums.ApertureSetting.SAV:
+                    return Aperture.SAV;
+
+                case Enums.ApertureSetting.LAV:
+                    return Aperture.LAV;
+
+                case Enums.ApertureSetting.XLAV:
+                    return Aperture.XLAV;
 
                 case Enums.ApertureSetting.MAV:
                     return Aperture.MAV;
 
-                case Enums.ApertureSetting.UnknownAperture:
-                    return Aperture.NONE;
+                case Enums.ApertureSetting.XUSAV:
+                    return Aperture.XUSAV;
 
-                case Enums.ApertureSetting.SmallOut:
-                    return Aperture.SA3x5;
+                case Enums.ApertureSetting.Variable:
+                    return Aperture.Variable;
 
                 default:
-                    return Aperture.UNKNOWN;
+                    return Aperture.Undefined;
             }
         }
     }

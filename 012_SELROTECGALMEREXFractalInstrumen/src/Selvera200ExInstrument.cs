@@ -33,7 +33,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             configuration.LastCalibration = LastCalibrated ?? DateTime.MinValue;
             Configuration = configuration;
         }
-        protected override SpecularComponent SpecularSetting => SpecularComponent.SpecularExcluded;
+        protected override SpecularComponent SpecularSetting => SpecularComponent.SCE;
         /// <summary>
         /// The instrument make e.g.: Konica Minolta, Xrite, SelveRa.
         /// </summary>

@@ -128,7 +128,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                           calibratedDateTimeCalibratedUntil,
                                           calibratedTemperatureBody,
                                           calibratedTemperaturePanel,
-                                          agregate: true);
+                                          true);
 
             Average = Selvera200ExInstrument.Create(name, measurement.InstrumentId, calibrated, wavelengthAverage, aperture, null, info);
         }

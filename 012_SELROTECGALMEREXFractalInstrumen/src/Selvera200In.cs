@@ -133,7 +133,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// </summary>
         protected override SpecularComponent SpecularSetting
         {
-            get { return SpecularComponent.Included; }
+            get { return SpecularComponent.SCI; }
         }
 
         /// <summary>

@@ -44,11 +44,11 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             configuration.LastCalibration = LastCalibrated ?? DateTime.MinValue;
             configuration.RemainingCalibration = RemainingCalibrationTime;
             configuration.ReferenceAvailable = IsReferenceFileAvailable;
-            // The status interval string is read as whole hours; a null or blank value gives a
-            // zero interval, and non-numeric text makes Convert.ToInt32 throw.
-            configuration.InstrumentCalibrationInterval = new TimeSpan(string.IsNullOrWhiteSpace(_status?.CalibrationTimeInterval)?0: Convert.ToInt32(_status?.CalibrationTimeInterval), 0, 0);
+            // The status interval string is read as whole hours; a null or blank value stores no
+            // interval, and non-numeric text makes Convert.ToInt32 throw.
+            configuration.InstrumentCalibrationInterval = string.IsNullOrWhiteSpace(_status?.CalibrationTimeInterval) ? (TimeSpan?)null : new TimeSpan(Convert.ToInt32(_status?.CalibrationTimeInterval), 0, 0);
             // Without a status this compares null with a setting and is always false.
-            configuration.Calibrated = _status?.SelveraStatus.Calibration == CalibrationSetting.CalibrationRequired && RemainingCalibrationTime > 0;
+            configuration.Calibrated = _status?.SelveraStatus.Calibration is CalibrationSetting.Reflection or CalibrationSetting.Transmission && RemainingCalibrationTime > 0;
             Configuration = configuration;
         }
         /// <summary>
@@ -58,7 +58,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         /// <summary>
         /// Only the specular-excluded geometry is reported for this model.
         /// </summary>
-        protected override SpecularComponent SpecularSetting => SpecularComponent.SpecularExcluded;
+        protected override SpecularComponent SpecularSetting => SpecularComponent.SCE;
         /// <summary>
         /// The instrument make e.g.: Konica Minolta, Xrite, SelveRa.
         /// </summary>

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using SELROTEC.GALMEREX.Fractal.Stats;
+using SELROTEC.GALMEREX.Fractal.Extensions;
+using SELROTEC.GALMEREX.Fractal.Data;
 
 namespace SELROTEC.GALMEREX.Fractal.Instruments
 {

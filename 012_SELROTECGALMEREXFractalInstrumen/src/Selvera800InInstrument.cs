@@ -22,13 +22,13 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 				LastCalibration = LastCalibrated ?? DateTime.MinValue,
 				RemainingCalibration = RemainingCalibrationTime,
 				ReferenceAvailable = IsReferenceFileAvailable,
-				InstrumentCalibrationInterval = new TimeSpan(string.IsNullOrWhiteSpace(_status?.CalibrationTimeInterval) ? 0 : Convert.ToInt32(_status?.CalibrationTimeInterval), 0, 0),
-				Calibrated = _status?.SelveraStatus.Calibration == CalibrationSetting.Valid && RemainingCalibrationTime > 0,
+				InstrumentCalibrationInterval = string.IsNullOrWhiteSpace(_status?.CalibrationTimeInterval) ? (TimeSpan?)null : new TimeSpan(Convert.ToInt32(_status?.CalibrationTimeInterval), 0, 0),
+				Calibrated = _status?.SelveraStatus.Calibration is CalibrationSetting.Reflection or CalibrationSetting.Transmission && RemainingCalibrationTime > 0,
 			};
 		}
 
 		protected override double? RemainingCalibrationTime => string.IsNullOrWhiteSpace(_status?.RemainingCalibrationTime?.Trim()) ? base.RemainingCalibrationTime : Convert.ToDouble(_status?.RemainingCalibrationTime?.Trim());
-		protected override SpecularComponent SpecularSetting => SpecularComponent.ComponentIESpecularIncluded;
+		protected override SpecularComponent SpecularSetting => SpecularComponent.SCI;
 
 		public override string Make => "Selvera";
 		public override string Model => "DC800";

@@ -16,5 +16,13 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 				return TimeSpan.FromDays(7);
 			}
 		}
+
+		public override bool IgnoreCalibration { get; set; }
+
+		public override bool ConfirmFinish { get; set; }
+
+		public override bool TextureSupported { get { return false; } }
+
+		public override bool PicturesSupported { get { return false; } }
 	}
 }
