@@ -26,9 +26,6 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
 		private void Initialize()
 		{
-			// Initialize assigns a DriverDF110, so the DriverSF600 fallback in Driver only runs if
-			// this field is cleared afterwards.
-			_driver = new DriverDF110( null, null );
 			// LastCalibrated is null when the device reports no calibration, and DateTime.MinValue
 			// then stands in as the oldest possible date.
 			this.Configuration = new SF600ExConfiguration()
