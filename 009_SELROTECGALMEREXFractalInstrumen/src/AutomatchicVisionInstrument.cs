@@ -361,7 +361,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 				AutomatchicVisionMeasurement measurement = null;
 				if (record.Reflections != null)
 				{
-					var info = new InstrumentInfo(null, record.Timestamp, null, null, null, (float)record.PanelTemperature, true);
+					var info = new InstrumentInfo(string.Join(";", DriverVersions.Select(v => v.Key + " " + v.Value)), record.Timestamp, null, null, null, (float)record.PanelTemperature, true);
 					measurement = CreateMeasurement(record.Name, InstrumentId, NextCalibration > record.Timestamp, ToGeometries(record.Reflections), null, info, null, record.Timestamp);
 				}
 				return new AutomatchicVisionWorkListItem(record.Name, record.Identifier, measurement);

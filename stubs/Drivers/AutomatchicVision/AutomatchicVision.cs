@@ -91,12 +91,10 @@ namespace ColorResearch.Drivers.AutomatchicVision
         /// <summary>Opens a driver session over the given link type; discover: look for instruments.</summary>
         public AutomatchicVision(ConnectionType type, bool discover)
         {
-            Type = type;
-            Discover = discover;
+            this.discover = discover;
         }
 
-        public ConnectionType Type { get; private set; }
-        public bool Discover { get; private set; }
+        private readonly bool discover;
 
         private AutomatchicVisionDevice Linked
         {
@@ -111,7 +109,7 @@ namespace ColorResearch.Drivers.AutomatchicVision
         public IEnumerable<AutomatchicVisionConnection> GetInstruments(bool rescan)
         {
             var device = Device;
-            if (Discover && device != null)
+            if (discover && device != null)
                 yield return new AutomatchicVisionConnection { SerialNumber = device.SerialNumber, Type = ConnectionType.Usb };
         }
 

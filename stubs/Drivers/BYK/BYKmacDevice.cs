@@ -18,7 +18,6 @@ namespace AN.Drivers.BYK
         public BYKmacDevice(int serialNumber, params GeometryCode[] geometries)
         {
             SerialNumber = serialNumber;
-            Geometries = geometries;
             Sample = geometries.ToDictionary(g => g, g => Enumerable.Repeat(0.5, 31).ToArray());
             Readings = new Queue<Dictionary<GeometryCode, double[]>>();
             Texture = new BYKmacOEMTexture();
@@ -36,7 +35,6 @@ namespace AN.Drivers.BYK
         }
 
         public int SerialNumber { get; private set; }
-        public GeometryCode[] Geometries { get; private set; }
         public BYKmacInstrument Info { get; private set; }
 
         /// <summary>What the instrument reads at each geometry (31 values, 400-700 nm) when no queued reading is left.</summary>

@@ -101,7 +101,7 @@ namespace Fractal.Tests.Managers
         }
 
         [Fact]
-        public void AM6iWorklistRoundTrip()
+        public void WorklistRoundTrip()
         {
             using (var instrument = AM6iManager.Detect(false).Single())
             {
@@ -122,6 +122,16 @@ namespace Fractal.Tests.Managers
                 Assert.Equal(new[] { "A", "C" }, instrument.GetWorkList().Select(i => i.Name));
                 instrument.ClearWorkList();
                 Assert.Equal(0, instrument.GetWorkListCount());
+            }
+            // The AutomatchicVision keeps a worklist too: its measured item carries the reading.
+            using (var avInstrument = AutomatchicVisionManager.Detect(false).Single())
+            {
+                Assert.True(avInstrument.SetWorkList(new AutomatchicVisionWorkList { (IWorkListItem)new AutomatchicVisionWorkListItem("D") }));
+                av.Sample[45] = Flat(0.3);
+                av.MeasureWorkList();
+                var d = avInstrument.GetWorkList().Single();
+                Assert.Equal("D", d.Name);
+                AssertFlat(0.3, d.Measurement.Geometries.Single(g => g.Geometry == AutomatchicVisionFactory.Geo45.ToString(true)).Values.Select(v => v.Value));
             }
         }
 
