@@ -30,7 +30,7 @@ namespace Stubs.Scales
         /// <summary>Software version and type definition number, the two words of the I3 reply.</summary>
         public const string SoftwareVersion = "2.10", TypeDefinition = "10.28.0.493.142";
 
-        /// <summary>Serial number, answered by I4 and after a reset (@).</summary>
+        /// <summary>Serial number, in the reply to a reset (@).</summary>
         public const string SerialNumber = "1125352437";
 
         private MettlerBalance()
@@ -128,9 +128,6 @@ namespace Stubs.Scales
                         break;
                     case "I3":
                         reply = "I3 A \"" + SoftwareVersion + " " + TypeDefinition + "\"";
-                        break;
-                    case "I4":
-                        reply = "I4 A \"" + SerialNumber + "\"";
                         break;
                     case "K":
                         reply = "K A";

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using AN.Drivers.Variable.Interfaces;
 
 namespace AN.Drivers.Variable.Internal.Info;
@@ -27,7 +28,13 @@ public abstract class VariablePortSettings : IVariablePortSettings
 
 	public int WriteTimeoutInSeconds { get; set; }
 
-	public string PortName => Path.IsPathRooted(PortFullName) ? PortFullName : $"COM{PortNumber}";
+	/// <summary>
+	/// "COM{n}", or the OS path where the full name holds one: a device path itself, or the scanner's
+	/// name for a port from the OS list, e.g. "SerialPort(/dev/ttyUSB0)".
+	/// </summary>
+	public string PortName => Path.IsPathRooted(OsPortName) ? OsPortName : $"COM{PortNumber}";
+
+	private string OsPortName => PortFullName?.Split('(').Last().TrimEnd(')');
 
 	public string PortFullName { get; set; }
 

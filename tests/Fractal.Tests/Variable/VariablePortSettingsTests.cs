@@ -14,9 +14,10 @@ namespace Fractal.Tests.Variable
             var settings = new VariablePortSettingsUSB("baud=57600,stopbits=Two");
             Assert.Equal((57600, StopBits.Two, true, true), (settings.BaudRate, settings.StopBits, settings.DtrEnable.Value, settings.RtsEnable.Value));
 
-            settings.UpdatePort(3, "/dev/ttyACM0");
+            // A port the scanner found in the OS list (no WMI): opened by its path.
+            settings.UpdatePort(-1, "SerialPort(/dev/ttyACM0)");
             var clone = settings.Clone();
-            Assert.Equal(("/dev/ttyACM0", "/dev/ttyACM0"), (clone.PortFullName, clone.PortName));
+            Assert.Equal(("SerialPort(/dev/ttyACM0)", "/dev/ttyACM0"), (clone.PortFullName, clone.PortName));
             settings.UpdatePort(3, "USB Serial Device (COM3)");
             Assert.Equal("COM3", settings.PortName);
         }
