@@ -404,7 +404,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
         /// <returns>A <see cref="Geometry"/></returns>
         private static Geometry GetGeometry(int resultingAngle)
         {
-            // Both -8 and 8 map to the same SF600 geometry. Every other angle not listed throws,
+            // -8 (SCE) maps to the SF600 Ex geometry, 8 (SCI) to SF600 In. Every other angle not listed throws,
             // so callers cannot skip an unknown angle by passing ignoreErrors.
             switch (resultingAngle)
             {

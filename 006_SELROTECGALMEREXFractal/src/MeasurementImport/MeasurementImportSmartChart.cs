@@ -619,7 +619,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
             }
             float data;
             // old files save the value as a value attribute, newer files have the value as a value element
-            if (!float.TryParse(string.IsNullOrEmpty(textureElement.Value) ? textureElement.Attribute("Value")?.Value : textureElement.Value, out data))
+            if (!float.TryParse(string.IsNullOrEmpty(textureElement.Value) ? textureElement.Attribute("Value")?.Value : textureElement.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out data))
                 throw new FractalException(string.Format("Could not cast ScalesValue with key {0} to a float", key));
             return data;            
         }

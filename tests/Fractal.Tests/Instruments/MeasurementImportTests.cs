@@ -23,6 +23,24 @@ namespace Fractal.Tests.Instruments
                 return MeasurementImportFactory.GetMeasurementImport(type).CreateMeasurement(stream, ignoreErrors);
         }
 
+        /// <summary>
+        /// Imports under a culture with a decimal comma: a file's own decimal points must read the
+        /// same on every machine.
+        /// </summary>
+        private static List<Measurement> ImportUnderDecimalComma(MeasurementImportType type, string file)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                return Import(type, file);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
         private static double At(Measurement m, int aspecularAngle, int wavelength)
         {
             var r = m.Geometries.Single(g => g.Key.AspecularAngle == aspecularAngle).Value;
@@ -34,7 +52,7 @@ namespace Fractal.Tests.Instruments
         [Fact]
         public void SmartChartGivesStandardAndSeries()
         {
-            var m = Import(MeasurementImportType.SmartChart, "smartchart.xml");
+            var m = ImportUnderDecimalComma(MeasurementImportType.SmartChart, "smartchart.xml");
             Assert.Equal(new[] { "Blue standard", "Blue batch 1" }, m.Select(x => x.Name));
             Assert.All(m, x => Assert.Equal("BYK-mac i", x.InstrumentType));
             Assert.Equal(new[] { "Standard", "Serie" }, m.Select(x => x.Tags.Single().Name));
@@ -59,23 +77,12 @@ namespace Fractal.Tests.Instruments
         }
 
         /// <summary>
-        /// The file's decimal points are read the same under a decimal-comma culture, and the SCE
-        /// angle -8 lands on the SF600 Ex geometry (SCI +8 on SF600 In).
+        /// The SCE angle -8 lands on the SF600 Ex geometry (SCI +8 on SF600 In).
         /// </summary>
         [Fact]
         public void QcalReadsAnglesAndDecimalsOnAnyMachine()
         {
-            var culture = CultureInfo.CurrentCulture;
-            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            comma.NumberFormat.NumberDecimalSeparator = ",";
-            comma.NumberFormat.NumberGroupSeparator = ".";
-            List<Measurement> m;
-            try
-            {
-                CultureInfo.CurrentCulture = comma;
-                m = Import(MeasurementImportType.Qcal, "qcal.xml");
-            }
-            finally { CultureInfo.CurrentCulture = culture; }
+            var m = ImportUnderDecimalComma(MeasurementImportType.Qcal, "qcal.xml");
 
             Assert.Equal(new[] { "Tile A", "Tile B" }, m.Select(x => x.Name));
             Assert.All(m, x => Assert.Equal("AM6i", x.InstrumentType));
