@@ -64,52 +64,6 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             VisualCoarseness = visualCoarseness;
         }
 
-        #region converting measurement ctor
-
-        /// <summary>
-        /// Converting measurement constructor for measurement conversions.
-        /// </summary>
-        /// <param name="source">The source measurement.</param>
-        /// <exception cref="ArgumentNullException">Thrown if argument source is null.</exception>
-        /// <exception cref="ArgumentException">Thrown if the type of the source is not AM3.</exception>
-        public AM3Measurement(IMeasurement source)
-            : base(source)
-        {
-            // The try/catch turns the NullReferenceException from a null source into an
-            // ArgumentNullException. Because base(source) runs first, a failure there happens
-            // before this check.
-            try
-            {
-                if (source.InstrumentType != "AM3")
-                    throw new ArgumentException("Instrument of source measurement is not AM3.", "source");
-            }
-            catch (Exception e)
-            {
-                if (source == null)
-                    throw new ArgumentNullException("source", e);
-                throw;
-            }
-        }
-
-        #endregion
-
-        /// <summary>
-        /// Returns the same instance when it already is a AM3Measurement, a new converted
-        /// copy when only the type name matches, and null otherwise. A null measurement throws at
-        /// the type check.
-        /// </summary>
-        public static AM3Measurement ConvertOrNull(IMeasurement measurement)
-        {
-            var result = measurement as AM3Measurement;
-            if (result == null)
-            {
-                if (measurement.InstrumentType != "AM3")
-                    return null;
-                result = new AM3Measurement(measurement);
-            }
-            return result;
-        }
-
         #region IAM3Measurement
 
         public IEnumerable<KeyValuePair<int, double>> Geo25
