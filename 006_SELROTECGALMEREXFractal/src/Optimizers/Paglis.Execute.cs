@@ -236,9 +236,10 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
             return delta;
         }
 
+        /// <summary>An open side (infinite right-hand side) is never met, so it never enters the working set.</summary>
         static double tolerance(double b)
         {
-            return 1e-10 * (1 + Math.Abs(b));
+            return double.IsInfinity(b) ? 0 : 1e-10 * (1 + Math.Abs(b));
         }
 
         /// <summary>

@@ -55,13 +55,14 @@ namespace Fractal.Tests.Recipe
 
         /// <summary>
         /// Paglis fits x to (0.7, 0.7, 0.1) keeping the starting sum 1 and x ≥ 0: the sum
-        /// constraint and one bound end active at (0.5, 0.5, 0). Pamres keeps only the bounds.
+        /// constraint and one bound end active at (0.5, 0.5, 0); an open upper side takes no part.
+        /// Pamres keeps only the bounds.
         /// </summary>
         [Fact]
         public void PaglisFitsUnderItsSumAndBounds()
         {
             var t = new[] { 0.7, 0.7, 0.1 };
-            var limits = new[] { Limit.RatioLimited, Limit.RatioLimited, Limit.RatioLimited };
+            var limits = new[] { Limit.RatioLimited, Limit.RatioLimited, Limit.Positive };
             Function<double[], double[]> f = x => new[] { x[0] - t[0], x[1] - t[1], x[2] - t[2] };
             var paglis = Paglis.Minimize(50, null, f, 1e-12, 3, 1e-7, 1e-12, limits, new[] { 1 / 3.0, 1 / 3.0, 1 / 3.0 }, 1e-12);
             Assert.Equal(new[] { 0.5, 0.5, 0 }, paglis.X, new Tolerance(1e-6));
