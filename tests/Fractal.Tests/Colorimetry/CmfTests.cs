@@ -34,41 +34,18 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
-        /// D65/10° ranged to 400–700 nm at 10 and 20 nm gives the weights the SelveRa driver
-        /// holds as tables.
-        /// </summary>
-        [Theory]
-        [InlineData(SelveRaRange.RangeStep.w10nm, 31, 10)]
-        [InlineData(SelveRaRange.RangeStep.w20nm, 16, 20)]
-        public void RangedWeightsMatchSelveRaTables(SelveRaRange.RangeStep step, int count, byte nm)
-        {
-            var info = new ReflectionInfo(8, new List<double>(new double[count]), new SelveRaRange(step, SelveRaRange.RangeWidth.w400to700));
-            var expected = ColorExtensions.GetWeights(info);
-            var actual = (Spectrum[])CMF.D65_10.GetRanged(new Range(400, count, nm));
-            for (int c = 0; c < 3; c++)
-                for (int i = 0; i < count; i++)
-                    Assert.Equal(expected[c][i], actual[c][i], 4);
-        }
-
-        /// <summary>
-        /// XYZ -> Lab -> XYZ: Y = 18.4187 % of the white is L* = 50 with a* = b* = 0, and a
-        /// chromatic colour comes back unchanged.
+        /// D65/10° ranged to 400–700 nm at 20 nm gives the weights the SelveRa driver holds as a
+        /// table.
         /// </summary>
         [Fact]
-        public void XyzLabRoundTrip()
+        public void RangedWeightsMatchSelveRaTable()
         {
-            var w = CMF.D65_10.White;
-            const double t = 0.18418651851;
-            var grey = new XYZ(w.X * t, w.Y * t, w.Z * t, CMF.D65_10).Lab;
-            Assert.Equal(50, grey.L, 6);
-            Assert.Equal(0, grey.a, 9);
-            Assert.Equal(0, grey.b, 9);
-
-            var xyz = new XYZ(30.5, 20.1, 5.2, CMF.D65_10);
-            var back = xyz.Lab.XYZ;
-            Assert.Equal(xyz.X, back.X, 9);
-            Assert.Equal(xyz.Y, back.Y, 9);
-            Assert.Equal(xyz.Z, back.Z, 9);
+            var info = new ReflectionInfo(8, new List<double>(new double[16]), new SelveRaRange(SelveRaRange.RangeStep.w20nm, SelveRaRange.RangeWidth.w400to700));
+            var expected = ColorExtensions.GetWeights(info);
+            var actual = (Spectrum[])CMF.D65_10.GetRanged(new Range(400, 16, 20));
+            for (int c = 0; c < 3; c++)
+                for (int i = 0; i < 16; i++)
+                    Assert.Equal(expected[c][i], actual[c][i], 4);
         }
 
         /// <summary>

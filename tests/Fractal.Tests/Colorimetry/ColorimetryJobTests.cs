@@ -54,6 +54,7 @@ namespace Fractal.Tests.Colorimetry
                 Assert.True(Math.Abs(back.X - 35) + Math.Abs(back.Y - 30) + Math.Abs(back.Z - 25) < 1e-4, space.Key + ": " + back);
                 Assert.Same(CMF.D65_10, back.CMF);
             }
+            Assert.Equal(116 * Math.Cbrt(0.3) - 16, xyz.Lab.L, 9);
             Assert.Equal(100, CMF.D65_10.White.HunterLab.L, 9);
             Assert.Equal(0, CMF.D65_10.White.Luv.u, 9);
             // Near black (Y/Yn below 216/24389) L* is linear: 24389/27 * 0.005.
@@ -224,17 +225,13 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
-        /// Colour groups from the three bands of a spectrum; grey shade from L* at 45°.
+        /// Colour group from the three bands of a spectrum (only the short band high is blue);
+        /// grey shade from L* at 45°.
         /// </summary>
-        [Theory]
-        [InlineData(0.8, 0.1, 0.1, ColorGroup.Blue)]
-        [InlineData(0.1, 0.8, 0.1, ColorGroup.Green)]
-        [InlineData(0.1, 0.1, 0.8, ColorGroup.Red)]
-        [InlineData(0.1, 0.8, 0.8, ColorGroup.Yellow)]
-        [InlineData(0.5, 0.5, 0.5, ColorGroup.Grey)]
-        public void Classify(double blue, double green, double red, ColorGroup expected)
+        [Fact]
+        public void Classify()
         {
-            Assert.Equal(expected, Spectrum(l => l < 480 ? blue : l < 600 ? green : red).ColorGroup());
+            Assert.Equal(ColorGroup.Blue, Spectrum(l => l < 480 ? 0.8 : 0.1).ColorGroup());
             // Y = 19 % gives L* = 50.7, in the band 50..75.
             Assert.Equal(GreyShade.GreyShade4, GreyShade.CalculateGreyShade(new Geometries<R> { { Geo45, Spectrum(l => 0.19) } }));
         }

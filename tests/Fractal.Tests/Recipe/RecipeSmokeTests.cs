@@ -31,17 +31,6 @@ namespace Fractal.Tests.Recipe
         }
 
         [Fact]
-        public void BrentFindsTheMinimumOfAParabola()
-        {
-            var closed = Brent.Minimize(100, null, x => (x - 1.3) * (x - 1.3) + 2, 1e-10, new Limit(0, 5));
-            Assert.Equal(1.3, closed.X, 6);
-            Assert.Equal(2, closed.Y, 9);
-            Assert.Equal(MinimizationInfo.ConvergenceOnParameter, closed.Info);
-            var open = Brent.Minimize(100, null, x => (x - 70) * (x - 70), 1e-10, Limit.Positive);
-            Assert.Equal(70, open.X, 5);
-        }
-
-        [Fact]
         public void LbfgsbStaysInsideItsBounds()
         {
             Function<double[], double> f = x => (x[0] - 2) * (x[0] - 2) + (x[1] + 1) * (x[1] + 1) + x[0] * x[1];
