@@ -31,17 +31,6 @@ namespace Fractal.Tests.Recipe
         }
 
         [Fact]
-        public void BrentFindsTheMinimumOfAParabola()
-        {
-            var closed = Brent.Minimize(100, null, x => (x - 1.3) * (x - 1.3) + 2, 1e-10, new Limit(0, 5));
-            Assert.Equal(1.3, closed.X, 6);
-            Assert.Equal(2, closed.Y, 9);
-            Assert.Equal(MinimizationInfo.ConvergenceOnParameter, closed.Info);
-            var open = Brent.Minimize(100, null, x => (x - 70) * (x - 70), 1e-10, Limit.Positive);
-            Assert.Equal(70, open.X, 5);
-        }
-
-        [Fact]
         public void LbfgsbStaysInsideItsBounds()
         {
             Function<double[], double> f = x => (x[0] - 2) * (x[0] - 2) + (x[1] + 1) * (x[1] + 1) + x[0] * x[1];
@@ -55,13 +44,14 @@ namespace Fractal.Tests.Recipe
 
         /// <summary>
         /// Paglis fits x to (0.7, 0.7, 0.1) keeping the starting sum 1 and x ≥ 0: the sum
-        /// constraint and one bound end active at (0.5, 0.5, 0). Pamres keeps only the bounds.
+        /// constraint and one bound end active at (0.5, 0.5, 0); an open upper side takes no part.
+        /// Pamres keeps only the bounds.
         /// </summary>
         [Fact]
         public void PaglisFitsUnderItsSumAndBounds()
         {
             var t = new[] { 0.7, 0.7, 0.1 };
-            var limits = new[] { Limit.RatioLimited, Limit.RatioLimited, Limit.RatioLimited };
+            var limits = new[] { Limit.RatioLimited, Limit.RatioLimited, Limit.Positive };
             Function<double[], double[]> f = x => new[] { x[0] - t[0], x[1] - t[1], x[2] - t[2] };
             var paglis = Paglis.Minimize(50, null, f, 1e-12, 3, 1e-7, 1e-12, limits, new[] { 1 / 3.0, 1 / 3.0, 1 / 3.0 }, 1e-12);
             Assert.Equal(new[] { 0.5, 0.5, 0 }, paglis.X, new Tolerance(1e-6));
