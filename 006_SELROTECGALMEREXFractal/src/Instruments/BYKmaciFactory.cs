@@ -17,19 +17,18 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
         internal static readonly IDictionary<string, GeometriesBase<R>> references;
 
-        public static readonly Range Range = new Range(400, 31, 10);
-
         /// <summary>
-        /// Placeholder geometry specs: the exact ones (spot, flags) are not in the first commit.
-        /// The angles follow the sibling MA91 convention (in-going 45 degrees, aspecular angle =
-        /// in - out, or in + out at azimuth 180). AM6i, BYK-mac i and CALLABEX use the same geometry values and range, so readings move between their typed sets (ConvBykmaciToAM6i, CALLABEXExtensions, BYKmaciExtensions).
+        /// AM6i, BYK-mac i and CALLABEX use the same geometries and range (AM6iFactory, where the
+        /// placeholder specs are described), so readings move between their typed sets
+        /// (ConvBykmaciToAM6i, CALLABEXExtensions, BYKmaciExtensions).
         /// </summary>
-        public static readonly Geometry GeoMin15 = new Geometry(45, 60, 0, 20);
-        public static readonly Geometry GeoPlus15 = new Geometry(45, 30, 0, 20);
-        public static readonly Geometry Geo25 = new Geometry(45, 20, 0, 20);
-        public static readonly Geometry Geo45 = new Geometry(45, 0, 0, 20);
-        public static readonly Geometry Geo75 = new Geometry(45, 30, 180, 20);
-        public static readonly Geometry Geo110 = new Geometry(45, 65, 180, 20);
+        public static readonly Range Range = AM6iFactory.Range;
+        public static readonly Geometry GeoMin15 = AM6iFactory.GeoMin15;
+        public static readonly Geometry GeoPlus15 = AM6iFactory.GeoPlus15;
+        public static readonly Geometry Geo25 = AM6iFactory.Geo25;
+        public static readonly Geometry Geo45 = AM6iFactory.Geo45;
+        public static readonly Geometry Geo75 = AM6iFactory.Geo75;
+        public static readonly Geometry Geo110 = AM6iFactory.Geo110;
         public static readonly ReadOnlyCollection<Geometry> Geometries = new ReadOnlyCollection<Geometry>(new[] { GeoMin15, GeoPlus15, Geo25, Geo45, Geo75, Geo110 });
 
         /// <summary>
