@@ -1,2 +1,2 @@
-// The tests drive the internal commands, port settings and setup information directly.
+// The tests drive the internal commands directly.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Fractal.Tests")]

@@ -2,7 +2,7 @@ using AN.Drivers.Variable.Interfaces;
 
 namespace AN.Drivers.Variable.Internal.Info;
 
-internal class SetupInformation : ISetupInformation
+public class SetupInformation : ISetupInformation
 {
 	public string Manufacturer { get; set; }
 

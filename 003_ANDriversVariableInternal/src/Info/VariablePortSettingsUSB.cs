@@ -3,7 +3,7 @@ using AN.Drivers.Variable.Interfaces;
 
 namespace AN.Drivers.Variable.Internal.Info;
 
-internal class VariablePortSettingsUSB : VariablePortSettings
+public class VariablePortSettingsUSB : VariablePortSettings
 {
 	/// <summary>
 	/// These USB defaults replace the base values, giving 115200 baud, 8 data bits, one stop bit,
