@@ -98,11 +98,13 @@ namespace SELROTEC.GALMEREX.Fractal.Data
 
         /// <summary>
         /// The store type of the model (System.Data.SQLite reads values back by these declared
-        /// names), with the length of a bounded text column.
+        /// names), with the length of a bounded text column. Text compares without case, as under
+        /// SQL Server's default collation, which the queries expect.
         /// </summary>
         static string ColumnType(ColumnModel column)
         {
-            return column.MaxLength.HasValue && column.Type == PrimitiveTypeKind.String ? column.StoreType + "(" + column.MaxLength.Value + ")" : column.StoreType;
+            if (column.Type != PrimitiveTypeKind.String) return column.StoreType;
+            return (column.MaxLength.HasValue ? column.StoreType + "(" + column.MaxLength.Value + ")" : column.StoreType) + " COLLATE NOCASE";
         }
 
         static string TableOf(EntitySet set)

@@ -89,6 +89,8 @@ namespace Fractal.Tests.Data
                 var creator = repository.Find(ids[0]).Creator;
                 Assert.Equal(300, repository.GetByParameters(null, creator).Count());
                 Assert.Empty(repository.GetByParameters("N7", "somebody else"));
+                // Name and creator compare without case, as the repository asks.
+                Assert.Equal("N7", repository.GetByParameters("n7", creator.ToUpperInvariant()).Single().Name);
             }
         }
 
