@@ -59,7 +59,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // arguments are start, count and step, it spans 400 to 700 nm. The arrays must keep 31
             // entries.
             Range = new Range(400, 31, 10);
-            Geo = new Geometry(0, 8, 0, 20, true);
+            Geo = new Geometry(0, 8, 0, 20, true, false);
             Geometries = new ReadOnlyCollection<Geometry>(new Geometry[] { Geo });
 
             // The Wade entry pairs these LCH weights with the key "dEcmc". Lightness carries

@@ -38,7 +38,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 			DefaultAperture	 = Diffuse8.Aperture.LAV;
 			// SF600 Ex has this single geometry. Geometries wraps it so callers cannot change the
 			// set.
-			Geo		= new Geometry(0, 8, 00, 26);
+			Geo		= new Geometry(0, 8, 00, 26, false, false);
 			Geometries =  new ReadOnlyCollection<Geometry>(new[] { Geo });
 			
 			WadeSF600Ex =  Create(new LCHweights(1.0, 1.5, 1.0, 1.0));

@@ -100,12 +100,11 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                     name = name.Substring(0, 31);
                 }
 
-                // The timestamp is seconds since 1970-01-01. Dividing by 60 and adding minutes
-                // gives the same instant, e.g. 90 seconds gives 1.5 minutes. Commas are removed as
+                // The timestamp is seconds since 1970-01-01, added as seconds. Commas are removed as
                 // thousands separators, and the DateTime kind is unspecified.
                 double st = Convert.ToDouble(props["STD_DATETIME"].Replace(",", ""));
                 DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
-                DateTime msrTime = epoch.AddMinutes(st / 60d);
+                DateTime msrTime = epoch.AddSeconds(st);
 
                 // Percent values are scaled to fractions, e.g. 45.2 becomes 0.452. Empty items
                 // from a trailing comma are dropped before counting.

@@ -40,6 +40,21 @@ namespace Fractal.Tests.Instruments
         }
 
         /// <summary>
+        /// A d/8 type has the sphere geometry of its Ex or Diffuse/8°In siblings, so Guess on a
+        /// set read on a sibling offers it too.
+        /// </summary>
+        [Theory]
+        [InlineData("Selvera 800 Ex", "Selvera SF600 Ex")]
+        [InlineData("AM6i Diffuse/8\u00b0In", "AM3 Diffuse/8\u00b0In")]
+        public void GuessOffersD8TypeForItsSiblingsSphere(string sibling, string name)
+        {
+            var geometries = new Geometries<int>();
+            foreach (var geometry in sibling.ToSpectrophotometerType().Keys)
+                geometries.Add(geometry, 0);
+            Assert.Contains(SpectrophotometerType.Guess(geometries), t => t.ToString() == name);
+        }
+
+        /// <summary>
         /// AM6i, BYK-mac i and CALLABEX readings move between their typed sets, so the three
         /// must share one geometry set; lookups by aspecular angle expect +25/45/110 on the
         /// ColorChecker.

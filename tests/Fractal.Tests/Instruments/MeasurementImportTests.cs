@@ -139,6 +139,16 @@ namespace Fractal.Tests.Instruments
             Assert.Equal(new DateTime(2020, 9, 13, 12, 26, 40), m[0].Created);
         }
 
+        /// <summary>
+        /// STD_DATETIME counts seconds since 1970 and lands on its second, not a tick before.
+        /// </summary>
+        [Fact]
+        public void SelveRaQtxCreatedOnTheSecond()
+        {
+            var m = Import(MeasurementImportType.SelveRaQtx, "selvera.qtx");
+            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), m[1].Created);
+        }
+
         [Fact]
         public void TeleFlashKeepsSampleAsNameAndBuzzAsInstrument()
         {
