@@ -793,7 +793,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
                         // -- perform measurements
                         int c1 = 1;
-                        int c2 = 1;
+                        int c2 = 0;
                         bool lift = false;
                         // Here reset means the current average is accepted. The finally block
                         // disposes the result when it is false.
@@ -863,7 +863,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                 }
                                 if (!pTempOkay)
                                 {   // panel temperature not okay
-                                    FeedbackChoice response = c2 <= c.Attempts ? OnFeedback(FeedbackStatus.Prompt,
+                                    FeedbackChoice response = c2 < c.Attempts ? OnFeedback(FeedbackStatus.Prompt,
                                         string.Format("Surface temperature ({0} °C) is not okay!", pTempValue), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry) :
                                         OnFeedback(FeedbackStatus.Prompt, string.Format("Surface temperature ({0} °C) is not okay!" + Environment.NewLine + Environment.NewLine +
                                             "No attempts left so press OK to ignore or Cancel to abort the measurement.", pTempValue), FeedbackOptions.CancelContinue, FeedbackChoice.Right);

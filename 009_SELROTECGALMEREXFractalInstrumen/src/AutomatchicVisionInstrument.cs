@@ -220,7 +220,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
 						string version = DriverVersions.Aggregate(default(string), (current, v) => (current == null ? string.Empty : current + ";") + v.Key + " " + v.Value);
 						var cycle = 1;
-						var count = 1;
+						var count = 0;
 						var averaged = false;
 						var committed = false;
 						var result = new AutomatchicVisionMeasurementResult(config);

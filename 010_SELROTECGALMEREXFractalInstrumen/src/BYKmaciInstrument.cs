@@ -704,7 +704,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						// measurement.
 						string version = DriverVersions.Aggregate(default(string), (current, v) => (current == null ? string.Empty : current + ";") + v.Key + " " + v.Value);
 						var cycle = 1;
-						int count = 1;
+						int count = 0;
 						bool lift = false;
 						bool pictureTaken = false;
 						bool isMeasurementCommitted = false;
@@ -722,9 +722,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 							float? panelTemperature = null;
 							var errorPanelTemperature = float.NaN;
 							var isPanelTemperatureOkay = false;
-							// count starts at 1 and is incremented before the comparison, so the
-							// loop runs at most Attempts - 1 times. For example, with Attempts = 3
-							// there are two passes. Attempts was raised to at least Average above.
+							// count starts at 0 and is incremented before the comparison, so the
+							// loop runs at most Attempts times. For example, with Attempts = 3
+							// there are three passes. Attempts was raised to at least Average above.
 							// Every pass uses one attempt, including retries after a temperature
 							// failure, reruns of outliers and passes skipped because of an
 							// uncorrected-spectrum error.
@@ -803,11 +803,10 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 								// Seek resolution while test bench is not okay
 								if (!isPanelTemperatureOkay)
 								{
-									// After the post-increment, count is one more than the number
-									// of passes used. The same count bounds the loop, so this
-									// comparison always holds and the OK/Cancel "no attempts left"
-									// prompt is never reached.
-									var response = count <= configCopy.Attempts
+									// After the post-increment, count is the number of passes used,
+									// so the OK/Cancel "no attempts left" prompt comes on the last
+									// pass.
+									var response = count < configCopy.Attempts
 										? OnFeedback(FeedbackStatus.Information, String.Format("Surface temperature ({0} °C) is not okay!", errorPanelTemperature), FeedbackOptions.AbortRetryIgnore, FeedbackChoice.Retry)
 										: OnFeedback(FeedbackStatus.Information, String.Format("Surface temperature ({0} °C) is not okay!" + Environment.NewLine + Environment.NewLine + "No attempts left so press OK to ignore or Cancel to abort the measurement.", errorPanelTemperature), FeedbackOptions.OKCancel);
 									switch (response)

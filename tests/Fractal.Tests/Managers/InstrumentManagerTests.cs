@@ -161,6 +161,23 @@ namespace Fractal.Tests.Managers
             }
         }
 
+        /// <summary>With Attempts equal to Average every attempt is a reading of the average.</summary>
+        [Theory]
+        [InlineData("AM6i")]
+        [InlineData("BYK-mac i")]
+        [InlineData("AutomatchicVision")]
+        public void AnAverageOfAsManyReadingsAsAttemptsCompletes(string model)
+        {
+            using (var instrument = model == "AM6i" ? AM6iManager.Detect(false).Single()
+                : model == "BYK-mac i" ? (ICanMeasure<IMeasurement>)BYKmaciManager.Detect(false).Single() : AutomatchicVisionManager.Detect(false).Single())
+            {
+                Assert.True(instrument.Calibrate());
+                Fast((MeasureConfiguration)instrument.Configuration, 3).Attempts = 3;
+
+                Assert.NotNull(instrument.Measure("Panel")?.Average);
+            }
+        }
+
         [Fact]
         public void MeasuringStopsWhenNotCalibratedOrTooWarm()
         {
