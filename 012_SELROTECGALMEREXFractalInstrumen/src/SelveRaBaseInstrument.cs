@@ -703,8 +703,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         }
 
         /// <summary>
-        /// Uses the cached _lastCalibrated field and does not refresh it from the driver; with
-        /// MinValue this gives MinValue plus the interval, which lies in the past.
+        /// Reads LastCalibrated, so a calibration done since construction counts; with MinValue
+        /// this gives MinValue plus the interval, which lies in the past.
         /// </summary>
         public DateTime? GetNextInstrumentCalibration(ICanMeasureConfiguration config = null)
         {
@@ -713,7 +713,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 config = Configuration;
             }
 
-            return _lastCalibrated + config.CalibrationInterval;
+            return LastCalibrated + config.CalibrationInterval;
         }
 
         /// <summary>

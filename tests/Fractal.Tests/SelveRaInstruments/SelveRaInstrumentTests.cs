@@ -219,6 +219,24 @@ namespace Fractal.Tests.SelveRaInstruments
         }
 
         [Fact]
+        public void Selvera800In_BuiltWithTheStatus_MeasuresAfterCalibrating()
+        {
+            var connection = Connection("DC800", out _);
+            InstallWhiteReference(connection, SpecularComponent.SCI);
+            // As the manager builds it: with the status read while the device is not calibrated.
+            ISelveRaStatusExtended status;
+            using (var driver = new DriverDC800())
+            {
+                driver.Connect(connection);
+                status = driver.GetInstrumentStatusExtended();
+            }
+            var instrument = Watch(new Selvera800InInstrument(connection, status));
+
+            Assert.True(instrument.Calibrate());
+            Assert.NotNull(instrument.Measure("Teal"));
+        }
+
+        [Fact]
         public void Measure_WhenDisconnected()
         {
             var connection = Connection("SF600", out _);
