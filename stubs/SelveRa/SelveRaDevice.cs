@@ -37,6 +37,7 @@ namespace Stubs.SelveRa
         private double[] _sample;
         private char _calibration = 'N'; // N not calibrated, B black measured, R calibrated (reflection)
         private DateTime _calibrated;
+        private string _lastReply = "?:\r\n";
 
         private SelveRaDevice(string model, string serialNumber)
         {
@@ -79,6 +80,12 @@ namespace Stubs.SelveRa
 
         /// <summary>Specular part that SCE leaves out of every reading.</summary>
         public double Gloss { get; set; } = 0.02;
+
+        /// <summary>
+        /// The next reply goes out damaged on the line: its third character (a status's calibration step)
+        /// reads 'R', its checksum is the true reply's. A bare "?" gets the last reply again.
+        /// </summary>
+        public bool DamageNextReply { get; set; }
 
         /// <summary>Hours a white calibration stays valid (ZTY on DC550/DC800).</summary>
         public int CalibrationIntervalHours { get; set; } = 8;
@@ -134,7 +141,7 @@ namespace Stubs.SelveRa
                 foreach (var c in Encoding.ASCII.GetString(buffer, 0, n))
                 {
                     line.Append(c);
-                    if (c != '\n') continue;
+                    if (c != '\n' && line.ToString() != "?") continue;
                     var reply = Answer(line.ToString());
                     line.Clear();
                     var bytes = Encoding.ASCII.GetBytes(reply);
@@ -160,12 +167,16 @@ namespace Stubs.SelveRa
         /// <summary>The reply to one received line; a line that is no framed command (the sync "*:" too) gets "?".</summary>
         private string Answer(string line)
         {
+            if (line == "?") return _lastReply;
             if (line.Length < 7 || !line.EndsWith(":\r\n")) return "?:\r\n";
             var text = line.Substring(0, line.Length - 7);
             if (CheckSum(text) != line.Substring(line.Length - 7, 4)) return "?:\r\n";
             lock (_received) _received.Add(text);
             var reply = Execute(text);
-            return reply == null ? "?:\r\n" : Frame(reply);
+            _lastReply = reply == null ? "?:\r\n" : Frame(reply);
+            if (!DamageNextReply) return _lastReply;
+            DamageNextReply = false;
+            return _lastReply.Remove(2, 1).Insert(2, "R");
         }
 
         /// <summary>Runs a command on the device state; null when the model does not know it.</summary>

@@ -246,7 +246,7 @@ namespace AN.Drivers.SelveRa.Driver
             Trace.TraceInformation("Checksum: " + checkSum + " != " + correctCheckSum + "   From: " + checkResponse);
             checkResponse = checkResponse.Substring(0, checkResponse.Length - 1);
             Trace.TraceInformation(checkResponse);
-            return true;
+            return false;
         }
 
         /// <summary>

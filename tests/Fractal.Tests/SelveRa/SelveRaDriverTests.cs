@@ -222,6 +222,15 @@ namespace Fractal.Tests.SelveRa
         }
 
         [Fact]
+        public void DamagedReply_IsFetchedAgain()
+        {
+            var driver = Connect(p => new DriverSF600(p), "SF600", out var device);
+            // The status arrives with 'R' (calibrated) for 'N' under the true reply's checksum.
+            device.DamageNextReply = true;
+            Assert.Equal(CalibrationSetting.NotCalibrated, driver.GetInstrumentStatus().Calibration);
+        }
+
+        [Fact]
         public void Measure_OnAnUncalibratedInstrument_ReportsTheCalibrationError()
         {
             var driver = Connect(p => new DriverSF600(p), "SF600", out _);
