@@ -24,9 +24,8 @@ namespace AN.Drivers.SelveRa.ColorCalculations
                 // longer than the table for its range.
                 for (var i = 0; i < info.ReflectionValues.Count; i++)
                 {
-                    // The gloss offset is subtracted once per wavelength from the weighted sum; it
-                    // is not subtracted from the reflectance before weighting.
-                    xyz[index] += weights[index][i] * info.ReflectionValues[i]-glossComponent;
+                    // The gloss offset is subtracted from the reflectance before weighting.
+                    xyz[index] += weights[index][i] * (info.ReflectionValues[i]-glossComponent);
                 }
             }
 

@@ -27,6 +27,15 @@ namespace Fractal.Tests.SelveRa
         }
 
         [Fact]
+        public void Lab_TakesTheGlossOffEachReflectance()
+        {
+            var range = new SelveRaRange(SelveRaRange.RangeStep.w10nm, SelveRaRange.RangeWidth.w400to700);
+            // A flat 50 % grey at 8 degrees less the default gloss 0.032 is a flat 0.468: neutral.
+            var lab = new AN.Drivers.SelveRa.ColorCalculations.Lab(new AN.Drivers.SelveRa.ColorCalculations.ReflectionInfo(8, Enumerable.Repeat(0.5, 31).ToList(), range));
+            Assert.Equal((74.06, 0, 0), (Math.Round(lab.L, 2), Math.Round(lab.A, 2), Math.Round(lab.B, 2)));
+        }
+
+        [Fact]
         public void StatusReply_Parsing()
         {
             var status = SelveRaStatusFactory.GetStatus("EXT002F3ExxTxxEs2.80");
