@@ -342,7 +342,7 @@ namespace SELROTEC.GALMEREX.Fractal
 				#endregion
 				
 				#region gradient
-				var gradiants = new SortedList<string, GeometriesBase<Spectrum>>(ingredients.Count);
+				var gradiants = new SortedList<string, GeometriesBase<Spectrum>>(ingredients.Count, StringComparer.Ordinal);
 				foreach (var ingredient in ingredients.GetIngredients())
 				{
 					var dKSArry = new Geometries<Spectrum>(K.Count);

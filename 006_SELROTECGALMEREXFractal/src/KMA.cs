@@ -308,7 +308,7 @@ namespace SELROTEC.GALMEREX.Fractal
                 }
 
                 // step 3: derivative of K Model and its constituents
-                SortedList<string, GeometriesBase<Spectrum>> result = new SortedList<string, GeometriesBase<Spectrum>>(ingredients.Count);
+                SortedList<string, GeometriesBase<Spectrum>> result = new SortedList<string, GeometriesBase<Spectrum>>(ingredients.Count, StringComparer.Ordinal);
                 foreach (string name in ingredients.GetIngredients())
                 {
                     Geometries<Spectrum> DeltaReflectance = new Geometries<Spectrum>(K.Count);
@@ -325,7 +325,7 @@ namespace SELROTEC.GALMEREX.Fractal
                                 aWavelength = A[wavelength], bWavelength = B[wavelength], zWavelength = Z[wavelength], sWavelength = mixS[wavelength],
                                 dA = dK / sWavelength - mixK[wavelength] * dS / (sWavelength * sWavelength), // derivative of a = 1 + K/S
                                 dB = aWavelength * dA / bWavelength,
-                                dZ = zWavelength * (dA * -2 * aWavelength * sWavelength * thickness.Value / bWavelength - 2 * bWavelength * dS * thickness.Value),
+                                dZ = zWavelength == 0 ? 0 : zWavelength * (dA * -2 * aWavelength * sWavelength * thickness.Value / bWavelength - 2 * bWavelength * dS * thickness.Value),
                                 dNum = (dA + dB) * (aWavelength - bWavelength - rgWavelength) * zWavelength + (aWavelength + bWavelength) * (dA - dB) * zWavelength + (aWavelength + bWavelength) * (aWavelength - bWavelength - rgWavelength) * dZ - ((dA + dB) * (aWavelength - bWavelength) + (aWavelength + bWavelength - rgWavelength) * (dA - dB)),
                                 dDenom = (dA - dB) * zWavelength + (aWavelength - bWavelength - rgWavelength) * dZ - (dA + dB);
                             // Quotient rule: d(N/L) = dN/L - N dL/L².
@@ -392,7 +392,7 @@ namespace SELROTEC.GALMEREX.Fractal
                            dS = this[name].S[geometry][wavelength],
                            dA = dK / S - K * dS / (S * S), // derivative of a = 1 + K/S
                            dB = a * dA / b,
-                           dZ = z * (dA * -2 * a * S * thickness.Value / b - 2 * b * dS * thickness.Value),
+                           dZ = z == 0 ? 0 : z * (dA * -2 * a * S * thickness.Value / b - 2 * b * dS * thickness.Value),
                            dNum = (dA + dB) * (a - b - Rg) * z + (a + b) * (dA - dB) * z + (a + b) * (a - b - Rg) * dZ - ((dA + dB) * (a - b) + (a + b - Rg) * (dA - dB)),
                            dDenom = (dA - dB) * z + (a - b - Rg) * dZ - (dA + dB);
                     // Inner derivative of paint-side reflectance times the air-side conversion

@@ -364,7 +364,7 @@ namespace SELROTEC.GALMEREX.Fractal
                     coefficients[ geometry ].Multiply( new Spectrum( range, _1 ) );
                 }
 
-                SortedList<string, GeometriesBase<Spectrum>> result = new SortedList<string, GeometriesBase<Spectrum>>( ingredients.Count );
+                SortedList<string, GeometriesBase<Spectrum>> result = new SortedList<string, GeometriesBase<Spectrum>>( ingredients.Count, StringComparer.Ordinal );
 
                 foreach( string id in ingredients.GetIngredients() )
                 {

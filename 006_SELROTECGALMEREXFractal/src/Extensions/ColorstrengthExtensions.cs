@@ -84,7 +84,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
             for (var wavelenghtIndex = 0; wavelenghtIndex < standardSaunderson.Range.Count; wavelenghtIndex++)
                 if (standardSaunderson.Range[wavelenghtIndex] >= startWaveLength)
                 {
-                    if (standard[wavelenghtIndex] > minimum) continue;
+                    if (standardSaunderson[wavelenghtIndex] > minimum) continue;
                     minimum = standardSaunderson[wavelenghtIndex];
                     minimumIndex = wavelenghtIndex;
                 }

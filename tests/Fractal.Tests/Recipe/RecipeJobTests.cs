@@ -112,6 +112,42 @@ namespace Fractal.Tests.Recipe
             Assert.Equal(0.1, min.X[2], 4);
         }
 
+        /// <summary>Toner names differing in case: Paglis still pairs each gradient row with its own toner.</summary>
+        [Fact]
+        public void PaglisMatchWithMixedCaseTonerNames()
+        {
+            var product = Paints.Product();
+            product.AddIngredient("black", new IngredientInfo(IngredientType.Solid, 1.8, ColorGroup.Black, Availability.Alive, 4, false, 0));
+            var km = Paints.Km(product);
+            km.Add("black", Paints.Coefficients(i => 2.0, i => 0.05));
+            var target = km.Predict(new Mixture(product, new[] { "White", "Yellow", "black" }, new[] { 0.8, 0.17, 0.03 }));
+            var start = new Mixture(product.Create("White", "Yellow", "black"), new double[3]);
+            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
+            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, km, target), 1e-14, Paints.Range.Count,
+                Adapters.MatchPaglisGradient(start, 1, km), 1e-14, limits, new[] { 0.3, 0.3, 0.4 }, 1e-12);
+            // Ordinal order of start.Ingredients: White, Yellow, black.
+            Assert.Equal(0.8, min.X[0], 4);
+            Assert.Equal(0.17, min.X[1], 4);
+            Assert.Equal(0.03, min.X[2], 4);
+        }
+
+        /// <summary>Paglis with the gradient adapter matches on a KMA model of opaque paint (no thickness given).</summary>
+        [Fact]
+        public void PaglisMatchOnOpaqueKma()
+        {
+            var product = Paints.Product();
+            var kma = Paints.Fill(new KMA(new DF100InFactory(), Paints.Saunderson(), product));
+            var target = kma.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
+            var start = Start(product);
+            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
+            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, kma, target), 1e-14, Paints.Range.Count,
+                Adapters.MatchPaglisGradient(start, 1, kma), 1e-14, limits, new[] { 0.2, 0.4, 0.4 }, 1e-12);
+            Assert.Equal(0.3, min.X[0], 4);
+            Assert.Equal(0.6, min.X[1], 4);
+            Assert.Equal(0.1, min.X[2], 4);
+            Assert.False(double.IsNaN(kma.PredictGradient(Paints.Mix(product, 0.6, 0.3, 0.1), Geo, 0)["Blue"]));
+        }
+
         /// <summary>NelderMead under a sum bound (starting simplex from Mixture.Initialize) recovers the recipe.</summary>
         [Fact]
         public void NelderMeadMatchRecoversTheRecipe()
@@ -272,6 +308,19 @@ namespace Fractal.Tests.Recipe
             var strength = batch.ColorStrengthdECielab(standard, saunderson, CMF.D65_10);
             Assert.Equal(0.8, strength.Item1, 6);
             Assert.Equal(0, strength.Item2, 4);
+        }
+
+        /// <summary>Maximum absorption takes the standard's strongest wavelength: a yellow at 1.3 times its K/S is 130 % at 410 nm.</summary>
+        [Fact]
+        public void MaximumAbsorptionStrengthOfAYellow()
+        {
+            var range = Paints.Range;
+            var standardKs = new Spectrum(range, Enumerable.Range(0, range.Count).Select(i => 0.1 + 2 * Math.Pow(1 - Paints.T(i), 3)).ToArray());
+            var saunderson = ColorstrengthExtensions.DefaultDiffuseSaunderson(new R(0.04, range, new double[range.Count]));
+            Func<Spectrum, R> toAir = ks => saunderson.Apply(new Spectrum(range, ks.Select(q => KM.PredictReflectance(0, q, 1)).ToArray()));
+            var strength = toAir(standardKs * 1.3).ColorstrengthMaximumAbsorption(toAir(standardKs), saunderson, out int wavelength);
+            Assert.Equal(410, wavelength);
+            Assert.Equal(130, strength, 6);
         }
 
         /// <summary>A stored product loads back with its ingredients and models, which predict as before.</summary>
