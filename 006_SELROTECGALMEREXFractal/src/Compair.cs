@@ -126,9 +126,9 @@ namespace SELROTEC.GALMEREX.Fractal {
 
 		/// <summary>
 		/// Hue difference derived without any hue angle arithmetic: dH² = da² + db² - dC². For
-		/// example, da 3, db 4 and dC 3 give sqrt(25 - 9) = 4. The sign is taken from the raw hue
-		/// difference. Max(0, …) keeps rounding from producing the square root of a small negative
-		/// number.
+		/// example, da 3, db 4 and dC 3 give sqrt(25 - 9) = 4. The sign is taken from the hue
+		/// difference wrapped into (-180, 180]. Max(0, …) keeps rounding from producing the square
+		/// root of a small negative number.
 		/// </summary>
 		private double dHabX() {
 			Lab local1 = sample.Lab;
@@ -138,7 +138,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local5 = local1.a - local2.a;
 			double local6 = local1.b - local2.b;
 			double local7 = local3.C - local4.C;
-			return sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
+			return sign(local3.h - local4.h - 360.0 * Math.Ceiling((local3.h - local4.h - 180.0) / 360.0)) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
 		}
 
 		/// <summary>
@@ -330,9 +330,9 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local27 = 0.035 * local21 / (1.0 + 0.00365 * local21) + 0.521;
 			double local28 = local21 * local21 * (local21 * local21);
 			double local29 = Math.Sqrt(local28 / (local28 + 14000.0));
-			double local30 = 0.627 + 0.055 * Math.Cos((local26 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local26 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local26 - 32.0) * 0.017453292519943295) - 0.049 * Math.Cos((4.0 * local26 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local26 - 103.0) * 0.017453292519943295);
+			double local30 = 0.627 + 0.055 * Math.Cos((local26 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local26 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local26 - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * local26 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local26 - 103.0) * 0.017453292519943295);
 			double local31 = local27 * (local29 * local30 + 1.0 - local29);
-			double local32 = 0.26 + 0.055 * Math.Cos((local26 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local26 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local26 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local26 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local26 + 280.0) * 0.017453292519943295);
+			double local32 = -0.26 * Math.Cos((local26 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local26 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local26 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local26 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local26 + 280.0) * 0.017453292519943295);
 			local21 = local21 * local21 * local21;
 			local21 = local21 * local21;
 			// local21 has become the mean chroma to the sixth power. This gives sqrt(C^6 / (C^6 +
@@ -368,8 +368,8 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local13 = (local4.L + local3.L) / 2.0;
 			double local14 = (local4.C + local3.C) / 2.0;
 			double local15 = (local4.h + local3.h) / 2.0;
-			double local16 = 0.627 + 0.055 * Math.Cos((local15 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local15 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local15 - 32.0) * 0.017453292519943295) - 0.049 * Math.Cos((4.0 * local15 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local15 - 103.0) * 0.017453292519943295);
-			double local17 = 0.26 + 0.055 * Math.Cos((local15 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local15 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local15 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local15 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local15 + 280.0) * 0.017453292519943295);
+			double local16 = 0.627 + 0.055 * Math.Cos((local15 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local15 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local15 - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * local15 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local15 - 103.0) * 0.017453292519943295);
+			double local17 = -0.26 * Math.Cos((local15 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local15 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local15 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local15 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local15 + 280.0) * 0.017453292519943295);
 			double local18 = 0.75 + 0.001 * local13 + sqr(0.009 * local13);
 			double local19 = 0.78 * local14 / (19.0 + 0.07 * local14);
 			double local20 = local14 * local14;
@@ -388,17 +388,17 @@ namespace SELROTEC.GALMEREX.Fractal {
 			LCh local2 = this.reference.LCh;
 			Lab local3 = sample as Lab ?? local1.Lab;
 			Lab local4 = this.reference as Lab ?? local2.Lab;
-			double local5 = 360.0 * local2.h / Math.PI;
+			double local5 = local2.h;
 			double local6 = 1.0;
 			// Hue-dependent factors apply only when the reference chroma is above 4. At or below 4
 			// both factors are 1.
-			double local7 = ((local2.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(local5) - 0.16 * Math.Cos(2.0 * local5 + 250.0) - 0.05 * Math.Cos(3.0 * local5) - 0.03 * Math.Cos(4.0 * local5)));
-			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos(local5 + 60.0) + 0.12 * Math.Cos(2.0 * local5) + 0.12 * Math.Cos(3.0 * local5) - 0.07 - Math.Cos(4.0 * local5 - 45.0)));
+			double local7 = ((local2.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(local5 * 0.017453292519943295) - 0.16 * Math.Cos((2.0 * local5 + 250.0) * 0.017453292519943295) - 0.05 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.03 * Math.Cos(4.0 * local5 * 0.017453292519943295)));
+			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos((local5 + 60.0) * 0.017453292519943295) + 0.12 * Math.Cos(2.0 * local5 * 0.017453292519943295) + 0.12 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.07 - Math.Cos((4.0 * local5 - 45.0) * 0.017453292519943295)));
 			double local9 = 30.0 * Math.Exp(-sqr((local5 - 275.0) / 25.0));
 			double local10 = 1.0 * local6;
 			double local17 = (1.0 + 0.045 * local2.C) * local7;
 			double local18 = (1.0 + 0.015 * local2.C) * local8;
-			double local19 = (-local2.C) / Faster.Cube(2.0 + 0.07 * local2.C) * Math.Sin(2.0 * local9);
+			double local19 = (-local2.C) / Faster.Cube(2.0 + 0.07 * local2.C) * Math.Sin(2.0 * local9 * 0.017453292519943295);
 			double local11 = local3.L - local4.L;
 			double local12 = local3.a - local4.a;
 			double local13 = local3.b - local4.b;
@@ -595,10 +595,9 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local9 = (local1 - local5) * (local1 - local5) + (local3 - local7) * (local3 - local7) + (local2 - local6) * (local2 - local6);
 			double local10 = 10.0 * (local1 - local5);
 			double local11 = 10.0 * (local4 - local8);
-			// This is the squared total difference with the lightness and chroma parts removed,
-			// all on a ×10 scale. Unlike the other hue terms, it is not clamped at zero or
-			// square-rooted before scaling.
-			double local12 = 100.0 * local9 - local10 * local10 - local11 * local11;
+			// The hue difference: the square root of the total squared difference with the
+			// lightness and chroma parts removed, clamped at zero, all on a ×10 scale.
+			double local12 = Math.Sqrt(Math.Max(0.0, 100.0 * local9 - local10 * local10 - local11 * local11));
 			double local13 = 2.499 + 0.007 * (10.0 * (local1 + local5) / 2.0);
 			double local14 = 1.235 + 0.058 * (10.0 * (local4 + local8) / 2.0);
 			double local15 = 1.392 + 0.017 * (10.0 * (local4 + local8) / 2.0);

@@ -610,19 +610,15 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
             Yxy yxy = xyz.Yxy;
 
             double chxyY = yxy.Ybig * ((4.4934 * yxy.x * yxy.x) + (4.3034 * yxy.y * yxy.y) - (4.276 * yxy.x * yxy.y) - (1.3744 * yxy.x) - (2.5643 * yxy.y) + 1.8103);
-            // When chxyY is below 30, the cube root of a negative number in Math.Pow is NaN, so
-            // the whole result becomes NaN.
-            double fchxyY = 1 + ((0.042 * Math.Pow(chxyY - 30, 1d / 3d)) / (Math.Pow(chxyY, 1d / 3d) - (2.0 / 3.0)));
+            double fchxyY = 1 + ((0.042 * Math.Cbrt(chxyY - 30)) / (Math.Cbrt(chxyY) - (2.0 / 3.0)));
 
             double tx = 0.799 * xyz.X + 0.4194 * xyz.Y - 0.1648 * xyz.Z;
             double ty = -0.4493 * xyz.X + 1.3265 * xyz.Y + 0.0927 * xyz.Z;
             double tz = -0.1149 * xyz.X + 0.3394 * xyz.Y + 0.7170 * xyz.Z;
 
-            // Math.Pow returns NaN for negative bases, so any negative transformed tristimulus
-            // makes the result NaN.
-            tx = Math.Pow(tx, 1.0d / 3.0d);
-            ty = Math.Pow(ty, 1.0d / 3.0d);
-            tz = Math.Pow(tz, 1.0d / 3.0d);
+            tx = Math.Cbrt(tx);
+            ty = Math.Cbrt(ty);
+            tz = Math.Cbrt(tz);
 
             return fchxyY * ((1.70 * tx) + (8 * ty) - (9.70 * tz));
         }

@@ -205,6 +205,17 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
+        /// ASTM E1360 yellowness takes real cube roots: the dark XYZ (10, 9, 4), OSA-UCS Y0 below
+        /// 30, gives 3.0616 as the formula does, beside 7.9414 of (70, 75, 30).
+        /// </summary>
+        [Fact]
+        public void YellownessE1360DarkColour()
+        {
+            Assert.Equal(3.0616, new XYZ(10, 9, 4, CMF.D65_10).Yellowness_ASTM_E1360(), 4);
+            Assert.Equal(7.9414, new XYZ(70, 75, 30, CMF.D65_10).Yellowness_ASTM_E1360(), 4);
+        }
+
+        /// <summary>
         /// CIECAM02 forward and inverse on the worked example of CIE 159:2004.
         /// </summary>
         [Fact]

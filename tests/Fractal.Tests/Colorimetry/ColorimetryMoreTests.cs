@@ -9,6 +9,7 @@ namespace Fractal.Tests.Colorimetry
     public class ColorimetryMoreTests
     {
         static Lab Lab(double L, double a, double b) => new Lab(L, a, b, CMF.D65_10);
+        static LCh LCh(double L, double C, double h) => new LCh(L, C, h, CMF.D65_10);
 
         /// <summary>
         /// Absolute values by the published definitions: CIE 15 u′v′, L*u*v*, U*V*W* (u = u′,
@@ -78,6 +79,21 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
+        /// BFD hue terms of Luo and Rigg (1987): T′ has +0.049 cos(4h̄ + 114°) and R_H begins
+        /// −0.260 cos(h̄ − 308°); a pure hue step shows T′, a hue and chroma step R_H. BFD2 takes
+        /// the same T′ and R_H with its own D_C.
+        /// </summary>
+        [Theory]
+        [InlineData(30, 100, 30, 90, 7.31211, 9.67497)]
+        [InlineData(50, 240, 60, 250, 6.98543, 7.90333)]
+        public void BfdHueTerms(double C1, double h1, double C2, double h2, double bfd, double bfd2)
+        {
+            var d = LCh(50, C1, h1) - LCh(50, C2, h2);
+            Assert.Equal(bfd, d.BFD(LCHweights.Empty), 4);
+            Assert.Equal(bfd2, d.BFD2(LCHweights.Empty), 4);
+        }
+
+        /// <summary>
         /// LCD, AUDI95 and AUDI2000nf have no published reference values here: identical colours
         /// give 0, the parametric lightness factor divides a lightness difference, and AUDI95's
         /// tolerances widen towards the gloss (15° below 45° below 110°), as in DIN 6175-2.
@@ -99,6 +115,42 @@ namespace Fractal.Tests.Colorimetry
             var byAngle = new[] { new Geometry(45, 30, 0, 10, false), geo, new Geometry(45, 65, 180, 10, false) }
                 .Select(g => (new[] { Lab(51, 2, 1) } - Lab(50, 2, 1)).AUDI95(g).Max).ToArray();
             Assert.True(byAngle[0] < byAngle[1] && byAngle[1] < byAngle[2], string.Join(" ", byAngle));
+        }
+
+        /// <summary>
+        /// LCD reads the reference hue in degrees: the pair LCh(51, 32, h + 2) − LCh(50, 30, h)
+        /// turned by 0.0001° across 0°/360° keeps its difference.
+        /// </summary>
+        [Fact]
+        public void LcdHueInDegrees()
+        {
+            double Lcd(double h) => (LCh(51, 32, h + 2) - LCh(50, 30, h)).LCD(LCHweights.Empty);
+            Assert.Equal(Lcd(0), Lcd(359.9999), 1e-4);
+        }
+
+        /// <summary>
+        /// ΔE_GP of a pure hue step at LCh(50, 30, 90) grows in proportion to the step: the hue
+        /// term is a first power, as the lightness and chroma terms.
+        /// </summary>
+        [Theory]
+        [InlineData(1, 0.368)]
+        [InlineData(2, 0.734)]
+        [InlineData(4, 1.460)]
+        public void DeltaEgpHueStep(double dh, double expected)
+        {
+            Assert.Equal(expected, (LCh(50, 30, 90 + dh) - LCh(50, 30, 90)).dEgp(), 3);
+        }
+
+        /// <summary>
+        /// ΔH*ab takes its sign the short way round the hue circle: 358° to 2° is 4° anticlockwise,
+        /// positive, and back again negative; |ΔH*ab| = 2 C sin(2°).
+        /// </summary>
+        [Fact]
+        public void DeltaHabSignAcrossZero()
+        {
+            double dH = 60 * Math.Sin(Math.PI / 90);
+            Assert.Equal(dH, (LCh(50, 30, 2) - LCh(50, 30, 358)).dHab(), 9);
+            Assert.Equal(-dH, (LCh(50, 30, 358) - LCh(50, 30, 2)).dHab(), 9);
         }
 
         /// <summary>
