@@ -393,7 +393,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			// Hue-dependent factors apply only when the reference chroma is above 4. At or below 4
 			// both factors are 1.
 			double local7 = ((local2.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(local5 * 0.017453292519943295) - 0.16 * Math.Cos((2.0 * local5 + 250.0) * 0.017453292519943295) - 0.05 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.03 * Math.Cos(4.0 * local5 * 0.017453292519943295)));
-			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos((local5 + 60.0) * 0.017453292519943295) + 0.12 * Math.Cos(2.0 * local5 * 0.017453292519943295) + 0.12 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.07 - Math.Cos((4.0 * local5 - 45.0) * 0.017453292519943295)));
+			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos((local5 + 60.0) * 0.017453292519943295) + 0.12 * Math.Cos(2.0 * local5 * 0.017453292519943295) + 0.12 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.07 * Math.Cos((4.0 * local5 - 45.0) * 0.017453292519943295)));
 			double local9 = 30.0 * Math.Exp(-sqr((local5 - 275.0) / 25.0));
 			double local10 = 1.0 * local6;
 			double local17 = (1.0 + 0.045 * local2.C) * local7;

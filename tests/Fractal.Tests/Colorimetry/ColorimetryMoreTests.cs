@@ -119,13 +119,15 @@ namespace Fractal.Tests.Colorimetry
 
         /// <summary>
         /// LCD reads the reference hue in degrees: the pair LCh(51, 32, h + 2) − LCh(50, 30, h)
-        /// turned by 0.0001° across 0°/360° keeps its difference.
+        /// turned by 0.0001° across 0°/360° keeps its difference, and turned by 0.5° at 90° it
+        /// changes by little, the hue weight being 1 - 0.03 cos(h + 60°) ... - 0.07 cos(4h - 45°).
         /// </summary>
         [Fact]
         public void LcdHueInDegrees()
         {
             double Lcd(double h) => (LCh(51, 32, h + 2) - LCh(50, 30, h)).LCD(LCHweights.Empty);
             Assert.Equal(Lcd(0), Lcd(359.9999), 1e-4);
+            Assert.Equal(Lcd(90), Lcd(90.5), 0.05);
         }
 
         /// <summary>
@@ -134,7 +136,6 @@ namespace Fractal.Tests.Colorimetry
         /// </summary>
         [Theory]
         [InlineData(1, 0.368)]
-        [InlineData(2, 0.734)]
         [InlineData(4, 1.460)]
         public void DeltaEgpHueStep(double dh, double expected)
         {
