@@ -94,6 +94,14 @@ namespace Fractal.Tests.Recipe
             return new Mixture(product.Create("White", "Blue", "Yellow"), new double[3]);
         }
 
+        /// <summary>Paglis with the MatchPaglis adapter and its gradient, each amount between 0 and 1.</summary>
+        static Minimum<double[], double[]> MatchByPaglis(Model model, Mixture start, GeometriesBase<R> target, params double[] from)
+        {
+            var limits = Enumerable.Repeat(Limit.RatioLimited, from.Length).ToArray();
+            return Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, model, target), 1e-14, Paints.Range.Count,
+                Adapters.MatchPaglisGradient(start, 1, model), 1e-14, limits, from, 1e-12);
+        }
+
         /// <summary>Paglis with the MatchPaglis adapter and its gradient recovers a recipe from its predicted reflectance.</summary>
         [Fact]
         public void PaglisMatchRecoversTheRecipe()
@@ -102,9 +110,7 @@ namespace Fractal.Tests.Recipe
             var km = Paints.Km(product);
             var target = km.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
             var start = Start(product);
-            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
-            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, km, target), 1e-14, Paints.Range.Count,
-                Adapters.MatchPaglisGradient(start, 1, km), 1e-14, limits, new[] { 0.2, 0.4, 0.4 }, 1e-12);
+            var min = MatchByPaglis(km, start, target, 0.2, 0.4, 0.4);
             Assert.True(min.Info.Okay(), min.Info.ToString());
             // Order of start.Ingredients: Blue, White, Yellow.
             Assert.Equal(0.3, min.X[0], 4);
@@ -122,9 +128,7 @@ namespace Fractal.Tests.Recipe
             km.Add("black", Paints.Coefficients(i => 2.0, i => 0.05));
             var target = km.Predict(new Mixture(product, new[] { "White", "Yellow", "black" }, new[] { 0.8, 0.17, 0.03 }));
             var start = new Mixture(product.Create("White", "Yellow", "black"), new double[3]);
-            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
-            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, km, target), 1e-14, Paints.Range.Count,
-                Adapters.MatchPaglisGradient(start, 1, km), 1e-14, limits, new[] { 0.3, 0.3, 0.4 }, 1e-12);
+            var min = MatchByPaglis(km, start, target, 0.3, 0.3, 0.4);
             // Ordinal order of start.Ingredients: White, Yellow, black.
             Assert.Equal(0.8, min.X[0], 4);
             Assert.Equal(0.17, min.X[1], 4);
@@ -139,9 +143,7 @@ namespace Fractal.Tests.Recipe
             var kma = Paints.Fill(new KMA(new DF100InFactory(), Paints.Saunderson(), product));
             var target = kma.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
             var start = Start(product);
-            var limits = Enumerable.Repeat(Limit.RatioLimited, 3).ToArray();
-            var min = Paglis.Minimize(100, null, Adapters.MatchPaglis(start, 1, kma, target), 1e-14, Paints.Range.Count,
-                Adapters.MatchPaglisGradient(start, 1, kma), 1e-14, limits, new[] { 0.2, 0.4, 0.4 }, 1e-12);
+            var min = MatchByPaglis(kma, start, target, 0.2, 0.4, 0.4);
             Assert.Equal(0.3, min.X[0], 4);
             Assert.Equal(0.6, min.X[1], 4);
             Assert.Equal(0.1, min.X[2], 4);
