@@ -98,6 +98,14 @@ namespace SELROTEC.GALMEREX.Fractal {
 			return a.CompareTo(0);
 		}
 
+		/// <summary>
+		/// A hue difference in degrees wrapped into (-180, 180], the shorter way round: 350 - 10
+		/// gives -20.
+		/// </summary>
+		private static double hueStep(double dh) {
+			return dh - 360.0 * Math.Ceiling((dh - 180.0) / 360.0);
+		}
+
 		private static double sqr(double a) {
 			return a * a;
 		}
@@ -138,12 +146,12 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local5 = local1.a - local2.a;
 			double local6 = local1.b - local2.b;
 			double local7 = local3.C - local4.C;
-			return sign(local3.h - local4.h - 360.0 * Math.Ceiling((local3.h - local4.h - 180.0) / 360.0)) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
+			return sign(hueStep(local3.h - local4.h)) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
 		}
 
 		/// <summary>
 		/// The same hue decomposition in u,v. Chroma is the hypotenuse of u and v, and the sign
-		/// comes from the Atan2 angle difference in radians.
+		/// comes from the Atan2 angle difference, taken the shorter way round.
 		/// </summary>
 		public double dHuv() {
 			Luv local1 = this.reference.Luv;
@@ -155,7 +163,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local7 = Math.Atan2(local2.v, local2.u);
 			double local8 = Math.Atan2(local1.v, local1.u);
 			double local9 = local5 - local6;
-			return sign(local7 - local8) * Multiplier * Math.Sqrt(Math.Max(0.0, local3 * local3 + local4 * local4 - local9 * local9));
+			return sign(hueStep((local7 - local8) / 0.017453292519943295)) * Multiplier * Math.Sqrt(Math.Max(0.0, local3 * local3 + local4 * local4 - local9 * local9));
 		}
 
 		public double dEab() {
@@ -212,7 +220,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local6 = local1.a - local2.a;
 			double local7 = local1.b - local2.b;
 			dC = local3.C - local4.C;
-			dH = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local6 * local6 + local7 * local7 - dC * dC));
+			dH = sign(hueStep(local3.h - local4.h)) * Math.Sqrt(Math.Max(0.0, local6 * local6 + local7 * local7 - dC * dC));
 			dL = dL / (local5.Sl * w.l);
 			dC = dC / (local5.Sc * w.c);
 			dH = dH / (local5.Sh * w.h);
@@ -319,14 +327,15 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local18 = local16 - local15;
 			double local19 = sqr(local7 - local4) + sqr(local8 - local5) + sqr(local9 - local6);
 			// Hue difference by removing dL² and dC² from the total squared difference, clamped at
-			// zero.
+			// zero; below it takes the sign of the reference hue - sample hue, the shorter way round.
 			double local20 = Math.Sqrt(Math.Max(0.0, local19 - sqr(local7 - local4) - local18 * local18));
 			double local21 = (local15 + local16) / 2.0;
 			LCh local22 = sample as LCh ?? local2.LCh;
 			LCh local23 = this.reference as LCh ?? local3.LCh;
 			double local24 = local22.h;
 			double local25 = local23.h;
-			double local26 = (local24 + local25) / 2.0;
+			double local26 = local24 + hueStep(local25 - local24) / 2.0;
+			local20 *= sign(hueStep(local25 - local24));
 			double local27 = 0.035 * local21 / (1.0 + 0.00365 * local21) + 0.521;
 			double local28 = local21 * local21 * (local21 * local21);
 			double local29 = Math.Sqrt(local28 / (local28 + 14000.0));
@@ -364,10 +373,10 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local9 = local2.a - local1.a;
 			double local10 = local2.b - local1.b;
 			double local11 = local4.C - local3.C;
-			double local12 = sign(local4.h - local3.h) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
+			double local12 = sign(hueStep(local4.h - local3.h)) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
 			double local13 = (local4.L + local3.L) / 2.0;
 			double local14 = (local4.C + local3.C) / 2.0;
-			double local15 = (local4.h + local3.h) / 2.0;
+			double local15 = local3.h + hueStep(local4.h - local3.h) / 2.0;
 			double local16 = 0.627 + 0.055 * Math.Cos((local15 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local15 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local15 - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * local15 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local15 - 103.0) * 0.017453292519943295);
 			double local17 = -0.26 * Math.Cos((local15 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local15 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local15 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local15 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local15 + 280.0) * 0.017453292519943295);
 			double local18 = 0.75 + 0.001 * local13 + sqr(0.009 * local13);

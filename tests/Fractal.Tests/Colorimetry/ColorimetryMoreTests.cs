@@ -81,11 +81,17 @@ namespace Fractal.Tests.Colorimetry
         /// <summary>
         /// BFD hue terms of Luo and Rigg (1987): T′ has +0.049 cos(4h̄ + 114°) and R_H begins
         /// −0.260 cos(h̄ − 308°); a pure hue step shows T′, a hue and chroma step R_H. BFD2 takes
-        /// the same T′ and R_H with its own D_C.
+        /// the same T′ and R_H with its own D_C. The hue difference is signed and, with the mean
+        /// hue, taken the shorter way round, so either colour may be the reference and 355° to 5°
+        /// is a step across 0°.
         /// </summary>
         [Theory]
         [InlineData(30, 100, 30, 90, 7.31211, 9.67497)]
         [InlineData(50, 240, 60, 250, 6.98543, 7.90333)]
+        [InlineData(60, 250, 50, 240, 6.98543, 7.90333)]
+        [InlineData(40, 100, 30, 90, 10.29217, 12.99723)]
+        [InlineData(40, 355, 35, 5, 6.20364, 7.68450)]
+        [InlineData(35, 5, 40, 355, 6.20364, 7.68450)]
         public void BfdHueTerms(double C1, double h1, double C2, double h2, double bfd, double bfd2)
         {
             var d = LCh(50, C1, h1) - LCh(50, C2, h2);
@@ -152,6 +158,21 @@ namespace Fractal.Tests.Colorimetry
             double dH = 60 * Math.Sin(Math.PI / 90);
             Assert.Equal(dH, (LCh(50, 30, 2) - LCh(50, 30, 358)).dHab(), 9);
             Assert.Equal(-dH, (LCh(50, 30, 358) - LCh(50, 30, 2)).dHab(), 9);
+        }
+
+        /// <summary>
+        /// The signed hue differences of MIcmc (CMC ΔH) and ΔH*uv go the shorter way round: 358° to
+        /// 2° is the same turn as 8° to 12°, and a Luv step across ±180° has the sign of the same
+        /// step turned by 90°.
+        /// </summary>
+        [Fact]
+        public void HueSignsAcrossTheCut()
+        {
+            Assert.Equal(0.09822, (LCh(50, 30, 2) - LCh(50, 30, 358)).MIcmc(LCh(50, 30, 12) - LCh(50, 30, 8), LCHweights.Empty), 5);
+            static double dHuv(double u1, double v1, double u2, double v2) =>
+                new Compair<Luv>(new Luv(50, u1, v1, CMF.D65_10), new Luv(50, u2, v2, CMF.D65_10)).dHuv();
+            Assert.Equal(-2, dHuv(-30, 1, -30, -1), 9);
+            Assert.Equal(-2, dHuv(1, 30, -1, 30), 9);
         }
 
         /// <summary>
