@@ -271,7 +271,7 @@ namespace AN.Drivers.SelveRa
                 {
                     Trace.TraceInformation($"Loading measurement reference file: {filePath}...");
                     using (
-                        var file = new FileStream(filePath, FileMode.Open))
+                        var file = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         // Only a ".xml" extension, in any case, is read as XML. Every other
                         // extension is parsed as the binary .dat format.
