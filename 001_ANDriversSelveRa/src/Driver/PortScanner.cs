@@ -23,8 +23,8 @@ namespace AN.Drivers.SelveRa.Driver
         /// </summary>
         private readonly ManagementOperationObserver _watcher;
         /// <summary>
-        /// Set by the WMI Completed event, by Cancel, or by a failed query; it is never reset, so
-        /// after one async scan later scans do not wait for completion.
+        /// Set by the WMI Completed event, by Cancel, or by a failed query; cleared at the start
+        /// of each async scan.
         /// </summary>
         private bool Completed { get; set; }
         #endregion
@@ -91,6 +91,7 @@ namespace AN.Drivers.SelveRa.Driver
         {
             try
             {
+                Completed = false;
                 // The LIKE filter keeps only PnP devices whose name contains "(COM", i.e. serial
                 // ports.
                 var task = Task.Factory.StartNew(() => ScanQueryAsync(new SelectQuery("SELECT * FROM Win32_PNPEntity WHERE Name Like '%(COM%'")));
@@ -152,6 +153,7 @@ namespace AN.Drivers.SelveRa.Driver
         {
             try
             {
+                Completed = false;
                 // The pattern ends in ")" so COM1 does not match COM10 or COM12.
                 var task = Task.Factory.StartNew(() => ScanQueryAsync(new SelectQuery(string.Format("SELECT * FROM Win32_PNPEntity WHERE Name Like '%(COM{0})'", portNumber))));
 
