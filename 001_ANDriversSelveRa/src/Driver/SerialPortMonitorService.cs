@@ -21,8 +21,8 @@ namespace AN.Drivers.SelveRa.Driver
             {
                 lock (LockObject)
                 {
-                    // The watchers are static and are built once, by the constructor of the first
-                    // instance.
+                    // The watchers are static and are built by the constructor of each new
+                    // instance; a disposed instance is replaced on the next access.
                     return _serialPortMonitorService ?? (_serialPortMonitorService = new SerialPortMonitorService());
                 }
             }
@@ -153,6 +153,16 @@ namespace AN.Drivers.SelveRa.Driver
             {
                 _removal.Dispose();
                 _removal = null;
+            }
+
+            IsServiceRegistered = false;
+
+            lock (LockObject)
+            {
+                if (ReferenceEquals(_serialPortMonitorService, this))
+                {
+                    _serialPortMonitorService = null;
+                }
             }
         }
 
