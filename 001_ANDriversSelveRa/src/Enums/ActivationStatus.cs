@@ -16,6 +16,6 @@ namespace AN.Drivers.SelveRa.Enums
         /// <summary>
         /// The unknown status
         /// </summary>
-        Unknown = Enabled
+        Unknown = -1
     }
 }
