@@ -80,7 +80,7 @@ namespace AN.Drivers.SelveRa.Exceptions
         public CommunicationException(string message, Exception inner)
             : base(message, inner)
         {
-            Trace.TraceError(message, inner);
+            Trace.TraceError("{0}: {1}", message, inner);
         }
     }
 }
