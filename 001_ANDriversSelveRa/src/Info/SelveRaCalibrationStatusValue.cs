@@ -56,11 +56,12 @@ namespace AN.Drivers.SelveRa.Info
             // CRLF is turned into '|' so lines and any '|' separators split the same way; a bare
             // CR or LF is not a separator.
             var statusParts = status.Replace("\r\n", "|").Split('|');
-            foreach (var statusPart in statusParts.Skip(1))
+            foreach (var rawPart in statusParts.Skip(1))
             {
+                var statusPart = new string(rawPart.SkipWhile(v => v == 'x').ToArray());
                 // A line is used only if exactly 7 characters remain after its leading 'x'
                 // padding, e.g. "xxREUR000" keeps "REUR000" and is accepted.
-                if (statusPart.SkipWhile(v => v == 'x').Count() != 7)
+                if (statusPart.Length != 7)
                 {
                     // Index still advances on skipped lines, so Index keeps a line's position
                     // among the lines after the first, not its position in the list.
@@ -71,9 +72,8 @@ namespace AN.Drivers.SelveRa.Info
                 Trace.TraceInformation("CalibrationStatus: " + statusPart);
 
                 var calibrationStatus = new CalibrationStatusValue { Index = i++ };
-                // The character checks below read statusPart from its start, so a line with
-                // leading 'x' padding is decoded from the padding; an unmatched character leaves
-                // that field at its default.
+                // The character checks below read statusPart after its leading 'x' padding is
+                // removed; an unmatched character leaves that field at its default.
                 switch (statusPart[0])
                 {
                     case 'R':
