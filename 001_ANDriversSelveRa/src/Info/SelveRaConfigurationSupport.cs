@@ -25,7 +25,7 @@ namespace AN.Drivers.SelveRa.Info
             // reply of 40 characters or fewer is only trimmed. Example: a 60-character reply keeps
             // characters 20 to 59, so a 40-character configuration block lines up with indexes 0
             // to 39.
-            _configurationSupport = configSupport.Length > 40 ? configSupport.Substring(20).Trim() : configSupport.Trim();
+            _configurationSupport = configSupport.Length > 40 ? configSupport.Substring(20).Trim('\r', '\n') : configSupport.Trim('\r', '\n');
         }
 
         /// <summary>
