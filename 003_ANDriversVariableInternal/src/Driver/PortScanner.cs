@@ -201,6 +201,7 @@ namespace AN.Drivers.Variable.Internal.Driver
         {
             if (disposing)
             {
+                SerialPortMonitorService.PortsChanged -= SerialPortMonitorServiceOnPortsChanged;
                 SerialPorts = null;
             }
         }
