@@ -323,8 +323,8 @@ namespace AN.Drivers.Variable.Internal.Driver
                     _serial.DiscardInBuffer();
                     _serial.Close();
                 }
-                // Only reached when closing succeeds; on an exception _serial stays set, blocking
-                // the next Open.
+                // Only reached when closing succeeds; on an exception the port is disposed and
+                // cleared in the finally block below.
                 _serial = null;
             }
             catch (UnauthorizedAccessException ex)
@@ -338,6 +338,19 @@ namespace AN.Drivers.Variable.Internal.Driver
             catch (Exception ex)
             {
                 throw new CommunicationException($"Closing serial port {_serial} failed: {ex.Message}", ex);
+            }
+            finally
+            {
+                var serial = _serial;
+                _serial = null;
+                try
+                {
+                    serial?.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError($"Disposing serial port {serial} failed: {ex.Message}");
+                }
             }
         }
     }
