@@ -832,8 +832,8 @@ namespace SELROTEC.GALMEREX.Fractal.AM6i.CVD
         public ColorGroupPurpleBlue()
         {
             this.XYChromaticity = new BoundsValidatorTypeIsNotEqual(0);
-            // This range lies inside ColorGroupPurple's range of 232.5 to 287.5, so both can match
-            // the same angle.
+            // This range lies just below ColorGroupPurple's range of 235.5 to 287.5, so the two
+            // do not overlap.
             this.XYAngle = new BoundsValidatorTypeMoreThanLessThan(232.5, 235.5);
         }
 
@@ -872,8 +872,8 @@ namespace SELROTEC.GALMEREX.Fractal.AM6i.CVD
         public ColorGroupPurple()
         {
             this.XYChromaticity = new BoundsValidatorTypeIsNotEqual(0);
-            // This range starts at the same lower bound as ColorGroupPurpleBlue and overlaps it.
-            this.XYAngle = new BoundsValidatorTypeMoreThanLessThanEqual(232.5, 287.5);
+            // This range starts where ColorGroupPurpleBlue ends and does not overlap it.
+            this.XYAngle = new BoundsValidatorTypeMoreThanEqualLessThanEqual(235.5, 287.5);
         }
 
         /// <summary>
@@ -1027,8 +1027,8 @@ namespace SELROTEC.GALMEREX.Fractal.AM6i.CVD
         {
             this.XYChromaticity = new BoundsValidatorTypeIsNotEqual(0);
             // Together with ColorGroupRed, this covers both sides of the 0/360 wrap and reports
-            // the same Red group. An angle of exactly 0 falls in neither under these bound names.
-            this.XYAngle = new BoundsValidatorTypeMoreThanLessThanEqual(0, 2.5);
+            // the same Red group. An angle of exactly 0 falls in this range.
+            this.XYAngle = new BoundsValidatorTypeMoreThanEqualLessThanEqual(0, 2.5);
         }
 
         /// <summary>
