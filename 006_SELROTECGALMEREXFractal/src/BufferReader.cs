@@ -116,9 +116,14 @@ namespace SELROTEC.GALMEREX.Fractal
 				Buffer.BlockCopy(b, pos, bufferCopy, 0, available);
 				pos = 0;
 				var actual = input.Read(bufferCopy, available, bufferCopy.Length - available);
-				if (actual < request - available)
+				while (actual < request - available)
 				{
-					throw new EndOfStreamException();
+					var more = input.Read(bufferCopy, available + actual, bufferCopy.Length - available - actual);
+					if (more <= 0)
+					{
+						throw new EndOfStreamException();
+					}
+					actual += more;
 				}
 				if (available + actual != bufferCopy.Length)
 				{
