@@ -143,7 +143,7 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 				return;
 			}
 			// Take out identical (to avoid duplicate results).
-			if (distance == 0 ? identicals : distance <= limit)
+			if (distance == 0 ? identicals : (Count < capacityMin || distance <= limit))
 			{
 				int i = 0;
 				// Linear scan keeps equal distances in insertion order because new items go after
