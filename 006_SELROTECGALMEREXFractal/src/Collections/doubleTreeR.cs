@@ -297,7 +297,8 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
     {
       int bestNode = -1;
       distance = double.PositiveInfinity;
-      NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref bestNode);
+      if (Items.Count > 0)
+        NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref bestNode);
       return bestNode;
     }
 
@@ -697,6 +698,15 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
         if (hitMiss(b, iah != 0 ? iah : nodea, ibh != 0 ? ibh : nodeb))
           return true;
       }
+      // Each node's own sphere is also tested against the other side's subtrees.
+      if (ibl != 0 && hitMiss(b, nodea, ibl))
+        return true;
+      if (ibh != 0 && hitMiss(b, nodea, ibh))
+        return true;
+      if (ial != 0 && hitMiss(b, ial, nodeb))
+        return true;
+      if (iah != 0 && hitMiss(b, iah, nodeb))
+        return true;
       return false;
     }
   }
