@@ -29,6 +29,9 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 		{
 			floatTree tree = new floatTree();
 
+			if (Items.Count == 0)
+				yield break;
+
 			float[] mean = new float[Items[0].Length];
 			for (int axis = 0; axis < mean.Length; axis++)
 			{
@@ -39,6 +42,8 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 			}
 
 			float[] row = new float[Items[0].Length + 1];
+			float[] liftedMean = new float[row.Length];
+			System.Array.Copy(mean, 0, liftedMean, 1, mean.Length);
 			for (int index = 0; index < Items.Count; index++)
 			{
 				// Copies the original coordinates into positions 1..d, leaving slot 0 for the
@@ -51,14 +56,15 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 					sum += item * item;
 				}
 				row[0] = sum;
+				liftedMean[0] += sum / Items.Count;
 
 				// Cloned because row is reused for every point.
 				tree.Add((float[]) row.Clone());
 			}
 
 
-			// The centroid passed here has d entries, not the d+1 of the lifted points.
-			foreach (int[] face in tree.getDelauneyHullFaces(true, mean))
+			// The centroid passed here has d+1 entries, matching the lifted points.
+			foreach (int[] face in tree.getDelauneyHullFaces(true, liftedMean))
 				yield return face;
 		}
 
@@ -69,6 +75,9 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 		/// </summary>
 		public virtual System.Collections.Generic.IEnumerable<int[]> GetHullFaces ()
 		{
+			if (Items.Count == 0)
+				yield break;
+
 			float[] mean = new float[Items[0].Length];
 			for (int axis = 0; axis < mean.Length; axis++)
 			{
