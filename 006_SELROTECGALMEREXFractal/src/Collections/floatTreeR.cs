@@ -106,7 +106,7 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 				// The new identical entry is spliced in right after its twin: it takes over the
 				// twin's old H child and its split dimension, so the chain stays ordered on the
 				// same axis.
-				H[iparent] = index; H[index] = child; D[index] = D[iparent];
+				H[iparent] = index; H[index] = child; D[index] = D[iparent]; R[index] = R[iparent];
 				return;
 			}
 			if (wasLower) L[iparent] = index; else H[iparent] = index;
@@ -269,13 +269,13 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 			var ix = -1; var bestDist = double.PositiveInfinity;
 			// Starting with an infinite bound means ix stays -1 only if every entry was excluded
 			// as identical.
-			NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref bestDist, ref ix);
+			if (Items.Count > 0) NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref bestDist, ref ix);
 			return ix;
 		}
 		public override int Nearest(float[] target, double[] weights, bool identicals, out double distance)
 		{
 			var ix = -1; distance = double.PositiveInfinity;
-			NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref ix);
+			if (Items.Count > 0) NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref ix);
 			return ix;
 		}
 
