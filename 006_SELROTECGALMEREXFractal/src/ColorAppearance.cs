@@ -72,8 +72,8 @@ namespace SELROTEC.GALMEREX.Fractal
 			return 0.1 + 400 * t / (27.13 + t);
 		}
 		static double inverse_nonlinear_adaptation(double c, double fl) {
-			// Abs drops the sign of c - 0.1; inputs need |c - 0.1| below 400.
-			return 100 / fl * Math.Pow(27.13 * Math.Abs(c - 0.1) / (400 - Math.Abs(c - 0.1)), 1 / 0.42);
+			// The sign of c - 0.1 carries over to the result; inputs need |c - 0.1| below 400.
+			return Math.Sign(c - 0.1) * 100 / fl * Math.Pow(27.13 * Math.Abs(c - 0.1) / (400 - Math.Abs(c - 0.1)), 1 / 0.42);
 		}
 
 		public static CIECAM02color CIECAM02(XYZ sample, CIECAM02vc vc) {
