@@ -536,8 +536,8 @@ namespace SELROTEC.GALMEREX.Fractal
 			double b = 1.0 - a;
 			double sinPib = Math.Sin(Math.PI * b);
 
-			// A sine within ±double.Epsilon counts as a pole and gives NaN.
-			if (-double.Epsilon < sinPib && sinPib < double.Epsilon)
+			// A non-positive integer a is a pole and gives NaN.
+			if (a == Math.Floor(a))
 				return double.NaN; // nan
 
 			return Math.PI / (sinPib * Math.Exp(gammaLn(b))); // use reflection formula
