@@ -630,7 +630,7 @@ namespace SELROTEC.GALMEREX.Fractal
             public static double[][] dEab<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<Lab> ?? items.Lab(), (pair) => { return pair.dEab(); }); }
             public static double[][] dHab<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<Lab> ?? items.Lab(), (pair) => { return pair.dHab(); }); }
             public static double[][] dEuv<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<Luv> ?? items.Luv(), (pair) => { return pair.dEuv(); }); }
-            public static double[][] dHuv<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<Lab> ?? items.Lab(), (pair) => { return pair.dHuv(); }); }
+            public static double[][] dHuv<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<Luv> ?? items.Luv(), (pair) => { return pair.dHuv(); }); }
             public static double[][] dEuvw<T>(this IList<T> items) where T : Coordinate { return Compute(items as IList<UVW> ?? items.UVW(), (pair) => { return pair.dEuvw(); }); }
             /// <summary>
             /// The same weights w apply to every pair.
