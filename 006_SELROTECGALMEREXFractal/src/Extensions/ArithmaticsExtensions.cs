@@ -113,7 +113,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
         {
             Geometries<R> c = new Geometries<R>(a.Count);
             foreach (KeyValuePair<Geometry, Spectrum> kvp in a)
-                c.Add(kvp.Key, kvp.Value.R(0));
+                c.Add(kvp.Key, kvp.Value.R(gloss));
             return c;
         }
 
