@@ -268,9 +268,8 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
                 // assigns converted values.
                 var hsvs = new HSV[items.Count];
 
-                if (items.Count < Manifest.ConversionsParallelLimit)
-                    for (int i = 0; i < items.Count; i++)
-                        hsvs[i] = items[i].HSV;
+                for (int i = 0; i < items.Count; i++)
+                    hsvs[i] = items[i].HSV;
 
 
                 return hsvs;
