@@ -96,11 +96,15 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
                 {
                     if (!items[i].ContainsKey(g.Key))
                     {
-                        // A missing geometry stops filling this list early, so lists can be
-                        // shorter than items.Length and still get yielded.
+                        // A missing geometry stops filling this list early, and such a
+                        // geometry is then not yielded.
                         break;
                     }
                     others.Add(items[i][g.Key]);
+                }
+                if (others.Count != items.Length - 1)
+                {
+                    continue;
                 }
                 // The first collection's value is appended last, after the values from items 1
                 // onward.
