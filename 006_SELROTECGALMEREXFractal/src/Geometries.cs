@@ -10,7 +10,7 @@ namespace SELROTEC.GALMEREX.Fractal
     {
         public Geometries() { }
         public Geometries(int capacity) : base(capacity) { }
-        public override T this[Geometry key] { set { Pairs[key] = value; } }
+        public override T this[Geometry key] { set { Add(key, value); } }
 
         public override void Clear()
         {
