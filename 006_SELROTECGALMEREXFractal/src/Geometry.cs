@@ -101,7 +101,7 @@ namespace SELROTEC.GALMEREX.Fractal
         /// direction, so the angles add; e.g. In 45, Out 30, azimuth 180 gives 75, azimuth 0 gives
         /// 15.
         /// </summary>
-        public int AspecularAngle => AzimuthAngle >= 90 ? AngleIn + AngleOut : AngleIn - AngleOut;
+        public int AspecularAngle => Math.Abs(AzimuthAngle) >= 90 ? AngleIn + AngleOut : AngleIn - AngleOut;
         public Boolean Cis => AspecularAngle >= 0; // Objects are Cis when Azimuth angle is either 0° or the scattering plane is parallel to the metallic affects orientation axes.
         public Boolean Trans => AspecularAngle < 0; // Objects are Trans when Azimuth angle is 180° so the scattering plane is perpendicular to the metallic affects orientation axes.
 
