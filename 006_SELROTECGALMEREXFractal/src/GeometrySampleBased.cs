@@ -55,11 +55,11 @@ namespace SELROTEC.GALMEREX.Fractal
         public static implicit operator GeometryFlakeBased(GeometrySampleBased geo) { return new GeometryFlakeBased(geo); }
         public static explicit operator Geometry(GeometrySampleBased geo)
         {
-            // Rounds half up by adding 0.5 before truncation; negative azimuths round toward zero
-            // instead, e.g. -44.7 gives -44.
+            // Rounds half up by adding 0.5 before truncation; the azimuth, which may be negative,
+            // is floored instead so that it also rounds half up, e.g. -44.7 gives -45.
             return geo.Hemisphere.HasValue ?
-                new Geometry((int)(geo.θSource * rad2deg + 0.5), (int)(geo.θDetector * rad2deg + 0.5), (int)(geo.ϕDetector * rad2deg + 0.5), geo.SpotDiameter, geo.GlossIncluded, geo.Hemisphere.Value) :
-                new Geometry((int)(geo.θSource * rad2deg + 0.5), (int)(geo.θDetector * rad2deg + 0.5), (int)(geo.ϕDetector * rad2deg + 0.5), geo.SpotDiameter, geo.GlossIncluded);
+                new Geometry((int)(geo.θSource * rad2deg + 0.5), (int)(geo.θDetector * rad2deg + 0.5), (int)Math.Floor(geo.ϕDetector * rad2deg + 0.5), geo.SpotDiameter, geo.GlossIncluded, geo.Hemisphere.Value) :
+                new Geometry((int)(geo.θSource * rad2deg + 0.5), (int)(geo.θDetector * rad2deg + 0.5), (int)Math.Floor(geo.ϕDetector * rad2deg + 0.5), geo.SpotDiameter, geo.GlossIncluded);
         }
 
         /// <summary>
