@@ -82,11 +82,10 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
 				if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
 				{
 					// Digit chunks compare by value, so "file2" sorts before "file10" and "007"
-					// equals "7". A digit run too large for int makes int.Parse throw
-					// OverflowException.
-					int str1_int = int.Parse(str1);
-					int str2_int = int.Parse(str2);
-					result = str1_int.CompareTo(str2_int);
+					// equals "7". Digit runs of any length compare without parsing to a number.
+					string num1 = new string(space1, 0, loc1).TrimStart('0');
+					string num2 = new string(space2, 0, loc2).TrimStart('0');
+					result = num1.Length != num2.Length ? num1.Length.CompareTo(num2.Length) : string.CompareOrdinal(num1, num2);
 				}
 				else
 				{
