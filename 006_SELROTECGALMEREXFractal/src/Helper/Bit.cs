@@ -253,7 +253,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
         /// <returns>Int32</returns>
         public static unsafe int @true(bool a)
         {
-            return *(int*)&a;
+            return a ? 1 : 0;
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
         /// <returns>Int32</returns>
         public static unsafe int @false(bool a)
         {
-            return 1 - *(int*)&a;
+            return a ? 0 : 1;
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
         /// <returns>Int32</returns>
         public static unsafe int ToSigned(bool a)
         {
-            return *(int*)&a;
+            return a ? 1 : 0;
         }
 
         /// <summary>
