@@ -74,6 +74,10 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
 
             // Calculation of the cosine using Bhaskara's sine approximation with x + Pi/2
             x += 1.57079632;
+            if (x > P)
+            {
+                x -= P2;
+            }
             cos = x < 0 ? 1.27323954 * x + .405284735 * x * x : 1.27323954 * x - .405284735 * x * x;
             cos = cos < 0 ? .225 * (cos * -cos - cos) + cos : .225 * (cos * cos - cos) + cos;
         }
@@ -104,9 +108,9 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
 
         static double fract(double x)
         {
-            // The int cast truncates toward zero, so negative inputs keep a negative fraction:
-            // fract(-1.25) is -0.25, not 0.75.
-            return x - (int)x;
+            // Math.Floor rounds toward negative infinity, so the fraction is always in [0, 1):
+            // fract(-1.25) is 0.75.
+            return x - Math.Floor(x);
         }
 
         static unsafe float cbrt_5(float x)
