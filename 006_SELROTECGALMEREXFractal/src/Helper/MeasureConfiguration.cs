@@ -212,6 +212,7 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
       // at most 4 can be rejected as outliers.
       Attempts = 8;
       Rotation = true;
+      Texture = true;
       // Zero leaves the lift timeout unset, so movement or rotation is not treated as optional.
       LiftTimeout = TimeSpan.Zero;
       Sound = null;
