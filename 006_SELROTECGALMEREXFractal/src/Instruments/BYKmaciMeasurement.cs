@@ -408,8 +408,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
         public override IReadOnlyDictionary<string, object> SpecificData
         {
             // A new dictionary is built on every read. Only non-null values are added, so a
-            // missing key means the value was not measured. Each value is a boxed float, which is
-            // the form the copy constructor reads back with "as float?".
+            // missing key means the value was not measured. Each value other than the texture data
+            // is a boxed float, which is the form the copy constructor reads back with "as float?".
             get
             {
                 var data = new Dictionary<string, object>();
@@ -432,7 +432,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 if (this.SparklingArea75 != null) data.Add(nameof(SparklingArea75), SparklingArea75.Value);
 
                 if (this.IntEmission != null) data.Add(nameof(IntEmission), IntEmission.Value);
-                _ = this.TextureData;
+                if (this.TextureData != null) data.Add(nameof(TextureData), TextureData);
 
                 return new ReadOnlyDictionary<string, object>(data);
             }
