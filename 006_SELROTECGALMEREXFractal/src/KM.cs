@@ -302,6 +302,7 @@ namespace SELROTEC.GALMEREX.Fractal
 				#region dr
 				var dr_dKArry = new Geometries<Spectrum>();
 				var dr_dr_gArry = new Geometries<Spectrum>();
+				var invSArry = new Geometries<Spectrum>();
 				foreach (var kvp in K)
 				{
 					var geometry = kvp.Key;
@@ -314,6 +315,7 @@ namespace SELROTEC.GALMEREX.Fractal
 					var R_v0_g = new double[K_v0.Length];
 					var dr_dKArry_v1 = new double[K_v0.Length];
 					var dr_dr_gArry_v1 = new double[K_v0.Length];
+					var invS_v1 = new double[K_v0.Length];
 					double S_v;
 
 					for (var i = 0; i < R_v0_g.Length; i++)
@@ -323,6 +325,7 @@ namespace SELROTEC.GALMEREX.Fractal
 							// The K/S ratio is stored in dr_dKArry; it is the value the gradient
 							// loop multiplies by each ingredient's S.
 							var ksPROPORTION = dr_dKArry_v1[i] = K_v0[i] / S_v;
+							invS_v1[i] = 1 / S_v;
 							var k0div1plusSqrt = ksPROPORTION + 1;
 							var sqrt = Math.Sqrt(Math.Max(0, k0div1plusSqrt * k0div1plusSqrt - 1));
 							R_v0_g[i] = k0div1plusSqrt - sqrt;
@@ -334,6 +337,7 @@ namespace SELROTEC.GALMEREX.Fractal
 							R_v0_g[i] = K_v0[i] != 0 ? 0 : R_v0[i];
 					}
 					dr_dKArry.Add(geometry, new Spectrum(range, dr_dKArry_v1));
+					invSArry.Add(geometry, new Spectrum(range, invS_v1));
 					// Chain rule: the Saunderson derivative at the paint reflectance is multiplied
 					// by dR/dq, giving the change of air reflectance per unit of K/S.
 					dr_dr_gArry.Add(geometry, this.Saunderson[geometry].Derivative(new Spectrum(range, R_v0_g)));
@@ -354,7 +358,7 @@ namespace SELROTEC.GALMEREX.Fractal
 						var v = this[ingredient].S[match] * dr_dKArry[match]; // S * dr_dKArry
 						v.Negate();                                         // - (S * dr_dKArry)
 						v.Add(this[ingredient].K[match], 1);                // K - (S * dr_dKArry)
-						v.Divide(S[match]);               // (K - (S * dr_dKArry)) / S
+						v.Multiply(invSArry[match]);      // (K - (S * dr_dKArry)) / S
 						
 						dKSArry.Add(match, v);
 						dKSArry[match].Multiply(dr_dr_gArry[match]);
@@ -453,10 +457,10 @@ namespace SELROTEC.GALMEREX.Fractal
 				{
 					var dK = this[ingredient].K[geometry][wavelength];         // K_
 					var dS = this[ingredient].S[geometry][wavelength];         // S_
-					// proportion_v0 stays 0 when sumS is 0; dKS / sumS is then a division by zero,
-					// but the product is still multiplied by a zero dr_dK.
+					// proportion_v0 stays 0 when sumS is 0; the quotient is then taken as 0,
+					// and the product is also multiplied by a zero dr_dK.
 					var dKS = dK - dS * proportion_v0;      // K_ - S_ * K*.v0 / S*.v0
-					var dKS_dS =  dKS / sumS;               // d(K* / S*) relative to ingredient concentratiion
+					var dKS_dS = sumS > 0 ? dKS / sumS : 0; // d(K* / S*) relative to ingredient concentratiion
 					var gradient = dKS_dS * dr_dK;
 					gradiants.Add(ingredient, gradient);
 				}
