@@ -43,7 +43,7 @@ namespace SELROTEC.GALMEREX.Fractal
 
         /// <summary>
         /// Fills a caller-owned result. An empty list copies the background in; a failed mix clears
-        /// the background spectra.
+        /// the result spectra.
         /// </summary>
         protected override void Predict(Geometries<R> result, Geometries<Spectrum> K, Geometries<Spectrum> S, Ingredients ingredients, Concentrations concentrations, GeometriesBase<R> background = null, float? thickness = null)
         {
@@ -54,7 +54,7 @@ namespace SELROTEC.GALMEREX.Fractal
                 if (Mix(ingredients, concentrations, K, S))
                 { predictKMA(result, background ?? Instrument.Background, thickness, K, S, Saunderson); }
                 else
-                { foreach (var pair in background ?? Instrument.Background) { R.ClearValues(pair.Value); } }
+                { foreach (var pair in background ?? Instrument.Background) { R.ClearValues(result[pair.Key]); } }
             }
         }
 
