@@ -480,7 +480,7 @@ namespace SELROTEC.GALMEREX.Fractal
         {
             // Also works for rectangular shapes; only entries left of the diagonal are inspected.
             for (int i = 1; i < Rows; i++)
-                for (int j = 0; j < i; j++)
+                for (int j = 0; j < i && j < Columns; j++)
                     if (Math.Abs(a[i, j]) >= eps)
                         return false;
             return true;
@@ -496,7 +496,7 @@ namespace SELROTEC.GALMEREX.Fractal
         public bool IsLower(double eps)
         {
             // Also works for rectangular shapes; only entries right of the diagonal are inspected.
-            for (int i = 0; i < Rows - 1; i++)
+            for (int i = 0; i < Rows; i++)
                 for (int j = i + 1; j < Columns; j++)
                     if (Math.Abs(a[i, j]) >= eps)
                         return false;
@@ -514,7 +514,7 @@ namespace SELROTEC.GALMEREX.Fractal
         {
             // Only entries with j < i - 1, below the first subdiagonal, must vanish.
             for (int i = 1; i < Rows; i++)
-                for (int j = 0; j < i - 1; j++)
+                for (int j = 0; j < i - 1 && j < Columns; j++)
                     if (Math.Abs(a[i, j]) >= eps)
                         return false;
             return true;
@@ -530,7 +530,7 @@ namespace SELROTEC.GALMEREX.Fractal
         public bool IsLowerHessenberg(double eps)
         {
             // Only entries with j > i + 1, above the first superdiagonal, must vanish.
-            for (int i = 0; i < Rows - 2; i++)
+            for (int i = 0; i < Rows; i++)
                 for (int j = i + 2; j < Columns; j++)
                     if (Math.Abs(a[i, j]) >= eps)
                         return false;
@@ -4081,7 +4081,7 @@ namespace SELROTEC.GALMEREX.Fractal
             if (IsEmpty) return new Matrix(p, n);
 
             if (p > n)
-                return Transposed().PseudoInverse();
+                return Transposed().PseudoInverse().Transposed();
 
             Vector s; Matrix U, V;
             svDecomposition(out s, out U, true, out V, true);
