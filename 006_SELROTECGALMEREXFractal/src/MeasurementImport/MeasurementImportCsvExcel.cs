@@ -68,8 +68,11 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
             {
                 liness = lineList[x].Split(delimiter);
 
+                // A row with fewer than three cells is skipped.
+                if (liness.Length <= 2)
+                    continue;
+
                 var nameCheck = liness[0];
-                // A row with fewer than three cells makes liness[2] throw.
                 var instrumentTypeCheck = liness[2];
                 
 
