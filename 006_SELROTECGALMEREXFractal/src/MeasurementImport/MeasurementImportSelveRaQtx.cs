@@ -59,7 +59,19 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                 // If the header for index i is missing, start is -1 and Skip treats it as 0, so
                 // the slice begins at the top of the file.
                 List<string> sub = lines.Skip(start).Take(end - start).ToList();
-                Measurement m = GetMeasurement(sub, i);
+                Measurement m = null;
+
+                try
+                {
+                    m = GetMeasurement(sub, i);
+                }
+                catch (Exception)
+                {
+                    if (!ignoreErrors)
+                    {
+                        throw;
+                    }
+                }
 
                 if (m != null)
                 {
@@ -89,7 +101,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                         break;
                     }
 
-                    // A repeated key throws, which the catch below turns into a null result.
+                    // A repeated key throws; the block is skipped only when errors are ignored.
                     props.Add(spl[0], spl[1]);
                 }
 
@@ -164,7 +176,7 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
             catch (Exception e)
             {
                 Console.WriteLine("Measurement {0}\t{1}", index, e.Message);
-                return (null);
+                throw;
             }
         }
 
