@@ -86,9 +86,16 @@ namespace SELROTEC.GALMEREX.Fractal.MeasurementImport
                 if (t.Length == 3 && int.TryParse(t[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out d) && int.TryParse(t[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out m) && int.TryParse(t[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out y))
                 {
                     // All three parts must parse as integers to reach here. An out-of-range
-                    // combination, such as month 13, makes the DateTime constructor throw, and the
-                    // whole import stops.
-                    measTime = new DateTime(y, m, d);
+                    // combination, such as month 13, makes the DateTime constructor throw; the
+                    // whole import stops unless errors are ignored, which keeps DateTime.Now.
+                    try
+                    {
+                        measTime = new DateTime(y, m, d);
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        if (!ignoreErrors) throw;
+                    }
                 }
 
                 //Values
