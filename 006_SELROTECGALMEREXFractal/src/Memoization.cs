@@ -54,9 +54,8 @@ namespace SELROTEC.GALMEREX.Fractal
         {
           if (!outerCache.TryGetValue(x, out temp))
           {
-            // The inner function is cached per x but does no caching of its own, so func runs on
-            // every call.
-            outerCache.Add(x, temp = (y2) => func(x, y2));
+            // The inner function is cached per x and memoizes its own results per y.
+            outerCache.Add(x, temp = ((Func<T, TResult>)((y2) => func(x, y2))).Memoize());
           }
         }
 
