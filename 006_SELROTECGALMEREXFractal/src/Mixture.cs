@@ -119,7 +119,7 @@ namespace SELROTEC.GALMEREX.Fractal
                 throw new ArgumentException("Number of ingredients and concentrations must match.");
 
             this.Ingredients = new Ingredients(provider.Product, ingredients);
-            this.concs = new double[concentrations.Length];
+            this.concs = new double[this.Ingredients.Count];
 
             // Repeated names add their concentrations into one slot. Null names are skipped.
             for (int i = 0; i < ingredients.Length; i++)
