@@ -70,20 +70,21 @@ namespace SELROTEC.GALMEREX.Fractal
 				
 				foreach (MultiLink<U> child in link.Children)
 				{
+					// The graph is walked in both directions, so relations are gathered for
+					// every node reachable through either children or parents.
+					relations.Add(new Relation<U>(link.Item, child.Item));
 					if (!marked.ContainsKey(child.Item))
 					{
-						// The graph is walked in both directions, so relations are gathered for
-						// every node reachable through either children or parents.
-						relations.Add(new Relation<U>(link.Item, child.Item));
 						unLink(relations, marked, child);
 					}
 				}
 				
 				foreach (MultiLink<U> parent in link.Parents)
 				{
+					if (!parent.Children.Contains(link))
+						relations.Add(new Relation<U>(parent.Item, link.Item));
 					if (!marked.ContainsKey(parent.Item))
 					{
-						relations.Add(new Relation<U>(parent.Item, link.Item));
 						unLink(relations, marked, parent);
 					}
 				}
