@@ -386,9 +386,10 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                             // The signed hue difference is rebuilt from the Lab distance: dH² =
                             // da² + db² − dC². The Max(0, …) guards against a tiny negative value
                             // from rounding, which would make Sqrt return NaN. Its sign follows
-                            // the raw hue-angle difference, so a pair straddling the 0/360 wrap
-                            // takes the sign of the long way round.
-                            var dh = Math.Sign(yiLabCh.h-xbi.LCh.h) * Math.Sqrt(Math.Max(0, d1 * d1 + d2 * d2 - dc * dc));
+                            // the hue-angle difference taken the short way round the 0/360
+                            // wrap, into (-180, 180] as in Compair.
+                            var hd = yiLabCh.h - xbi.LCh.h;
+                            var dh = Math.Sign(hd - 360 * Math.Ceiling((hd - 180) / 360)) * Math.Sqrt(Math.Max(0, d1 * d1 + d2 * d2 - dc * dc));
                             // Each difference is divided by its CMC scaling factor from the target
                             // and by the per-geometry weight. A zero weight or scaling factor
                             // makes the term infinite.
