@@ -436,6 +436,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
 
 								for (int j = 0; j < x.Length; j++) {
 									if ((j != iE) && (j != r)) {
+										double[] previous = (double[])x[j].Clone();
 										for (int k = 0; k < dim; k++) {
 											x[j][k] = x[iE][k] + DELTA * (x[j][k] - x[iE][k]);
 										}
@@ -446,10 +447,14 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
 
 										if (double.IsNaN(y[j])) {
 											// On NaN the same vertex is shrunk again toward the
-											// best until the function returns a number. This does
-											// not end if the function keeps returning NaN.
-											j--;
-											continue;
+											// best until the function returns a number. If the
+											// vertex no longer moves or the time is up, it is kept
+											// as the worst vertex instead.
+											if (!previous.SequenceEqual(x[j]) && (sw == null || sw.ElapsedMilliseconds < till)) {
+												j--;
+												continue;
+											}
+											y[j] = double.PositiveInfinity;
 										}
 
 										for (int k = 0; k < dim; k++) {
