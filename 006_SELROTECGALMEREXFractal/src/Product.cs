@@ -734,6 +734,11 @@ namespace SELROTEC.GALMEREX.Fractal
                         // Files older than version 2 skip the case that creates the intern table,
                         // so it is created here instead.
                         if (interned == null) interned = new Dictionary<Ingredients, Ingredients>();
+                        if (dont == null)
+                        {
+                            dont = new List<Ingredients>();
+                            Forbidden = new System.Collections.ObjectModel.ReadOnlyCollection<Ingredients>(dont);
+                        }
                         int il = context.ReadInt32();
                         ingredients = new SortedList<string, IngredientInfo>(il);
                         for (int i = 0; i < il; i++)
