@@ -124,13 +124,11 @@ namespace SELROTEC.GALMEREX.Fractal
 		/// <param name="target">The target.</param>
 		internal static void CopyValues(R source, R target)
 		{
-			// Differing ranges are resampled onto a matched range first; target then becomes a new
-			// resampled instance, so the copy lands in that copy rather than the caller's object.
+			// Differing ranges: the source is resampled onto the target's range first, so the
+			// values land in the caller's target object.
 			if (source.Range != target.Range)
 			{
-				var match = Range.MatchRanges(source.Range, target.Range);
-				source = source.GetRanged(match);
-				target = target.GetRanged(match);
+				source = source.GetRanged(target.Range);
 			}
 
 			// Copies only the shorter length; extra target values stay as they were.
