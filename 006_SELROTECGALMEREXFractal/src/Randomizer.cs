@@ -435,7 +435,7 @@ namespace SELROTEC.GALMEREX.Fractal {
     /// Inverse-CDF sampling of a rate-1 exponential distribution from a uniform in [0, 1).
     /// </summary>
     public double NextExponential() {
-      return -Math.Log(NextFloat());
+      return -Math.Log(1 - NextFloat());
     }
 
     /// <summary>
@@ -460,7 +460,7 @@ namespace SELROTEC.GALMEREX.Fractal {
       } while (v > Math.Pow(x, frac - 1) * Math.Pow(Math.E, -x));
       // The integer part of shape is added as a sum of unit exponentials. For example, shape 2.5
       // adds two exponential terms to a frac = 0.5 sample.
-      for (int qShape = 1; qShape <= shape; qShape++) x -= Math.Log(NextFloat());
+      for (int qShape = 1; qShape <= shape; qShape++) x -= Math.Log(1 - NextFloat());
       // The result is rounded to single precision before being returned as a double.
       return (float)(x * scale);
     }
@@ -520,7 +520,8 @@ namespace SELROTEC.GALMEREX.Fractal {
       float f;
       // Inverse-CDF sampling of the Laplace distribution. The sign of f picks the side of the
       // mean, and the result is rounded to single precision.
-      return (float)(mean - Math.Sign(f = 0.5f - NextFloat()) * scale * Math.Log(2 * Math.Abs(f)));
+      while ((f = 0.5f - NextFloat()) == 0) ;
+      return (float)(mean - Math.Sign(f) * scale * Math.Log(2 * Math.Abs(f)));
     } // http://en.wikipedia.org/wiki/Laplace_distribution
     
     public double NextLogNormal(double mean, double sigma) {
@@ -839,12 +840,12 @@ namespace SELROTEC.GALMEREX.Fractal {
       if (items == null) throw new ArgumentNullException("items");
       if (count < 0 || count > items.Count) throw new ArgumentOutOfRangeException("count", count, "Count of unique values must exceed zero but not items.Count.");
       // Reservoir sampling: the first count items fill the result, and each later item i replaces
-      // a random slot when its draw from [0, i) falls below count.
+      // a random slot when its draw from [0, i] falls below count.
       T[] res = new T[count];
       if (count > 0) {
         for (int i = 0; i < count; i++) res[i] = items[i];
         for (int i = count; i < items.Count; i++) {
-          int qSwap = pick32abs() % i;
+          int qSwap = pick32abs() % (i + 1);
           if (qSwap < count) res[qSwap] = items[i];
         }
       }
@@ -862,7 +863,7 @@ namespace SELROTEC.GALMEREX.Fractal {
         // read.
         if (i < count) Array.Resize(ref res, i);
         else while (qEnum.MoveNext()) {
-          int qSwap = pick32abs() % i;
+          int qSwap = pick32abs() % (i + 1);
           if(qSwap < count) res[qSwap] = qEnum.Current;
           ++i;
         }
