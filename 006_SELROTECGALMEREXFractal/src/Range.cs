@@ -321,9 +321,10 @@ namespace SELROTEC.GALMEREX.Fractal
 									}
 								}
 								
-								// Well-formed numbers that give an invalid range throw instead of
-								// returning false; only missing or unparsable fields return false.
-								throw new FormatException("offset, step size, or end are invalid.");
+								// Well-formed numbers that give an invalid range return false, as
+								// do missing or unparsable fields.
+								range = new Range();
+								return false;
 							}
 						}
 						
