@@ -76,9 +76,9 @@ namespace SELROTEC.GALMEREX.Fractal
 					List<Relation<T>> r = new List<Relation<T>>(relations);
 					List<T> roots = new List<T>();
 					
-					// The relation count caps recursion depth, so a cyclic relation set stops
+					// One more than the relation count caps recursion depth, so a cyclic relation set stops
 					// instead of overflowing the stack.
-					getRoots(r, roots, item, r.Count);
+					getRoots(r, roots, item, r.Count + 1);
 					
 					clearDuplicates(ref roots);
 					
@@ -122,7 +122,7 @@ namespace SELROTEC.GALMEREX.Fractal
 					List<Relation<T>> r = new List<Relation<T>>(relations);
 					List<T> leaves = new List<T>();
 					
-					getLeaves(r, leaves, item, r.Count);
+					getLeaves(r, leaves, item, r.Count + 1);
 					clearDuplicates(ref leaves);
 					
 					return leaves;
