@@ -117,7 +117,7 @@ namespace SELROTEC.GALMEREX.Fractal
             else
                 foreach( KeyValuePair<Geometry, R> background_pair
                            in ( background ?? Instrument.Background ) )
-                    R.ClearValues( background_pair.Value );
+                    R.ClearValues( result[ background_pair.Key ] );
         }
 
         /// <exception cref="System.ArgumentNullException">
@@ -321,6 +321,7 @@ namespace SELROTEC.GALMEREX.Fractal
 
                 Geometries<Spectrum> coefficients = new Geometries<Spectrum>();
                 Geometries<Spectrum> _K           = new Geometries<Spectrum>();
+                Geometries<Spectrum> _D           = new Geometries<Spectrum>();
 
                 foreach( KeyValuePair<Geometry, Spectrum> pair in K )
                 {
@@ -335,7 +336,8 @@ namespace SELROTEC.GALMEREX.Fractal
 
                     double[] _S = new double[ k.Length ],
                              _k =        k.Clone() as double[],
-                             _1 =        k.Clone() as double[];
+                             _1 =        k.Clone() as double[],
+                             _d =        k.Clone() as double[];
 
                     for( int i = 0; i < _S.Length; ++i )
                     {
@@ -352,10 +354,14 @@ namespace SELROTEC.GALMEREX.Fractal
                             _1[ i ]  = 1;
                         }
                         else
+                        {
                             _S[ i ] = ( s_value != 0 ? (double)s_value : B[ i ] );
+                            _d[ i ] = 1;
+                        }
                     }
 
                     _K   .Add( geometry, new Spectrum( range, _k ) );
+                    _D   .Add( geometry, new Spectrum( range, _d ) );
 
                     // This is the derivative of reflectance with respect to S/K at each
                     // wavelength, masked so that wavelengths with no absorption contribute
@@ -375,7 +381,7 @@ namespace SELROTEC.GALMEREX.Fractal
                         // By the quotient rule, the derivative of S/K with respect to one
                         // ingredient's concentration is (S_i - K_i·S/K)/K. It is then chained with
                         // the reflectance derivative.
-                        Spectrum componentCoefficient = ( this[ id ].S[ geometry ] - this[ id ].K[ geometry ] * _K[ geometry ] ) / K[ geometry ];
+                        Spectrum componentCoefficient = ( this[ id ].S[ geometry ] - this[ id ].K[ geometry ] * _K[ geometry ] ) / _D[ geometry ];
                         ingredientCoefficients.Add( geometry, componentCoefficient );
                         ingredientCoefficients[ geometry ].Multiply( coefficients[ geometry ] );
                     }
@@ -471,12 +477,12 @@ namespace SELROTEC.GALMEREX.Fractal
 
                 foreach( string id in ingredients.GetIngredients() )
                 {
-                    // When K is 0 this divides by zero. The product with a zero coefficient then
-                    // gives NaN, not 0.
+                    // When K is 0 the divisor is taken as 1, so the product with a zero
+                    // coefficient gives 0.
                     double componentCoefficient = ( this[ id ].S[ geometry ][ wavelength ]
                                                   - this[ id ].K[ geometry ][ wavelength ] *
                                                     S_over_K
-                                                  ) / K * coefficient;
+                                                  ) / ( K != 0 ? K : 1 ) * coefficient;
 
                     result.Add( id, componentCoefficient );
                 }
