@@ -382,7 +382,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                 SumPearlK110 = sumPearlK110, SumPearlS110 = sumPearlS110,
 
                 // albedos
-                SumAlbedo25 = kSum25 > 0 ? kSum25/sSum25 : 0, SumAlbedo45 = kSum45 > 0 ? kSum45/sSum45 : 0, SumAlbedo110 = kSum110 > 0 ? kSum110/sSum110 : 0,
+                SumAlbedo25 = kSum25 > 0 ? sSum25/kSum25 : 0, SumAlbedo45 = kSum45 > 0 ? sSum45/kSum45 : 0, SumAlbedo110 = kSum110 > 0 ? sSum110/kSum110 : 0,
                 SumSolidAlbedo25 = sumNonEffects > 0 ? sumSolidS25 / sumSolidK25 : 0, SumMetalAlbedo25 = sumMetals > 0 ? sumMetalS25 / sumMetalK25 : 0, SumPearlAlbedo25 = sumPearls > 0 ? sumPearlS25 / sumPearlK25 : 0,
                 SumSolidAlbedo45 = sumNonEffects > 0 ? sumSolidS45 / sumSolidK45 : 0, SumMetalAlbedo45 = sumMetals > 0 ? sumMetalS45 / sumMetalK45 : 0, SumPearlAlbedo45 = sumPearls > 0 ? sumPearlS45 / sumPearlK45 : 0,
                 SumSolidAlbedo110 = sumNonEffects > 0 ? sumSolidS110 / sumSolidK110 : 0, SumMetalAlbedo110 = sumMetals > 0 ? sumMetalS110 / sumMetalK110 : 0, SumPearlAlbedo110 = sumPearls > 0 ? sumPearlS110 / sumPearlK110 : 0,
