@@ -99,7 +99,7 @@ namespace SELROTEC.GALMEREX.Fractal {
             }
 
             // Register this instrument
-            registeredTypes.Add(name, typeof(T));
+            registeredTypes[name] = typeof(T);
             return true;
         }
 
