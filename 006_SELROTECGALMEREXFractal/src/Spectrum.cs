@@ -98,13 +98,11 @@ namespace SELROTEC.GALMEREX.Fractal
 
 		internal static void CopyValues(Spectrum source, Spectrum target)
 		{
-			// When the ranges differ, both sides are first resampled onto the matched grid, and
+			// When the ranges differ, the source is first resampled onto the target's grid, and
 			// only the shorter length is copied.
 			if (source.Range != target.Range)
 			{
-				var newRange = Range.MatchRanges(source.Range, target.Range);
-				source = source.GetRanged(newRange);
-				target = target.GetRanged(newRange);
+				source = source.GetRanged(target.Range);
 			}
 			Array.Copy(source.values, target.values, Math.Min(source.values.Length, target.values.Length));
 		}
