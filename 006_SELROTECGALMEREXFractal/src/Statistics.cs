@@ -419,10 +419,10 @@ namespace SELROTEC.GALMEREX.Fractal
                 if (t.Key < 0)
                 {
                     sign = -sign;
-                    mean += (t.Value * Math.Log(-t.Key) - mean) / tj;
+                    mean += t.Value * (Math.Log(-t.Key) - mean) / tj;
                 }
                 else
-                    mean += (t.Value * Math.Log(t.Key) - mean) / tj;
+                    mean += t.Value * (Math.Log(t.Key) - mean) / tj;
             }
             return sign * Math.Exp(mean);
         }
@@ -443,12 +443,12 @@ namespace SELROTEC.GALMEREX.Fractal
             foreach (var t in values)
             {
                 tj += t.Value;
-                mean += (t.Value / t.Key - mean) / tj;
+                mean += t.Value * (1 / t.Key - mean) / tj;
             }
             // An empty input or weights summing to zero are rejected here, after the loop.
             if (tj == 0)
                 throw new ArgumentException("There should be more than zero values.");
-            return 1 / mean / tj;
+            return 1 / mean;
         }
 
         public static double MeanContraHarmonic(IEnumerable<double> values)
@@ -557,7 +557,7 @@ namespace SELROTEC.GALMEREX.Fractal
             if (data.Count % 2 == 0)
             {
                 medianLower = data[i - 1];
-                for (var j = 1; j < i; j++)
+                for (var j = 0; j < i; j++)
                     if (medianLower < data[j])
                         medianLower = data[j];
                 median = (medianLower + medianUpper) / 2;
@@ -589,13 +589,13 @@ namespace SELROTEC.GALMEREX.Fractal
             index -= j;
             // Selecting rank j + 1 leaves data[j + 1] in place and all smaller ranks to its left.
             // The j-th ranked value is then the largest of that left part.
-            quickSelect(data, 0, data.Count - 1, j + 1);
+            quickSelect(data, 0, data.Count - 1, Math.Min(j + 1, data.Count - 1));
             {
-                if (j == 0 || j == data.Count - 1)
+                if (j == data.Count - 1)
                     return data[j];
                 var max2 = data[j + 1];
                 var max1 = data[j];
-                for (var i = 1; i < j; i++)
+                for (var i = 0; i < j; i++)
                     if (max1 < data[i])
                         max1 = data[i];
                 return (1 - index) * max1 + index * max2;
@@ -904,7 +904,7 @@ namespace SELROTEC.GALMEREX.Fractal
                 VarianceX = MeanXX - MeanX * MeanX;
                 VarianceY = MeanYY - MeanY * MeanY;
                 Covariance = MeanXY - MeanX * MeanY;
-                Correlation = Covariance * VarianceX / (VarianceX * VarianceY);
+                Correlation = Covariance / Math.Sqrt(VarianceX * VarianceY);
             }
 
             /// <summary>
@@ -917,8 +917,8 @@ namespace SELROTEC.GALMEREX.Fractal
                 var beta = Covariance / VarianceX;
                 var alpha = MeanY - MeanX * beta;
                 // N = 2 divides by zero here.
-                var VarE = VarianceY * ((double)N / (N - 2)) - Covariance / (VarianceX * (N - 2));
-                return new Result() { Intercept = alpha, VarianceIntercept = VarE / N + VarE * MeanX * MeanX / VarianceX, Slope = beta, VarianceSlope = VarE / VarianceX };
+                var VarE = VarianceY * ((double)N / (N - 2)) - Covariance * Covariance * N / (VarianceX * (N - 2));
+                return new Result() { Intercept = alpha, VarianceIntercept = VarE / N + VarE * MeanX * MeanX / (N * VarianceX), Slope = beta, VarianceSlope = VarE / (N * VarianceX) };
             }
 
             /// <summary>
@@ -928,7 +928,7 @@ namespace SELROTEC.GALMEREX.Fractal
             {
                 // d is the ratio of the error variances. With d = 1 this is orthogonal regression,
                 // and the result is the slope only.
-                return -2 * Covariance / (VarianceY - d * VarianceX - Math.Sqrt((VarianceY - d * VarianceX) * (VarianceY - d * VarianceX) + 4 * d * Covariance * Covariance));
+                return -2 * d * Covariance / (VarianceY - d * VarianceX - Math.Sqrt((VarianceY - d * VarianceX) * (VarianceY - d * VarianceX) + 4 * d * Covariance * Covariance));
             }
 
             public class Result
