@@ -140,7 +140,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
 
         /// <summary>
         /// All is used where no geometry may exceed the threshold without the aggregate also
-        /// exceeding it (Max, Sum, MS). This lets SearchByCustom drop out-of-tolerance geometries
+        /// exceeding it (Max, Sum). This lets SearchByCustom drop out-of-tolerance geometries
         /// before grouping.
         /// </summary>
         protected static Dictionary<Aggregator, SelectAccept>
@@ -150,7 +150,7 @@ namespace SELROTEC.GALMEREX.Fractal.Data.Repositories
                 { Aggregator.Sum , SelectAccept.All  },
                 { Aggregator.Mean, SelectAccept.One  },
                 { Aggregator.RMS , SelectAccept.One  },
-                { Aggregator.MS  , SelectAccept.All  },
+                { Aggregator.MS  , SelectAccept.One  },
                 { Aggregator.SS  , SelectAccept.One  } };
         #endregion
 
