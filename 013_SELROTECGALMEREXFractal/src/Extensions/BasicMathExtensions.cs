@@ -15,7 +15,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
 		{
 			// Counts one bit per shift, so 11 (binary 1011) gives 3.
 			int result = value & 0x1;
-			while ((value >>= 1) != 0)
+			while ((value = (int)((uint)value >> 1)) != 0)
 			{
 				result += (value & 0x1);
 			}
@@ -109,7 +109,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
 
 		public static void Fractionate(this double v, out long i, out long num, out long den)
 		{
-			i = (int)Math.Truncate(v);
+			i = (long)Math.Truncate(v);
 			var d = v - i;
 			var gcd = GCD((long)(d * 9223372036854775807), 9223372036854775807);
 			den = 9223372036854775807 / gcd;
@@ -119,7 +119,7 @@ namespace SELROTEC.GALMEREX.Fractal.Extensions
 		[CLSCompliant(false)]
 		public static void Fractionate(this double v, out long i, out ulong num, out ulong den)
 		{
-			i = (int)Math.Truncate(v);
+			i = (long)Math.Truncate(v);
 			var d = v - i;
 			var gcd = GCD((ulong)(d * 18446744073709551615), 18446744073709551615);
 			den = 18446744073709551615 / gcd;
