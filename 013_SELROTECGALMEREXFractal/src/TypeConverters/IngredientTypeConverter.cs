@@ -98,9 +98,9 @@ namespace SELROTEC.GALMEREX.Fractal.TypeConverters {
 			//sort the selected options
 			select.Sort();
 
-			//join by current culture's textinfo list separator
+			//join by commas so ConvertFrom can split it again
 			if (select.Count > 0) {
-				return string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, select.ToArray());
+				return string.Join(",", select.ToArray());
 			}
 
 			//if we got nothing, return null
