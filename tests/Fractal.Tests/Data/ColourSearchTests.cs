@@ -15,10 +15,10 @@ namespace Fractal.Tests.Data
     {
         static readonly CMF Cmf = CMF.D65_10;
 
-        /// <summary>An AM6i measurement whose geometries grow lighter by spread each.</summary>
-        static AM6iMeasurement Fan(string name, double level, double spread)
+        /// <summary>An AM6i measurement whose geometries grow lighter by spread each (the last by last more).</summary>
+        static AM6iMeasurement Fan(string name, double level, double spread, double last = 0)
         {
-            var r = Enumerable.Range(0, 6).Select(k => Spectrum(AM6iFactory.Range, level + spread * k, 0.2)).ToArray();
+            var r = Enumerable.Range(0, 6).Select(k => Spectrum(AM6iFactory.Range, level + spread * k + (k == 5 ? last : 0), 0.2)).ToArray();
             return new AM6iMeasurement(name, "AM6i-7", true, AM6iFactory.Create(r[0], r[1], r[2], r[3], r[4], r[5]));
         }
 
@@ -57,11 +57,12 @@ namespace Fractal.Tests.Data
             {
                 var repository = context.GetMeasurementRepository();
                 var reference = Fan("ref", 0.30, 0.02);
-                var candidates = new[] { Fan("near", 0.305, 0.021), Fan("mid", 0.31, 0.024), Fan("far", 0.5, 0.02) };
+                // "odd" matches the reference but for one geometry beyond the threshold.
+                var candidates = new[] { Fan("near", 0.305, 0.021), Fan("mid", 0.31, 0.024), Fan("far", 0.5, 0.02), Fan("odd", 0.30, 0.02, 0.06) };
                 repository.AddRange(candidates.Concat(new[] { reference }));
                 repository.SaveChanges();
                 repository.PrepareSearch(Cmf);
-                Assert.Equal(24, context.PerceptionSet.Count());
+                Assert.Equal(30, context.PerceptionSet.Count());
 
                 var refLabs = Labs(reference);
                 Func<Measurement, Func<Lab, Lab, double>, double> expected = (m, d) =>
