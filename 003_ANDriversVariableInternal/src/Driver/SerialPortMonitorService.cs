@@ -153,6 +153,12 @@ namespace AN.Drivers.Variable.Internal.Driver
                 _removal.Dispose();
                 _removal = null;
             }
+            IsServiceRegistered = false;
+            // A disposed instance is replaced on the next access to Instance.
+            lock (LockObject)
+            {
+                if (ReferenceEquals(_serialPortMonitorService, this)) _serialPortMonitorService = null;
+            }
         }
 
         /// <summary>
