@@ -246,6 +246,10 @@ namespace Fractal.Tests.Colorimetry
                 Assert.Equal(x.Take(n).Sum(v => (v - mx) * (v - mx)) / (n - 1), variance[n - 1], 12);
                 Assert.Equal(x.Take(n).Zip(y, (a, b) => (a - mx) * (b - my)).Sum() / (n - 1), covariance[n - 1], 12);
             }
+            // Median, top percentile and Pearson r = Σdxdy / √(ΣdxΣdy) = 31 / √(32 · 42).
+            Assert.Equal(2.5, new double[] { 2, 3, 1, 4 }.Median());
+            Assert.Equal(9, Statistics.Percentile(x, 100));
+            Assert.Equal(31 / Math.Sqrt(32 * 42), new Statistics.Regression(x, y).Correlation, 12);
         }
     }
 }
