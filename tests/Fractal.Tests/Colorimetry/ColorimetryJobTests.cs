@@ -233,6 +233,10 @@ namespace Fractal.Tests.Colorimetry
             Assert.Equal(19.31, back.X, 3);
             Assert.Equal(23.93, back.Y, 3);
             Assert.Equal(10.14, back.Z, 3);
+            // A yellow past the spectrum locus: its blue response falls below 0.1 and keeps its sign.
+            var yellow = ColorAppearance.CIECAM02(new ColorAppearance.CIECAM02color(20, 120, 90, 0, 0, 0, vc));
+            Assert.Equal(7.287, yellow.X, 3);
+            Assert.Equal(-0.335, yellow.Z, 3);
         }
 
         /// <summary>
