@@ -412,7 +412,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local12 = local3.a - local4.a;
 			double local13 = local3.b - local4.b;
 			double local14 = local1.C - local2.C;
-			double local15 = sign(local1.h - local2.h) * Math.Sqrt(Math.Max(0.0, local12 * local12 + local13 * local13 - local14 * local14));
+			double local15 = sign(hueStep(local1.h - local2.h)) * Math.Sqrt(Math.Max(0.0, local12 * local12 + local13 * local13 - local14 * local14));
 			return Multiplier * w.w * Math.Sqrt(local11 * local11 / (local10 * local10 * w.l * w.l) + (local14 * local14 / (local17 * local17) + local15 * local15 / (local18 * local18) + local19 * local14 * local15) / (w.c * w.h));
 		}
 
