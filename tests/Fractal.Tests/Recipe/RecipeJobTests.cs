@@ -26,6 +26,18 @@ namespace Fractal.Tests.Recipe
             return a.Max(p => p.Value.Select((v, i) => Math.Abs(v - b[p.Key][i])).Max());
         }
 
+        /// <summary>A mix the model cannot make (a toner it has no coefficients for) clears the caller's result and leaves the background alone.</summary>
+        static void FailedMixClearsOnlyTheResult(Model model, Product product)
+        {
+            product.AddIngredient("Black", new IngredientInfo(IngredientType.Solid, 1.8, ColorGroup.Black, Availability.Alive, 4, false, 0));
+            var background = Plain(0.5);
+            var result = new Geometries<R> { { Geo, Plain(0.3)[Geo] } };
+            Func<Geometries<Spectrum>> zero = () => new Geometries<Spectrum> { { Geo, new Spectrum(Paints.Range) } };
+            model.Predict(result, zero(), zero(), new Mixture(product, new[] { "White", "Black" }, new[] { 0.5, 0.5 }), background);
+            Assert.Equal(0.5, background[Geo][0]);
+            Assert.Equal(0, result[Geo][0]);
+        }
+
         /// <summary>
         /// KMA: a thin film shows its background (darker over black than over white) and turns
         /// into the KM prediction when thick; the hiding thickness found by Brent is where the
@@ -47,6 +59,7 @@ namespace Fractal.Tests.Recipe
             Func<GeometriesBase<R>, GeometriesBase<R>, double> error = (a, b) => 100 * MaxDiff(a, b);
             var h = kma.PredictHidingThickness(mix, error, Limit.Positive, Model.HidingCriterion.BlackAndWhite, 1);
             Assert.Equal(1, error(kma.Predict(mix, Plain(0), (float)h), kma.Predict(mix, Plain(1), (float)h)), 3);
+            FailedMixClearsOnlyTheResult(kma, product);
         }
 
         /// <summary>SSM turns Duncan's mixed S/K straight into paint-side reflectance.</summary>
@@ -61,6 +74,7 @@ namespace Fractal.Tests.Recipe
                 var k = 0.9 * 0.01 + 0.1 * (0.05 + 2.0 * Paints.T(i) * Paints.T(i));
                 Assert.Equal(ssm.Saunderson[Geo].ApplyToAir((0.9 * 1.0 + 0.1 * 0.1) / k, i), r[i], 12);
             }
+            FailedMixClearsOnlyTheResult(ssm, product);
         }
 
         /// <summary>
