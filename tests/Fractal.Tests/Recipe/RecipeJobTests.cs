@@ -361,6 +361,15 @@ namespace Fractal.Tests.Recipe
                 var lmix = new Mixture(loaded, new[] { "White", "Blue", "Yellow" }, new[] { 0.5, 0.3, 0.2 });
                 Assert.Equal(0, MaxDiff(km.Predict(mix), lkm.Predict(lmix)), 12);
                 Assert.Equal(0, MaxDiff(kma.Predict(mix, Plain(0), 3f), lkma.Predict(lmix, Plain(0), 3f)), 12);
+
+                // Version 1 of the format lacks name, number and forbidden combinations (a string
+                // is a flag byte, an Int32 length and UTF-16); such a file stores again.
+                var bytes = File.ReadAllBytes(path);
+                var v1 = bytes.Take(12).Concat(bytes.Skip(12 + 1 + 4 + 2 * product.Name.Length + 4 + 4)).ToArray();
+                BitConverter.GetBytes(1).CopyTo(v1, 8);
+                File.WriteAllBytes(path, v1);
+                Product.Store(Product.Load(path), path);
+                Assert.Equal(2, Product.Load(path).Count());
             }
             finally
             {
