@@ -308,6 +308,7 @@ namespace Fractal.Tests.Recipe
             product.AddIngredient("C", new IngredientInfo(IngredientType.Solid, 1, ColorGroup.Yellow, Availability.Alive, 3, false, 0, 1));
             var sorted = new Mixture(product, new[] { "A", "B", "C" }, new[] { 0.2, 0.5, 0.3 }).SortToners().Select(t => t.Name);
             Assert.Equal(new[] { "B", "C", "A" }, sorted);
+            Assert.Equal(new[] { 0.5 }, new Mixture(product, new[] { "A", null, "A" }, new[] { 0.2, 0.1, 0.3 }).Values);
         }
 
         /// <summary>A batch whose K/S is the standard's divided by 0.8 has colour strength 0.8 and no colour difference left.</summary>
