@@ -164,6 +164,21 @@ namespace Fractal.Tests.Recipe
             Assert.False(double.IsNaN(kma.PredictGradient(Paints.Mix(product, 0.6, 0.3, 0.1), Geo, 0)["Blue"]));
         }
 
+        /// <summary>
+        /// The CMC residuals for Paglis take the hue step the short way round: a target 190° of
+        /// hue ahead of the prediction lies 170° behind it, so the hue residual is positive.
+        /// </summary>
+        [Fact]
+        public void WadeResidualTakesTheShortHueStep()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var lch = km.Predict(Paints.Mix(product, 0.6, 0.2, 0.2))[Geo].XYZ(Geo, CMF.D65_10).Lab.LCh;
+            var target = DF100InFactory.Create(new LCh(lch.L, lch.C, (lch.h + 190) % 360, lch.CMF).Lab);
+            var r = Adapters.MatchPaglis(Start(product), 1, km, new[] { target }, DF100InFactory.WadeDF100In, false)(new[] { 0.2, 0.6, 0.2 });
+            Assert.True(r[2] > 0, r[2].ToString());
+        }
+
         /// <summary>NelderMead under a sum bound (starting simplex from Mixture.Initialize) recovers the recipe.</summary>
         [Fact]
         public void NelderMeadMatchRecoversTheRecipe()
