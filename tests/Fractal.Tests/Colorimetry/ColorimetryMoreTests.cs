@@ -55,6 +55,7 @@ namespace Fractal.Tests.Colorimetry
             Assert.Equal(61.8, olive.HSV.H, 1);
             Assert.Equal(0.779, olive.HSV.S, 3);
             Assert.Equal(0.643, olive.HSV.V, 9);
+            Assert.All(Enumerable.Repeat(olive, Manifest.ConversionsParallelLimit).ToList().HSV(), hsv => Assert.Equal(0.643, hsv.V, 9));
             Assert.Equal(0.638, olive.HSL.S, 3);
             Assert.Equal(0.3925, olive.HSL.L, 9);
             Assert.Equal(61.5, olive.HSI.H, 1);
