@@ -101,6 +101,7 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
         H[croot] = index;
         H[index] = cel;
         D[index] = D[croot];
+        R[index] = R[croot];
       }
       else if (ct)
         L[croot] = index;
