@@ -589,6 +589,11 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 			if (la != 0 || hb != 0) if (hitMiss(b, la != 0 ? la : nodea, hb != 0 ? hb : nodeb)) return true;
 			if (ha != 0 || lb != 0) if (hitMiss(b, ha != 0 ? ha : nodea, lb != 0 ? lb : nodeb)) return true;
 			if (ha != 0 || hb != 0) if (hitMiss(b, ha != 0 ? ha : nodea, hb != 0 ? hb : nodeb)) return true;
+			// Each node's own ball is also tested against the other side's subtrees.
+			if (lb != 0 && hitMiss(b, nodea, lb)) return true;
+			if (hb != 0 && hitMiss(b, nodea, hb)) return true;
+			if (la != 0 && hitMiss(b, la, nodeb)) return true;
+			if (ha != 0 && hitMiss(b, ha, nodeb)) return true;
 			return false;
 		}
 
