@@ -30,8 +30,8 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 		{
 			if (Items.Count == 0)
 				yield break;
-			// The centroid of all points. It is the lifting reference here and the start point for
-			// the search order in getDelauneyHullFaces.
+			// The centroid of all points. It is the lifting reference here, and lifted like the
+			// points it is the start point for the search order in getDelauneyHullFaces.
 			double[] mid = new double[Items[0].Length];
 			for (int j = 0; j < mid.Length; j++)
 			{
@@ -41,6 +41,8 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 				mid[j] = value / Items.Count;
 			}
 			double[] it = new double[Items[0].Length + 1];
+			double[] del_mid = new double[it.Length];
+			Array.Copy(mid, 0, del_mid, 1, mid.Length);
 			doubleTree del_tree = new doubleTree();
 			for (int i = 0; i < Items.Count; i++)
 			{
@@ -53,11 +55,12 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 				for (int j = 1, k = 0; j < it.Length; j++, k++)
 					distance += (it[j] - mid[k]) * (it[j] - mid[k]);
 				it[0] = distance;
+				del_mid[0] += distance / Items.Count;
 				// The buffer it is reused on every pass, so each point needs its own copy.
 				del_tree.Add((double[])it.Clone());
 			}
 
-			foreach (int[] hull in del_tree.getDelauneyHullFaces(true, mid))
+			foreach (int[] hull in del_tree.getDelauneyHullFaces(true, del_mid))
 				yield return hull;
 		}
 
