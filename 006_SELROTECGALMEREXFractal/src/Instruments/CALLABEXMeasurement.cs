@@ -260,8 +260,8 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments {
         // An empty Model is left out, just like a null one.
         if (!string.IsNullOrEmpty(this.Model)) data.Add("Model", this.Model);
         if (this.LibraryVersion.HasValue) data.Add("LibraryVersion", this.LibraryVersion.Value);
-        // TextureData is never emitted here, even though the copy constructor accepts a
-        // "TextureData" key.
+        // TextureData is emitted for the copy constructor, which accepts a "TextureData" key.
+        if (this.TextureData != null) data.Add("TextureData", this.TextureData);
         return new Helper.ReadOnlyDictionary<string, object>(data);
       } // get
     } // SpecificData
