@@ -24,6 +24,16 @@ namespace Fractal.Tests.Instruments
         }
 
         /// <summary>
+        /// Imports a sample file after an edit to its text.
+        /// </summary>
+        private static List<Measurement> ImportEdited(MeasurementImportType type, string file, Func<string, string> edit, bool ignoreErrors = false)
+        {
+            var text = edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Instruments", "Samples", file)));
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)))
+                return MeasurementImportFactory.GetMeasurementImport(type).CreateMeasurement(stream, ignoreErrors);
+        }
+
+        /// <summary>
         /// Imports under a culture with a decimal comma: a file's own decimal points must read the
         /// same on every machine.
         /// </summary>
@@ -137,6 +147,10 @@ namespace Fractal.Tests.Instruments
             Assert.Equal(new[] { "9001", "8807179" }, m.Select(x => x.InstrumentId));
             Assert.Equal(0.35, m[0].Geometries.Single().Value[0], 6);
             Assert.Equal(new DateTime(2020, 9, 13, 12, 26, 40), m[0].Created);
+            // A bad number in a block fails the import unless errors are ignored.
+            Func<string, string> badDate = t => t.Replace("STD_DATETIME=1700000000", "STD_DATETIME=x");
+            Assert.Throws<FormatException>(() => ImportEdited(MeasurementImportType.SelveRaQtx, "selvera.qtx", badDate));
+            Assert.Equal(new[] { "Orange" }, ImportEdited(MeasurementImportType.SelveRaQtx, "selvera.qtx", badDate, true).Select(x => x.Name));
         }
 
         /// <summary>
@@ -158,6 +172,8 @@ namespace Fractal.Tests.Instruments
             Assert.Equal("Xrite TeleFlash", m[0].InstrumentType);
             Assert.Equal(0.275, m[0].Geometries.Single().Value[15], 6);
             Assert.Equal(new DateTime(2012, 3, 8), m[1].Created);
+            // An impossible date (month 13) does not stop the import when errors are ignored.
+            Assert.Equal(2, ImportEdited(MeasurementImportType.TeleFlash, "teleflash.exp", t => t.Replace("08.03.2012", "08.13.2012"), true).Count);
         }
 
         /// <summary>
@@ -172,6 +188,8 @@ namespace Fractal.Tests.Instruments
             Assert.Equal(new[] { 25, 45, 110 }, Angles(m[1]));
             Assert.Equal(0.21, At(m[0], 45, 400), 6);
             Assert.Equal(0.63, At(m[1], 110, 500), 6);
+            // A trailing blank line is skipped.
+            Assert.Equal(2, ImportEdited(MeasurementImportType.CsvExcel, "excel.csv", t => t + "\n").Count);
         }
 
         [Fact]
