@@ -64,6 +64,10 @@ namespace Fractal.Tests.Instruments
         {
             var am6i = AM6iFactory.Create(1, 2, 3, 4, 5, 6);
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, new BYKmaci<int>(am6i).Select(g => g.Value).OrderBy(v => v));
+            // A set filled partly through the indexer is still the same set.
+            var copy = new Geometries<int> { { am6i.Keys.First(), 1 } };
+            foreach (var g in am6i.Skip(1)) copy[g.Key] = g.Value;
+            Assert.True(copy.Is(new BYKmaci<int>(am6i)));
             Assert.Equal(new[] { -15, 15, 25, 45, 75, 110 }, new CALLABEX<int>(am6i).Keys.Select(g => g.AspecularAngle).OrderBy(a => a));
             Assert.Equal(new[] { 25, 45, 110 }, ColorCheckerFactory.Geometries.Select(g => g.AspecularAngle));
         }
