@@ -106,7 +106,7 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 				// The new identical entry is spliced in right after its twin: it takes over the
 				// twin's old H child and its split dimension, so the chain stays ordered on the
 				// same axis.
-				H[iparent] = index; H[index] = child; D[index] = D[iparent];
+				H[iparent] = index; H[index] = child; D[index] = D[iparent]; R[index] = R[iparent];
 				return;
 			}
 			if (wasLower) L[iparent] = index; else H[iparent] = index;
@@ -269,13 +269,13 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 			var ix = -1; var bestDist = double.PositiveInfinity;
 			// Starting with an infinite bound means ix stays -1 only if every entry was excluded
 			// as identical.
-			NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref bestDist, ref ix);
+			if (Items.Count > 0) NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref bestDist, ref ix);
 			return ix;
 		}
 		public override int Nearest(float[] target, double[] weights, bool identicals, out double distance)
 		{
 			var ix = -1; distance = double.PositiveInfinity;
-			NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref ix);
+			if (Items.Count > 0) NearestInternal(target, weights, 0, identicals, HasNegative(weights), ref distance, ref ix);
 			return ix;
 		}
 
@@ -589,6 +589,11 @@ namespace SELROTEC.GALMEREX.Fractal.Collections
 			if (la != 0 || hb != 0) if (hitMiss(b, la != 0 ? la : nodea, hb != 0 ? hb : nodeb)) return true;
 			if (ha != 0 || lb != 0) if (hitMiss(b, ha != 0 ? ha : nodea, lb != 0 ? lb : nodeb)) return true;
 			if (ha != 0 || hb != 0) if (hitMiss(b, ha != 0 ? ha : nodea, hb != 0 ? hb : nodeb)) return true;
+			// Each node's own ball is also tested against the other side's subtrees.
+			if (lb != 0 && hitMiss(b, nodea, lb)) return true;
+			if (hb != 0 && hitMiss(b, nodea, hb)) return true;
+			if (la != 0 && hitMiss(b, la, nodeb)) return true;
+			if (ha != 0 && hitMiss(b, ha, nodeb)) return true;
 			return false;
 		}
 

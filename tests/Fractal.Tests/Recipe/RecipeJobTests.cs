@@ -26,6 +26,18 @@ namespace Fractal.Tests.Recipe
             return a.Max(p => p.Value.Select((v, i) => Math.Abs(v - b[p.Key][i])).Max());
         }
 
+        /// <summary>A mix the model cannot make (a toner it has no coefficients for) clears the caller's result and leaves the background alone.</summary>
+        static void FailedMixClearsOnlyTheResult(Model model, Product product)
+        {
+            product.AddIngredient("Black", new IngredientInfo(IngredientType.Solid, 1.8, ColorGroup.Black, Availability.Alive, 4, false, 0));
+            var background = Plain(0.5);
+            var result = new Geometries<R> { { Geo, Plain(0.3)[Geo] } };
+            Func<Geometries<Spectrum>> zero = () => new Geometries<Spectrum> { { Geo, new Spectrum(Paints.Range) } };
+            model.Predict(result, zero(), zero(), new Mixture(product, new[] { "White", "Black" }, new[] { 0.5, 0.5 }), background);
+            Assert.Equal(0.5, background[Geo][0]);
+            Assert.Equal(0, result[Geo][0]);
+        }
+
         /// <summary>
         /// KMA: a thin film shows its background (darker over black than over white) and turns
         /// into the KM prediction when thick; the hiding thickness found by Brent is where the
@@ -47,6 +59,7 @@ namespace Fractal.Tests.Recipe
             Func<GeometriesBase<R>, GeometriesBase<R>, double> error = (a, b) => 100 * MaxDiff(a, b);
             var h = kma.PredictHidingThickness(mix, error, Limit.Positive, Model.HidingCriterion.BlackAndWhite, 1);
             Assert.Equal(1, error(kma.Predict(mix, Plain(0), (float)h), kma.Predict(mix, Plain(1), (float)h)), 3);
+            FailedMixClearsOnlyTheResult(kma, product);
         }
 
         /// <summary>SSM turns Duncan's mixed S/K straight into paint-side reflectance.</summary>
@@ -61,6 +74,7 @@ namespace Fractal.Tests.Recipe
                 var k = 0.9 * 0.01 + 0.1 * (0.05 + 2.0 * Paints.T(i) * Paints.T(i));
                 Assert.Equal(ssm.Saunderson[Geo].ApplyToAir((0.9 * 1.0 + 0.1 * 0.1) / k, i), r[i], 12);
             }
+            FailedMixClearsOnlyTheResult(ssm, product);
         }
 
         /// <summary>
@@ -148,6 +162,21 @@ namespace Fractal.Tests.Recipe
             Assert.Equal(0.6, min.X[1], 4);
             Assert.Equal(0.1, min.X[2], 4);
             Assert.False(double.IsNaN(kma.PredictGradient(Paints.Mix(product, 0.6, 0.3, 0.1), Geo, 0)["Blue"]));
+        }
+
+        /// <summary>
+        /// The CMC residuals for Paglis take the hue step the short way round: a target 190° of
+        /// hue ahead of the prediction lies 170° behind it, so the hue residual is positive.
+        /// </summary>
+        [Fact]
+        public void WadeResidualTakesTheShortHueStep()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var lch = km.Predict(Paints.Mix(product, 0.6, 0.2, 0.2))[Geo].XYZ(Geo, CMF.D65_10).Lab.LCh;
+            var target = DF100InFactory.Create(new LCh(lch.L, lch.C, (lch.h + 190) % 360, lch.CMF).Lab);
+            var r = Adapters.MatchPaglis(Start(product), 1, km, new[] { target }, DF100InFactory.WadeDF100In, false)(new[] { 0.2, 0.6, 0.2 });
+            Assert.True(r[2] > 0, r[2].ToString());
         }
 
         /// <summary>NelderMead under a sum bound (starting simplex from Mixture.Initialize) recovers the recipe.</summary>
@@ -294,6 +323,7 @@ namespace Fractal.Tests.Recipe
             product.AddIngredient("C", new IngredientInfo(IngredientType.Solid, 1, ColorGroup.Yellow, Availability.Alive, 3, false, 0, 1));
             var sorted = new Mixture(product, new[] { "A", "B", "C" }, new[] { 0.2, 0.5, 0.3 }).SortToners().Select(t => t.Name);
             Assert.Equal(new[] { "B", "C", "A" }, sorted);
+            Assert.Equal(new[] { 0.5 }, new Mixture(product, new[] { "A", null, "A" }, new[] { 0.2, 0.1, 0.3 }).Values);
         }
 
         /// <summary>A batch whose K/S is the standard's divided by 0.8 has colour strength 0.8 and no colour difference left.</summary>
@@ -347,6 +377,15 @@ namespace Fractal.Tests.Recipe
                 var lmix = new Mixture(loaded, new[] { "White", "Blue", "Yellow" }, new[] { 0.5, 0.3, 0.2 });
                 Assert.Equal(0, MaxDiff(km.Predict(mix), lkm.Predict(lmix)), 12);
                 Assert.Equal(0, MaxDiff(kma.Predict(mix, Plain(0), 3f), lkma.Predict(lmix, Plain(0), 3f)), 12);
+
+                // Version 1 of the format lacks name, number and forbidden combinations (a string
+                // is a flag byte, an Int32 length and UTF-16); such a file stores again.
+                var bytes = File.ReadAllBytes(path);
+                var v1 = bytes.Take(12).Concat(bytes.Skip(12 + 1 + 4 + 2 * product.Name.Length + 4 + 4)).ToArray();
+                BitConverter.GetBytes(1).CopyTo(v1, 8);
+                File.WriteAllBytes(path, v1);
+                Product.Store(Product.Load(path), path);
+                Assert.Equal(2, Product.Load(path).Count());
             }
             finally
             {
