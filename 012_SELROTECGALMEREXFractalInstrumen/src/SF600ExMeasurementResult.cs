@@ -86,9 +86,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 				temp1 = temp1 + ( ( info.BodyTemperature - temp1 ) / count );
 				temp2 = temp2 + ( ( info.PanelTemperature - temp2 ) / count );
 
-				// Prefer calibrated readings, and among readings with equal status take the
-				// earliest instrument time. The first calibrated reading after uncalibrated ones
-				// always replaces the timestamp and calibration dates.
+				// The first uncalibrated reading after calibrated ones replaces the timestamp and
+				// calibration dates; among readings with equal status the earliest instrument time
+				// is kept.
 				if ( !cal || current.Calibrated )
 				{
 					if ( cal != current.Calibrated )
