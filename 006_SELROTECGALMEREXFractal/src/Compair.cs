@@ -201,8 +201,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local2;
 			double local3;
 			dLCH(w, out local1, out local2, out local3);
-			double local4 = Multiplier * w.w * Math.Sqrt(local1 * local1 + local2 * local2 + local3 * local3);
-			return local4;
+			return Multiplier * w.w * Math.Sqrt(local1 * local1 + local2 * local2 + local3 * local3);
 		}
 
 		/// <summary>
@@ -431,8 +430,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			// A lightness factor below 1 that approaches 1 as mean Y grows. At a mean Y of 2.5 it
 			// is 0.5.
 			double local10 = local7 / (local7 + 2.5);
-			double local11 = local10 * Math.Sqrt(local9 * local9 + k * k * local8);
-			return local11;
+			return local10 * Math.Sqrt(local9 * local9 + k * k * local8);
 		}
 
 		public double dE94(LCHweights w) {
@@ -721,8 +719,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local5 = Multiplier * (local1.L - local2.L) - secundary.Multiplier * (local3.L - local4.L);
 			double local6 = Multiplier * (local1.a - local2.a) - secundary.Multiplier * (local3.a - local4.a);
 			double local7 = Multiplier * (local1.b - local2.b) - secundary.Multiplier * (local3.b - local4.b);
-			double local8 = Math.Sqrt(local5 * local5 + local6 * local6 + local7 * local7);
-			return local8;
+			return Math.Sqrt(local5 * local5 + local6 * local6 + local7 * local7);
 		}
 
 		/// <summary>
@@ -753,8 +750,7 @@ namespace SELROTEC.GALMEREX.Fractal {
 			double local7 = Multiplier * local1 - secundary.Multiplier * local4;
 			double local8 = Multiplier * local2 - secundary.Multiplier * local5;
 			double local9 = Multiplier * local3 - secundary.Multiplier * local6;
-			double local10 = Math.Sqrt(local7 * local7 + local8 * local8 + local9 * local9);
-			return local10;
+			return Math.Sqrt(local7 * local7 + local8 * local8 + local9 * local9);
 		}
 
 		public static double MIcmc(R sample, R reference, CMF primary, CMF secundary, Geometry geo, LCHweights lch) {
