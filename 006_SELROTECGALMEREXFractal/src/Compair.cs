@@ -139,14 +139,14 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// root of a small negative number.
 		/// </summary>
 		private double dHabX() {
-			Lab local1 = sample.Lab;
-			Lab local2 = reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			double local5 = local1.a - local2.a;
-			double local6 = local1.b - local2.b;
-			double local7 = local3.C - local4.C;
-			return sign(hueStep(local3.h - local4.h)) * Math.Sqrt(Math.Max(0.0, local5 * local5 + local6 * local6 - local7 * local7));
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			double dC = sampleLCh.C - referenceLCh.C;
+			return sign(hueStep(sampleLCh.h - referenceLCh.h)) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
 		}
 
 		/// <summary>
@@ -154,16 +154,16 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// comes from the Atan2 angle difference, taken the shorter way round.
 		/// </summary>
 		public double dHuv() {
-			Luv local1 = this.reference.Luv;
-			Luv local2 = sample.Luv;
-			double local3 = local2.u - local1.u;
-			double local4 = local2.v - local1.v;
-			double local5 = Conversions.Hypotenuse(local2.u, local2.v);
-			double local6 = Conversions.Hypotenuse(local1.u, local1.v);
-			double local7 = Math.Atan2(local2.v, local2.u);
-			double local8 = Math.Atan2(local1.v, local1.u);
-			double local9 = local5 - local6;
-			return sign(hueStep((local7 - local8) / 0.017453292519943295)) * Multiplier * Math.Sqrt(Math.Max(0.0, local3 * local3 + local4 * local4 - local9 * local9));
+			Luv referenceLuv = this.reference.Luv;
+			Luv sampleLuv = sample.Luv;
+			double du = sampleLuv.u - referenceLuv.u;
+			double dv = sampleLuv.v - referenceLuv.v;
+			double sampleC = Conversions.Hypotenuse(sampleLuv.u, sampleLuv.v);
+			double referenceC = Conversions.Hypotenuse(referenceLuv.u, referenceLuv.v);
+			double sampleHue = Math.Atan2(sampleLuv.v, sampleLuv.u);
+			double referenceHue = Math.Atan2(referenceLuv.v, referenceLuv.u);
+			double dC = sampleC - referenceC;
+			return sign(hueStep((sampleHue - referenceHue) / 0.017453292519943295)) * Multiplier * Math.Sqrt(Math.Max(0.0, du * du + dv * dv - dC * dC));
 		}
 
 		public double dEab() {
@@ -197,11 +197,11 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double dEcmc(LCHweights w) {
-			double local1;
-			double local2;
-			double local3;
-			dLCH(w, out local1, out local2, out local3);
-			return Multiplier * w.w * Math.Sqrt(local1 * local1 + local2 * local2 + local3 * local3);
+			double dL;
+			double dC;
+			double dH;
+			dLCH(w, out dL, out dC, out dH);
+			return Multiplier * w.w * Math.Sqrt(dL * dL + dC * dC + dH * dH);
 		}
 
 		/// <summary>
@@ -210,19 +210,19 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// three values are unscaled; callers apply the Multiplier.
 		/// </summary>
 		private void dLCH(LCHweights w, out double dL, out double dC, out double dH) {
-			Lab local1 = sample.Lab;
-			Lab local2 = reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			CmcScaling local5 = new CmcScaling(local2.L, local2.a, local2.b, local4.C);
-			dL = local1.L - local2.L;
-			double local6 = local1.a - local2.a;
-			double local7 = local1.b - local2.b;
-			dC = local3.C - local4.C;
-			dH = sign(hueStep(local3.h - local4.h)) * Math.Sqrt(Math.Max(0.0, local6 * local6 + local7 * local7 - dC * dC));
-			dL = dL / (local5.Sl * w.l);
-			dC = dC / (local5.Sc * w.c);
-			dH = dH / (local5.Sh * w.h);
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			CmcScaling cmcScaling = new CmcScaling(referenceLab.L, referenceLab.a, referenceLab.b, referenceLCh.C);
+			dL = sampleLab.L - referenceLab.L;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			dC = sampleLCh.C - referenceLCh.C;
+			dH = sign(hueStep(sampleLCh.h - referenceLCh.h)) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			dL = dL / (cmcScaling.Sl * w.l);
+			dC = dC / (cmcScaling.Sc * w.c);
+			dH = dH / (cmcScaling.Sh * w.h);
 		}
 
 		public double dE2000(LCHweights w) {
