@@ -226,72 +226,72 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double dE2000(LCHweights w) {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
 			// 6.103515625E+09 is 25^7. This step gives G = 0.5·(1 - sqrt(C̄^7 / (C̄^7 + 25^7))). G
 			// is near 0.5 for neutral colours and falls toward 0 as mean chroma grows.
-			double local5 = (local3.C + local4.C) / 2.0;
-			double local6 = local5 * local5;
-			local6 *= local6 * local6;
-			local6 *= local5;
-			local6 /= local6 + 6.103515625E+09;
-			local6 = 0.5 - 0.5 * Math.Sqrt(local6);
+			double meanC = (sampleLCh.C + referenceLCh.C) / 2.0;
+			double G = meanC * meanC;
+			G *= G * G;
+			G *= meanC;
+			G /= G + 6.103515625E+09;
+			G = 0.5 - 0.5 * Math.Sqrt(G);
 			// Only a is stretched by (1 + G) before the colours are converted back to LCh. L and b
 			// stay as measured.
-			LCh local7 = new Lab(local2.L, local2.a * (1.0 + local6), local2.b, local2.CMF).LCh;
-			LCh local8 = new Lab(local1.L, local1.a * (1.0 + local6), local1.b, local1.CMF).LCh;
-			double local9 = local8.L - local7.L;
-			double local10 = local8.C - local7.C;
-			double local11 = local8.h - local7.h;
-			double local12 = local8.C * local7.C;
-			double local13 = local7.h + local8.h;
+			LCh referencePrime = new Lab(referenceLab.L, referenceLab.a * (1.0 + G), referenceLab.b, referenceLab.CMF).LCh;
+			LCh samplePrime = new Lab(sampleLab.L, sampleLab.a * (1.0 + G), sampleLab.b, sampleLab.CMF).LCh;
+			double dLPrime = samplePrime.L - referencePrime.L;
+			double dCPrime = samplePrime.C - referencePrime.C;
+			double dHPrime = samplePrime.h - referencePrime.h;
+			double chromaProduct = samplePrime.C * referencePrime.C;
+			double meanHPrime = referencePrime.h + samplePrime.h;
 			// The mean hue is halved only when both chromas are non-zero. If the hues lie more
 			// than 180° apart, the mean is moved by 180° so it falls between them on the short
 			// arc.
-			if (local12 != 0.0) {
-				local13 *= 0.5;
-				if (Math.Abs(local11) > 180.0) {
-					if (local13 < 180.0)
-						local13 += 180.0;
+			if (chromaProduct != 0.0) {
+				meanHPrime *= 0.5;
+				if (Math.Abs(dHPrime) > 180.0) {
+					if (meanHPrime < 180.0)
+						meanHPrime += 180.0;
 					else
-						local13 -= 180.0;
+						meanHPrime -= 180.0;
 				}
 			}
 			// A zero chroma leaves the hue undefined, so the hue difference is forced to 0.
 			// Otherwise it is wrapped into -180..180. For example, 350 - 10 = 340 becomes -20.
-			if (local12 == 0.0) {
-				local11 = 0.0;
-			} else if (local11 > 180.0) {
-				local11 -= 360.0;
-			} else if (local11 < -180.0) {
-				local11 += 360.0;
+			if (chromaProduct == 0.0) {
+				dHPrime = 0.0;
+			} else if (dHPrime > 180.0) {
+				dHPrime -= 360.0;
+			} else if (dHPrime < -180.0) {
+				dHPrime += 360.0;
 			}
 			// Converts the angle difference into a metric hue difference: 2·sqrt(C1·C2)·sin(dh/2),
 			// with degrees turned into radians.
-			local11 = 2.0 * Math.Sqrt(local12) * Math.Sin(local11 * 0.017453292519943295 / 2.0);
-			LCh local14 = new LCh((local7.L + local8.L) / 2.0, (local7.C + local8.C) / 2.0, local13, reference.CMF);
-			double local15 = 1.0 - 0.17 * Math.Cos((local14.h - 30.0) * 0.017453292519943295) + 0.24 * Math.Cos(2.0 * local14.h * 0.017453292519943295) + 0.32 * Math.Cos((3.0 * local14.h + 6.0) * 0.017453292519943295) - 0.2 * Math.Cos((4.0 * local14.h - 63.0) * 0.017453292519943295);
-			double local16 = (local14.L - 50.0) * (local14.L - 50.0);
-			local16 = 1.0 + 0.015 * local16 / Math.Sqrt(20.0 + local16);
-			double local17 = 1.0 + 0.045 * local14.C;
-			double local18 = 1.0 + 0.015 * local14.C * local15;
-			double local19 = local14.C * local14.C;
-			local19 *= local19 * local19;
-			local19 *= local14.C;
+			dHPrime = 2.0 * Math.Sqrt(chromaProduct) * Math.Sin(dHPrime * 0.017453292519943295 / 2.0);
+			LCh meanPrime = new LCh((referencePrime.L + samplePrime.L) / 2.0, (referencePrime.C + samplePrime.C) / 2.0, meanHPrime, reference.CMF);
+			double hueT = 1.0 - 0.17 * Math.Cos((meanPrime.h - 30.0) * 0.017453292519943295) + 0.24 * Math.Cos(2.0 * meanPrime.h * 0.017453292519943295) + 0.32 * Math.Cos((3.0 * meanPrime.h + 6.0) * 0.017453292519943295) - 0.2 * Math.Cos((4.0 * meanPrime.h - 63.0) * 0.017453292519943295);
+			double SL = (meanPrime.L - 50.0) * (meanPrime.L - 50.0);
+			SL = 1.0 + 0.015 * SL / Math.Sqrt(20.0 + SL);
+			double SC = 1.0 + 0.045 * meanPrime.C;
+			double SH = 1.0 + 0.015 * meanPrime.C * hueT;
+			double RC = meanPrime.C * meanPrime.C;
+			RC *= RC * RC;
+			RC *= meanPrime.C;
 			// The same C^7 / (C^7 + 25^7) ratio as above, now from the mean primed chroma. It sets
 			// the size of the rotation term.
-			local19 = 2.0 * Math.Sqrt(local19 / (local19 + 6.103515625E+09));
-			double local20 = (local14.h - 275.0) / 25.0 * ((local14.h - 275.0) / 25.0);
-			local20 = 30.0 * Math.Exp(-local20);
+			RC = 2.0 * Math.Sqrt(RC / (RC + 6.103515625E+09));
+			double dTheta = (meanPrime.h - 275.0) / 25.0 * ((meanPrime.h - 275.0) / 25.0);
+			dTheta = 30.0 * Math.Exp(-dTheta);
 			// The rotation term couples the chroma and hue differences. It peaks where the mean
-			// hue is near 275°, through the Gaussian in local20.
-			double local21 = -Math.Sin(2.0 * local20 * 0.017453292519943295) * local19;
-			double local22 = local9 / (w.l * local16);
-			double local23 = local10 / (w.c * local17);
-			double local24 = local11 / (w.h * local18);
-			return Multiplier * w.w * Math.Sqrt((local22 * local22 + local23 * local23 + local24 * local24) + (local21 * local23 * local24));
+			// hue is near 275°, through the Gaussian in dTheta.
+			double RT = -Math.Sin(2.0 * dTheta * 0.017453292519943295) * RC;
+			double termL = dLPrime / (w.l * SL);
+			double termC = dCPrime / (w.c * SC);
+			double termH = dHPrime / (w.h * SH);
+			return Multiplier * w.w * Math.Sqrt((termL * termL + termC * termC + termH * termH) + (RT * termC * termH));
 		}
 
 		public double BFD(LCHweights w) {
