@@ -295,124 +295,124 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double BFD(LCHweights w) {
-			double local1 = Math.Log10(2.718281828459045);
-			Lab local2 = sample.Lab;
-			Lab local3 = reference.Lab;
-			double local4 = local2.L;
-			double local5 = local2.a;
-			double local6 = local2.b;
-			double local7 = local3.L;
-			double local8 = local3.a;
-			double local9 = local3.b;
-			double local10;
+			double log10e = Math.Log10(2.718281828459045);
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = reference.Lab;
+			double sampleL = sampleLab.L;
+			double sampleA = sampleLab.a;
+			double sampleB = sampleLab.b;
+			double referenceL = referenceLab.L;
+			double referenceA = referenceLab.a;
+			double referenceB = referenceLab.b;
+			double sampleY;
 			// Both branches turn L into a Y-like value. Above the break point the cube law is
 			// used, below it the linear segment. The two give nearly the same value at the break.
-			if (local4 > 7.996969) {
-				local10 = Math.Pow((local4 + 16.0) / 116.0, 3.0) * 100.0;
+			if (sampleL > 7.996969) {
+				sampleY = Math.Pow((sampleL + 16.0) / 116.0, 3.0) * 100.0;
 			} else {
-				local10 = 100.0 * (local4 / 903.3);
+				sampleY = 100.0 * (sampleL / 903.3);
 			}
-			double local11 = 54.6 * (local1 * Math.Log(local10 + 1.5)) - 9.6;
-			double local12;
-			if (local7 > 7.996969) {
-				local12 = Math.Pow((local7 + 16.0) / 116.0, 3.0) * 100.0;
+			double sampleLBFD = 54.6 * (log10e * Math.Log(sampleY + 1.5)) - 9.6;
+			double referenceY;
+			if (referenceL > 7.996969) {
+				referenceY = Math.Pow((referenceL + 16.0) / 116.0, 3.0) * 100.0;
 			} else {
-				local12 = 100.0 * (local7 / 903.3);
+				referenceY = 100.0 * (referenceL / 903.3);
 			}
-			double local13 = 54.6 * (local1 * Math.Log(local12 + 1.5)) - 9.6;
-			double local15 = Math.Sqrt(local5 * local5 + local6 * local6);
-			double local16 = Math.Sqrt(local8 * local8 + local9 * local9);
-			double local17 = local13 - local11;
-			double local18 = local16 - local15;
-			double local19 = sqr(local7 - local4) + sqr(local8 - local5) + sqr(local9 - local6);
+			double referenceLBFD = 54.6 * (log10e * Math.Log(referenceY + 1.5)) - 9.6;
+			double sampleC = Math.Sqrt(sampleA * sampleA + sampleB * sampleB);
+			double referenceC = Math.Sqrt(referenceA * referenceA + referenceB * referenceB);
+			double dL = referenceLBFD - sampleLBFD;
+			double dC = referenceC - sampleC;
+			double dESquared = sqr(referenceL - sampleL) + sqr(referenceA - sampleA) + sqr(referenceB - sampleB);
 			// Hue difference by removing dL² and dC² from the total squared difference, clamped at
 			// zero; below it takes the sign of the reference hue - sample hue, the shorter way round.
-			double local20 = Math.Sqrt(Math.Max(0.0, local19 - sqr(local7 - local4) - local18 * local18));
-			double local21 = (local15 + local16) / 2.0;
-			LCh local22 = sample as LCh ?? local2.LCh;
-			LCh local23 = this.reference as LCh ?? local3.LCh;
-			double local24 = local22.h;
-			double local25 = local23.h;
-			double local26 = local24 + hueStep(local25 - local24) / 2.0;
-			local20 *= sign(hueStep(local25 - local24));
-			double local27 = 0.035 * local21 / (1.0 + 0.00365 * local21) + 0.521;
-			double local28 = local21 * local21 * (local21 * local21);
-			double local29 = Math.Sqrt(local28 / (local28 + 14000.0));
-			double local30 = 0.627 + 0.055 * Math.Cos((local26 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local26 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local26 - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * local26 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local26 - 103.0) * 0.017453292519943295);
-			double local31 = local27 * (local29 * local30 + 1.0 - local29);
-			double local32 = -0.26 * Math.Cos((local26 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local26 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local26 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local26 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local26 + 280.0) * 0.017453292519943295);
-			local21 = local21 * local21 * local21;
-			local21 = local21 * local21;
-			// local21 has become the mean chroma to the sixth power. This gives sqrt(C^6 / (C^6 +
+			double dH = Math.Sqrt(Math.Max(0.0, dESquared - sqr(referenceL - sampleL) - dC * dC));
+			double meanC = (sampleC + referenceC) / 2.0;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double sampleHue = sampleLCh.h;
+			double referenceHue = referenceLCh.h;
+			double meanHue = sampleHue + hueStep(referenceHue - sampleHue) / 2.0;
+			dH *= sign(hueStep(referenceHue - sampleHue));
+			double SC = 0.035 * meanC / (1.0 + 0.00365 * meanC) + 0.521;
+			double meanC4 = meanC * meanC * (meanC * meanC);
+			double G = Math.Sqrt(meanC4 / (meanC4 + 14000.0));
+			double hueT = 0.627 + 0.055 * Math.Cos((meanHue - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * meanHue - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * meanHue - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * meanHue + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * meanHue - 103.0) * 0.017453292519943295);
+			double SH = SC * (G * hueT + 1.0 - G);
+			double RH = -0.26 * Math.Cos((meanHue - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * meanHue - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * meanHue + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * meanHue + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * meanHue + 280.0) * 0.017453292519943295);
+			meanC = meanC * meanC * meanC;
+			meanC = meanC * meanC;
+			// meanC has become the mean chroma to the sixth power. This gives sqrt(C^6 / (C^6 +
 			// 7E+07)), the weight of the rotation term.
-			double local33 = Math.Sqrt(local21 / (local21 + 7E+07));
-			double local34 = local32 * local33;
-			return Multiplier * w.w * Math.Sqrt(sqr(local17 / w.l) + sqr(local18 / (local27 * w.c)) + sqr(local20 / (local31 * w.h)) + local34 * (local18 / local27) * (local20 / local31));
+			double RC = Math.Sqrt(meanC / (meanC + 7E+07));
+			double RT = RH * RC;
+			return Multiplier * w.w * Math.Sqrt(sqr(dL / w.l) + sqr(dC / (SC * w.c)) + sqr(dH / (SH * w.h)) + RT * (dC / SC) * (dH / SH));
 		}
 
 		public double BFD2(LCHweights w) {
-			Lab local1 = sample.Lab;
-			Lab local2 = reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			double local5;
-			if (local2.L > 7.996969) {
-				local5 = Math.Pow((local2.L + 16.0) / 116.0, 3.0) * 100.0;
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double referenceY;
+			if (referenceLab.L > 7.996969) {
+				referenceY = Math.Pow((referenceLab.L + 16.0) / 116.0, 3.0) * 100.0;
 			} else {
-				local5 = 100.0 * (local2.L / 903.3);
+				referenceY = 100.0 * (referenceLab.L / 903.3);
 			}
-			double local6;
-			if (local1.L > 7.996969) {
-				local6 = Math.Pow((local1.L + 16) / 116, 3) * 100;
+			double sampleY;
+			if (sampleLab.L > 7.996969) {
+				sampleY = Math.Pow((sampleLab.L + 16) / 116, 3) * 100;
 			} else {
-				local6 = 100 * (local1.L / 903.3);
+				sampleY = 100 * (sampleLab.L / 903.3);
 			}
-			double local7 = 54.6 * Math.Log10(local6 + 1.5) - 9.6;
-			double local8 = 54.6 * Math.Log10(local5 + 1.5) - 9.6 - local7;
-			double local9 = local2.a - local1.a;
-			double local10 = local2.b - local1.b;
-			double local11 = local4.C - local3.C;
-			double local12 = sign(hueStep(local4.h - local3.h)) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
-			double local13 = (local4.L + local3.L) / 2.0;
-			double local14 = (local4.C + local3.C) / 2.0;
-			double local15 = local3.h + hueStep(local4.h - local3.h) / 2.0;
-			double local16 = 0.627 + 0.055 * Math.Cos((local15 - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * local15 - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * local15 - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * local15 + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * local15 - 103.0) * 0.017453292519943295);
-			double local17 = -0.26 * Math.Cos((local15 - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * local15 - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * local15 + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * local15 + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * local15 + 280.0) * 0.017453292519943295);
-			double local18 = 0.75 + 0.001 * local13 + sqr(0.009 * local13);
-			double local19 = 0.78 * local14 / (19.0 + 0.07 * local14);
-			double local20 = local14 * local14;
-			local20 *= local20;
-			local20 = Math.Sqrt(local20 / (local20 + 14000.0));
-			double local21 = local19 * (local20 * local16 + 1.0 - local20);
-			double local22 = local14 * local14 * local14;
-			double local23 = local22 * local22;
-			double local24 = Math.Sqrt(local23 / (local23 + 7.0E+07));
-			double local25 = local17 * local24;
-			return Multiplier * w.w * Math.Sqrt(sqr(local8 / (local18 * w.l)) + sqr(local11 / (local19 * w.c)) + sqr(local12 / local21) / w.h + local25 * local11 * local12 / (local19 * local21));
+			double sampleLBFD = 54.6 * Math.Log10(sampleY + 1.5) - 9.6;
+			double dL = 54.6 * Math.Log10(referenceY + 1.5) - 9.6 - sampleLBFD;
+			double da = referenceLab.a - sampleLab.a;
+			double db = referenceLab.b - sampleLab.b;
+			double dC = referenceLCh.C - sampleLCh.C;
+			double dH = sign(hueStep(referenceLCh.h - sampleLCh.h)) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			double meanL = (referenceLCh.L + sampleLCh.L) / 2.0;
+			double meanC = (referenceLCh.C + sampleLCh.C) / 2.0;
+			double meanHue = sampleLCh.h + hueStep(referenceLCh.h - sampleLCh.h) / 2.0;
+			double hueT = 0.627 + 0.055 * Math.Cos((meanHue - 254.0) * 0.017453292519943295) - 0.04 * Math.Cos((2.0 * meanHue - 136.0) * 0.017453292519943295) + 0.07 * Math.Cos((3.0 * meanHue - 32.0) * 0.017453292519943295) + 0.049 * Math.Cos((4.0 * meanHue + 114.0) * 0.017453292519943295) - 0.015 * Math.Cos((5.0 * meanHue - 103.0) * 0.017453292519943295);
+			double RH = -0.26 * Math.Cos((meanHue - 308.0) * 0.017453292519943295) - 0.379 * Math.Cos((2.0 * meanHue - 160.0) * 0.017453292519943295) - 0.636 * Math.Cos((3.0 * meanHue + 254.0) * 0.017453292519943295) + 0.226 * Math.Cos((4.0 * meanHue + 140.0) * 0.017453292519943295) - 0.194 * Math.Cos((5.0 * meanHue + 280.0) * 0.017453292519943295);
+			double SL = 0.75 + 0.001 * meanL + sqr(0.009 * meanL);
+			double SC = 0.78 * meanC / (19.0 + 0.07 * meanC);
+			double G = meanC * meanC;
+			G *= G;
+			G = Math.Sqrt(G / (G + 14000.0));
+			double SH = SC * (G * hueT + 1.0 - G);
+			double meanC3 = meanC * meanC * meanC;
+			double meanC6 = meanC3 * meanC3;
+			double RC = Math.Sqrt(meanC6 / (meanC6 + 7.0E+07));
+			double RT = RH * RC;
+			return Multiplier * w.w * Math.Sqrt(sqr(dL / (SL * w.l)) + sqr(dC / (SC * w.c)) + sqr(dH / SH) / w.h + RT * dC * dH / (SC * SH));
 		}
 
 		public double LCD(LCHweights w) {
-			LCh local1 = sample.LCh;
-			LCh local2 = this.reference.LCh;
-			Lab local3 = sample as Lab ?? local1.Lab;
-			Lab local4 = this.reference as Lab ?? local2.Lab;
-			double local5 = local2.h;
-			double local6 = 1.0;
+			LCh sampleLCh = sample.LCh;
+			LCh referenceLCh = this.reference.LCh;
+			Lab sampleLab = sample as Lab ?? sampleLCh.Lab;
+			Lab referenceLab = this.reference as Lab ?? referenceLCh.Lab;
+			double referenceHue = referenceLCh.h;
+			double lightnessFactor = 1.0;
 			// Hue-dependent factors apply only when the reference chroma is above 4. At or below 4
 			// both factors are 1.
-			double local7 = ((local2.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(local5 * 0.017453292519943295) - 0.16 * Math.Cos((2.0 * local5 + 250.0) * 0.017453292519943295) - 0.05 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.03 * Math.Cos(4.0 * local5 * 0.017453292519943295)));
-			double local8 = ((local2.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos((local5 + 60.0) * 0.017453292519943295) + 0.12 * Math.Cos(2.0 * local5 * 0.017453292519943295) + 0.12 * Math.Cos(3.0 * local5 * 0.017453292519943295) - 0.07 * Math.Cos((4.0 * local5 - 45.0) * 0.017453292519943295)));
-			double local9 = 30.0 * Math.Exp(-sqr((local5 - 275.0) / 25.0));
-			double local10 = 1.0 * local6;
-			double local17 = (1.0 + 0.045 * local2.C) * local7;
-			double local18 = (1.0 + 0.015 * local2.C) * local8;
-			double local19 = (-local2.C) / Faster.Cube(2.0 + 0.07 * local2.C) * Math.Sin(2.0 * local9 * 0.017453292519943295);
-			double local11 = local3.L - local4.L;
-			double local12 = local3.a - local4.a;
-			double local13 = local3.b - local4.b;
-			double local14 = local1.C - local2.C;
-			double local15 = sign(hueStep(local1.h - local2.h)) * Math.Sqrt(Math.Max(0.0, local12 * local12 + local13 * local13 - local14 * local14));
-			return Multiplier * w.w * Math.Sqrt(local11 * local11 / (local10 * local10 * w.l * w.l) + (local14 * local14 / (local17 * local17) + local15 * local15 / (local18 * local18) + local19 * local14 * local15) / (w.c * w.h));
+			double chromaFactor = ((referenceLCh.C <= 4.0) ? 1.0 : (1.0 + 0.07 * Math.Sin(referenceHue * 0.017453292519943295) - 0.16 * Math.Cos((2.0 * referenceHue + 250.0) * 0.017453292519943295) - 0.05 * Math.Cos(3.0 * referenceHue * 0.017453292519943295) - 0.03 * Math.Cos(4.0 * referenceHue * 0.017453292519943295)));
+			double hueFactor = ((referenceLCh.C <= 4.0) ? 1.0 : (1.0 - 0.03 * Math.Cos((referenceHue + 60.0) * 0.017453292519943295) + 0.12 * Math.Cos(2.0 * referenceHue * 0.017453292519943295) + 0.12 * Math.Cos(3.0 * referenceHue * 0.017453292519943295) - 0.07 * Math.Cos((4.0 * referenceHue - 45.0) * 0.017453292519943295)));
+			double dTheta = 30.0 * Math.Exp(-sqr((referenceHue - 275.0) / 25.0));
+			double SL = 1.0 * lightnessFactor;
+			double SC = (1.0 + 0.045 * referenceLCh.C) * chromaFactor;
+			double SH = (1.0 + 0.015 * referenceLCh.C) * hueFactor;
+			double RT = (-referenceLCh.C) / Faster.Cube(2.0 + 0.07 * referenceLCh.C) * Math.Sin(2.0 * dTheta * 0.017453292519943295);
+			double dL = sampleLab.L - referenceLab.L;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			double dC = sampleLCh.C - referenceLCh.C;
+			double dH = sign(hueStep(sampleLCh.h - referenceLCh.h)) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			return Multiplier * w.w * Math.Sqrt(dL * dL / (SL * SL * w.l * w.l) + (dC * dC / (SC * SC) + dH * dH / (SH * SH) + RT * dC * dH) / (w.c * w.h));
 		}
 
 		private double dEnbs(double k) {
