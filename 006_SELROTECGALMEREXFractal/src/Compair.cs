@@ -416,39 +416,39 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		private double dEnbs(double k) {
-			Yxy local1 = this.reference.Yxy;
-			Yxy local2 = sample.Yxy;
-			// Both colours are mapped from chromaticity x,y to two opponent coordinates. local4
-			// and local6 hold reference minus sample in each.
-			double local3 = (2.4266 * local2.x - 1.3631 * local2.y - 0.3214) / (1.0 * local2.x + 2.2633 * local2.y + 1.1054);
-			double local4 = (2.4266 * local1.x - 1.3631 * local1.y - 0.3214) / (1.0 * local1.x + 2.2633 * local1.y + 1.1054) - local3;
-			double local5 = (0.571 * local2.x - 1.2447 * local2.y - 0.5708) / (1.0 * local2.x + 2.2633 * local2.y + 1.1054);
-			double local6 = (0.571 * local1.x - 1.2447 * local1.y - 0.5708) / (1.0 * local1.x + 2.2633 * local1.y + 1.1054) - local5;
-			double local7 = (local2.Ybig + local1.Ybig) / 2.0;
-			double local8 = Math.Sqrt(local2.Ybig) - Math.Sqrt(local1.Ybig);
-			double local9 = 221.0 * Math.Pow(local7, 0.25) * Math.Sqrt(local4 * local4 + local6 * local6);
+			Yxy referenceYxy = this.reference.Yxy;
+			Yxy sampleYxy = sample.Yxy;
+			// Both colours are mapped from chromaticity x,y to two opponent coordinates. dAlpha
+			// and dBeta hold reference minus sample in each.
+			double sampleAlpha = (2.4266 * sampleYxy.x - 1.3631 * sampleYxy.y - 0.3214) / (1.0 * sampleYxy.x + 2.2633 * sampleYxy.y + 1.1054);
+			double dAlpha = (2.4266 * referenceYxy.x - 1.3631 * referenceYxy.y - 0.3214) / (1.0 * referenceYxy.x + 2.2633 * referenceYxy.y + 1.1054) - sampleAlpha;
+			double sampleBeta = (0.571 * sampleYxy.x - 1.2447 * sampleYxy.y - 0.5708) / (1.0 * sampleYxy.x + 2.2633 * sampleYxy.y + 1.1054);
+			double dBeta = (0.571 * referenceYxy.x - 1.2447 * referenceYxy.y - 0.5708) / (1.0 * referenceYxy.x + 2.2633 * referenceYxy.y + 1.1054) - sampleBeta;
+			double meanY = (sampleYxy.Ybig + referenceYxy.Ybig) / 2.0;
+			double dSqrtY = Math.Sqrt(sampleYxy.Ybig) - Math.Sqrt(referenceYxy.Ybig);
+			double chromaticTerm = 221.0 * Math.Pow(meanY, 0.25) * Math.Sqrt(dAlpha * dAlpha + dBeta * dBeta);
 			// A lightness factor below 1 that approaches 1 as mean Y grows. At a mean Y of 2.5 it
 			// is 0.5.
-			double local10 = local7 / (local7 + 2.5);
-			return local10 * Math.Sqrt(local9 * local9 + k * k * local8);
+			double meanYFactor = meanY / (meanY + 2.5);
+			return meanYFactor * Math.Sqrt(chromaticTerm * chromaticTerm + k * k * dSqrtY);
 		}
 
 		public double dE94(LCHweights w) {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			double local5 = 1.0 + 0.045 * local4.C;
-			double local6 = 1.0 + 0.015 * local4.C;
-			double local7 = local1.L - local2.L;
-			double local8 = local1.a - local2.a;
-			double local9 = local1.b - local2.b;
-			double local10 = local3.C - local4.C;
-			double local11 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local8 * local8 + local9 * local9 - local10 * local10));
-			local7 = local7 / (1.0 * w.l);
-			local10 = local10 / (local5 * w.c);
-			local11 = local11 / (local6 * w.h);
-			return Multiplier * w.w * Math.Sqrt(local7 * local7 + local10 * local10 + local11 * local11);
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double SC = 1.0 + 0.045 * referenceLCh.C;
+			double SH = 1.0 + 0.015 * referenceLCh.C;
+			double dL = sampleLab.L - referenceLab.L;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			double dC = sampleLCh.C - referenceLCh.C;
+			double dH = sign(sampleLCh.h - referenceLCh.h) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			dL = dL / (1.0 * w.l);
+			dC = dC / (SC * w.c);
+			dH = dH / (SH * w.h);
+			return Multiplier * w.w * Math.Sqrt(dL * dL + dC * dC + dH * dH);
 		}
 
 		public double dE99() {
@@ -511,22 +511,22 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double LABJNDS() {
-			Yxy local1 = sample.Yxy;
-			Yxy local2 = this.reference.Yxy;
-			double local3;
-			double local4;
-			Conversions.Yxy2Yab(local1, out local3, out local4);
-			double local5;
-			double local6;
-			Conversions.Yxy2Yab(local2, out local5, out local6);
-			double local7 = local3 - local5;
-			double dB = local4 - local6;
-			double local8 = (local1.Ybig + local2.Ybig) / 2.0;
-			double local9 = local1.Ybig - local2.Ybig;
+			Yxy sampleYxy = sample.Yxy;
+			Yxy referenceYxy = this.reference.Yxy;
+			double sampleA;
+			double sampleB;
+			Conversions.Yxy2Yab(sampleYxy, out sampleA, out sampleB);
+			double referenceA;
+			double referenceB;
+			Conversions.Yxy2Yab(referenceYxy, out referenceA, out referenceB);
+			double dA = sampleA - referenceA;
+			double dB = sampleB - referenceB;
+			double meanY = (sampleYxy.Ybig + referenceYxy.Ybig) / 2.0;
+			double dY = sampleYxy.Ybig - referenceYxy.Ybig;
 			// The Y difference and the opponent differences are weighted by mean Y. The whole is
 			// divided by a term that grows with mean Y, so the same raw difference counts less on
 			// light colours.
-			return Multiplier * 1.5 * Math.Sqrt(local9 * local9 + Faster.Sqr(1.0 * local7 * local8) + Faster.Sqr(1.8 * dB * local8)) / (0.017 + 0.0058 * Faster.Pow(local8, 1U));
+			return Multiplier * 1.5 * Math.Sqrt(dY * dY + Faster.Sqr(1.0 * dA * meanY) + Faster.Sqr(1.8 * dB * meanY)) / (0.017 + 0.0058 * Faster.Pow(meanY, 1U));
 		}
 
 		public double dEc(Geometry geometry) {
@@ -542,31 +542,31 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// Smaller angles give wider tolerances.
 		/// </summary>
 		private double DIN6175(double gamma, double gl, double ga, double gb, double gc, double gh) {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			double local5 = Math.Sqrt(local4.L * local3.L);
-			double local6 = Math.Sqrt(local4.C * local3.C);
-			double dL = 0.15 * Math.Sqrt(local5) + 31.5 / gamma;
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double meanL = Math.Sqrt(referenceLCh.L * sampleLCh.L);
+			double meanC = Math.Sqrt(referenceLCh.C * sampleLCh.C);
+			double dL = 0.15 * Math.Sqrt(meanL) + 31.5 / gamma;
 			// Chroma and hue tolerances never fall below 0.7, whatever the lightness and chroma.
-			double local7 = Math.Max(0.7, 0.48 * Math.Sqrt(local6) - 0.35 * Math.Sqrt(local5) + 42.0 / gamma);
-			double dH = Math.Max(0.7, 0.14 * Math.Sqrt(local6) - 0.2 * Math.Sqrt(local5) + 21.0 / gamma + 0.7);
-			double local8 = 0.7;
-			double local9 = 0.7;
-			double local10 = 10.0 + 8.0 / (1.0 + Math.Exp(27.0 - local5));
+			double tolC = Math.Max(0.7, 0.48 * Math.Sqrt(meanC) - 0.35 * Math.Sqrt(meanL) + 42.0 / gamma);
+			double dH = Math.Max(0.7, 0.14 * Math.Sqrt(meanC) - 0.2 * Math.Sqrt(meanL) + 21.0 / gamma + 0.7);
+			double tolA = 0.7;
+			double tolB = 0.7;
+			double crossoverC = 10.0 + 8.0 / (1.0 + Math.Exp(27.0 - meanL));
 			// A logistic weight in the range 0..1. For low chroma it moves toward the a,b form,
-			// and for high chroma toward the C,h form. The crossover chroma local10 rises from 10
+			// and for high chroma toward the C,h form. The crossover chroma crossoverC rises from 10
 			// to 18 as lightness passes about 27.
-			double local11 = 1.0 / (1.0 + Math.Exp(local6 - local10));
-			double local12 = local1.L - local2.L;
-			double local13 = local1.a - local2.a;
-			double local14 = local1.b - local2.b;
-			double local15 = local3.C - local4.C;
-			double local16 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local13 * local13 + local14 * local14 - local15 * local15));
-			double local17 = Math.Sqrt(Faster.Sqr(local12 / (gl * dL)) + Faster.Sqr(local13 / (ga * local8)) + Faster.Sqr(local14 / (gb * local9)));
-			double local18 = Math.Sqrt(Faster.Sqr(local12 / (gl * dL)) + Faster.Sqr(local15 / (gc * local7)) + Faster.Sqr(local16 / (gh * dH)));
-			return local11 * local17 + (1.0 - local11) * local18;
+			double abWeight = 1.0 / (1.0 + Math.Exp(meanC - crossoverC));
+			double deltaL = sampleLab.L - referenceLab.L;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			double dC = sampleLCh.C - referenceLCh.C;
+			double deltaH = sign(sampleLCh.h - referenceLCh.h) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			double abDistance = Math.Sqrt(Faster.Sqr(deltaL / (gl * dL)) + Faster.Sqr(da / (ga * tolA)) + Faster.Sqr(db / (gb * tolB)));
+			double lchDistance = Math.Sqrt(Faster.Sqr(deltaL / (gl * dL)) + Faster.Sqr(dC / (gc * tolC)) + Faster.Sqr(deltaH / (gh * dH)));
+			return abWeight * abDistance + (1.0 - abWeight) * lchDistance;
 		}
 
 		public double dUCS() {
@@ -649,47 +649,47 @@ namespace SELROTEC.GALMEREX.Fractal {
 
 		public double AUDI95(Geometry geometry, double kL = 1.0, double ka = 1.0, double kb = 1.0, double kC = 1.0,
 			double kH = 1.0) {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			LCh local3 = this.reference as LCh ?? local2.LCh;
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
 			// The angle is taken as an absolute value, so a negative aspecular angle gives the
 			// same tolerance as a positive one. It must not be zero.
-			double local4 = 0.11 * Math.Sqrt(local2.L) + 22.5 / Math.Abs(geometry.AspecularAngle);
-			double local5 = (local1.L - local2.L) / (kL * local4);
-			double local6 = 0.0;
+			double tolL = 0.11 * Math.Sqrt(referenceLab.L) + 22.5 / Math.Abs(geometry.AspecularAngle);
+			double termL = (sampleLab.L - referenceLab.L) / (kL * tolL);
+			double result = 0.0;
 			// Near-neutral references (C ≤ 10, or C ≤ 18 with L ≥ 27) use a,b differences with a
 			// fixed 0.5 tolerance. All others fall through to the chroma and hue form.
-			if (local3.C <= 10.0 || (local3.C <= 18.0 && local3.L >= 27.0)) {
-				double local7 = (local1.a - local2.a) / (ka * 0.5);
-				double local8 = (local1.b - local2.b) / (kb * 0.5);
-				return Multiplier * Math.Sqrt(local5 * local5 + local7 * local7 + local8 * local8);
+			if (referenceLCh.C <= 10.0 || (referenceLCh.C <= 18.0 && referenceLCh.L >= 27.0)) {
+				double termA = (sampleLab.a - referenceLab.a) / (ka * 0.5);
+				double termB = (sampleLab.b - referenceLab.b) / (kb * 0.5);
+				return Multiplier * Math.Sqrt(termL * termL + termA * termA + termB * termB);
 			}
-			LCh local9 = sample as LCh ?? local1.LCh;
-			double local10 = 0.34 * Math.Sqrt(local3.C) - 0.25 * Math.Sqrt(local3.L) + 30.0 / Math.Abs(geometry.AspecularAngle);
-			double local11 = 0.1 * Math.Sqrt(local3.C) - 0.14 * Math.Sqrt(local3.L) + 15.0 / Math.Abs(geometry.AspecularAngle) + 0.5;
-			double local12 = (local9.C - local3.C) / (kC * local10);
-			double local13 = dHab() / (kH * local11);
-			local6 = Multiplier * Math.Sqrt(local5 * local5 + local12 * local12 + local13 * local13);
-			return local6;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			double tolC = 0.34 * Math.Sqrt(referenceLCh.C) - 0.25 * Math.Sqrt(referenceLCh.L) + 30.0 / Math.Abs(geometry.AspecularAngle);
+			double tolH = 0.1 * Math.Sqrt(referenceLCh.C) - 0.14 * Math.Sqrt(referenceLCh.L) + 15.0 / Math.Abs(geometry.AspecularAngle) + 0.5;
+			double termC = (sampleLCh.C - referenceLCh.C) / (kC * tolC);
+			double termH = dHab() / (kH * tolH);
+			result = Multiplier * Math.Sqrt(termL * termL + termC * termC + termH * termH);
+			return result;
 		}
 
 		public double AUDI2000nf(LCHweights w) {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			LCh local3 = sample as LCh ?? local1.LCh;
-			LCh local4 = this.reference as LCh ?? local2.LCh;
-			double local5 = 0.002 * local4.C + 0.33;
-			double local6 = 0.014 * local4.C + 0.27;
-			double local7 = 0.004 * local4.C + 0.3;
-			double local8 = local1.L - local2.L;
-			double local9 = local1.a - local2.a;
-			double local10 = local1.b - local2.b;
-			double local11 = local3.C - local4.C;
-			double local12 = sign(local3.h - local4.h) * Math.Sqrt(Math.Max(0.0, local9 * local9 + local10 * local10 - local11 * local11));
-			local8 = local8 / (local5 * w.l);
-			local11 = local11 / (local6 * w.c);
-			local12 = local12 / (local7 * w.h);
-			return Multiplier * w.w * Math.Sqrt(local8 * local8 + local11 * local11 + local12 * local12);
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			LCh sampleLCh = sample as LCh ?? sampleLab.LCh;
+			LCh referenceLCh = this.reference as LCh ?? referenceLab.LCh;
+			double SL = 0.002 * referenceLCh.C + 0.33;
+			double SC = 0.014 * referenceLCh.C + 0.27;
+			double SH = 0.004 * referenceLCh.C + 0.3;
+			double dL = sampleLab.L - referenceLab.L;
+			double da = sampleLab.a - referenceLab.a;
+			double db = sampleLab.b - referenceLab.b;
+			double dC = sampleLCh.C - referenceLCh.C;
+			double dH = sign(sampleLCh.h - referenceLCh.h) * Math.Sqrt(Math.Max(0.0, da * da + db * db - dC * dC));
+			dL = dL / (SL * w.l);
+			dC = dC / (SC * w.c);
+			dH = dH / (SH * w.h);
+			return Multiplier * w.w * Math.Sqrt(dL * dL + dC * dC + dH * dH);
 		}
 
 		/// <summary>
