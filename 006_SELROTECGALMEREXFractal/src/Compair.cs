@@ -570,77 +570,77 @@ namespace SELROTEC.GALMEREX.Fractal {
 		}
 
 		public double dUCS() {
-			double local1;
-			double local2;
-			double local3;
-			double local4;
-			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
-			double local5;
-			double local6;
-			double local7;
-			double local8;
-			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
-			double local9 = local1 - local5;
-			double local10 = local2 - local6;
-			double local11 = local3 - local7;
+			double sampleL;
+			double sampleJ;
+			double sampleG;
+			double sampleC;
+			Conversions.XYZ2Ljg(sample.XYZ, out sampleL, out sampleJ, out sampleG, out sampleC);
+			double referenceL;
+			double referenceJ;
+			double referenceG;
+			double referenceC;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out referenceL, out referenceJ, out referenceG, out referenceC);
+			double dL = sampleL - referenceL;
+			double dJ = sampleJ - referenceJ;
+			double dG = sampleG - referenceG;
 			// The lightness difference counts twice in the squared sum. The Multiplier is not
 			// applied, so the result is never negative.
-			return Math.Sqrt(Math.Max(0.0, 2.0 * local9 * local9 + local10 * local10 + local11 * local11));
+			return Math.Sqrt(Math.Max(0.0, 2.0 * dL * dL + dJ * dJ + dG * dG));
 		}
 
 		public double dEgp() {
-			double local1;
-			double local2;
-			double local3;
-			double local4;
-			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
-			double local5;
-			double local6;
-			double local7;
-			double local8;
-			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
-			double local9 = (local1 - local5) * (local1 - local5) + (local3 - local7) * (local3 - local7) + (local2 - local6) * (local2 - local6);
-			double local10 = 10.0 * (local1 - local5);
-			double local11 = 10.0 * (local4 - local8);
+			double sampleL;
+			double sampleJ;
+			double sampleG;
+			double sampleC;
+			Conversions.XYZ2Ljg(sample.XYZ, out sampleL, out sampleJ, out sampleG, out sampleC);
+			double referenceL;
+			double referenceJ;
+			double referenceG;
+			double referenceC;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out referenceL, out referenceJ, out referenceG, out referenceC);
+			double dESquared = (sampleL - referenceL) * (sampleL - referenceL) + (sampleG - referenceG) * (sampleG - referenceG) + (sampleJ - referenceJ) * (sampleJ - referenceJ);
+			double dL = 10.0 * (sampleL - referenceL);
+			double dC = 10.0 * (sampleC - referenceC);
 			// The hue difference: the square root of the total squared difference with the
 			// lightness and chroma parts removed, clamped at zero, all on a ×10 scale.
-			double local12 = Math.Sqrt(Math.Max(0.0, 100.0 * local9 - local10 * local10 - local11 * local11));
-			double local13 = 2.499 + 0.007 * (10.0 * (local1 + local5) / 2.0);
-			double local14 = 1.235 + 0.058 * (10.0 * (local4 + local8) / 2.0);
-			double local15 = 1.392 + 0.017 * (10.0 * (local4 + local8) / 2.0);
-			local10 /= local13;
-			local11 /= local14;
-			local12 /= local15;
-			return Math.Sqrt(local10 * local10 + local11 * local11 + local12 * local12);
+			double dH = Math.Sqrt(Math.Max(0.0, 100.0 * dESquared - dL * dL - dC * dC));
+			double SL = 2.499 + 0.007 * (10.0 * (sampleL + referenceL) / 2.0);
+			double SC = 1.235 + 0.058 * (10.0 * (sampleC + referenceC) / 2.0);
+			double SH = 1.392 + 0.017 * (10.0 * (sampleC + referenceC) / 2.0);
+			dL /= SL;
+			dC /= SC;
+			dH /= SH;
+			return Math.Sqrt(dL * dL + dC * dC + dH * dH);
 		}
 
 		public double dEgpE() {
-			double local1;
-			double local2;
-			double local3;
-			double local4;
-			Conversions.XYZ2Ljg(sample.XYZ, out local1, out local2, out local3, out local4);
-			double local5;
-			double local6;
-			double local7;
-			double local8;
-			Conversions.XYZ2Ljg(this.reference.XYZ, out local5, out local6, out local7, out local8);
-			double local9 = Math.Atan2(-local2, local3);
+			double sampleL;
+			double sampleJ;
+			double sampleG;
+			double sampleC;
+			Conversions.XYZ2Ljg(sample.XYZ, out sampleL, out sampleJ, out sampleG, out sampleC);
+			double referenceL;
+			double referenceJ;
+			double referenceG;
+			double referenceC;
+			Conversions.XYZ2Ljg(this.reference.XYZ, out referenceL, out referenceJ, out referenceG, out referenceC);
+			double sampleHue = Math.Atan2(-sampleJ, sampleG);
 			// Lightness and chroma are compressed logarithmically. The hue angle from Atan2 then
 			// rebuilds two opponent coordinates, so the distance is taken in the compressed space.
-			double local10 = Math.Log(1.0 + 10.0 * local1 * 0.015 / 2.89) / 0.015;
-			double local11 = Math.Log(1.0 + 10.0 * local4 * 0.05 / 1.256) / 0.05;
-			double local12 = -local11 * Math.Cos(local9);
-			double local13 = local11 * Math.Sin(local9);
-			double local14 = Math.Atan2(-local6, local7);
-			double local15 = Math.Log(1.0 + 10.0 * local5 * 0.015 / 2.89) / 0.015;
-			double local16 = Math.Log(1.0 + 10.0 * local8 * 0.05 / 1.256) / 0.05;
-			double local17 = -local16 * Math.Cos(local14);
-			double local18 = local16 * Math.Sin(local14);
-			double local19 = local10 - local15;
-			double local20 = local12 - local17;
-			double local21 = local13 - local18;
-			return Math.Sqrt(local19 * local19 + local20 * local20 + local21 * local21);
+			double sampleLE = Math.Log(1.0 + 10.0 * sampleL * 0.015 / 2.89) / 0.015;
+			double sampleCE = Math.Log(1.0 + 10.0 * sampleC * 0.05 / 1.256) / 0.05;
+			double sampleGE = -sampleCE * Math.Cos(sampleHue);
+			double sampleJE = sampleCE * Math.Sin(sampleHue);
+			double referenceHue = Math.Atan2(-referenceJ, referenceG);
+			double referenceLE = Math.Log(1.0 + 10.0 * referenceL * 0.015 / 2.89) / 0.015;
+			double referenceCE = Math.Log(1.0 + 10.0 * referenceC * 0.05 / 1.256) / 0.05;
+			double referenceGE = -referenceCE * Math.Cos(referenceHue);
+			double referenceJE = referenceCE * Math.Sin(referenceHue);
+			double dLE = sampleLE - referenceLE;
+			double dGE = sampleGE - referenceGE;
+			double dJE = sampleJE - referenceJE;
+			return Math.Sqrt(dLE * dLE + dGE * dGE + dJE * dJE);
 		}
 
 		public double AUDI95(Geometry geometry) {
