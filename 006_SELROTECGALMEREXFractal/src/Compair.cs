@@ -712,14 +712,14 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// not scaled again.
 		/// </summary>
 		public double MI<U>(Compair<U> secundary) where U : Coordinate {
-			Lab local1 = sample.Lab;
-			Lab local2 = this.reference.Lab;
-			Lab local3 = secundary.sample.Lab;
-			Lab local4 = secundary.reference.Lab;
-			double local5 = Multiplier * (local1.L - local2.L) - secundary.Multiplier * (local3.L - local4.L);
-			double local6 = Multiplier * (local1.a - local2.a) - secundary.Multiplier * (local3.a - local4.a);
-			double local7 = Multiplier * (local1.b - local2.b) - secundary.Multiplier * (local3.b - local4.b);
-			return Math.Sqrt(local5 * local5 + local6 * local6 + local7 * local7);
+			Lab sampleLab = sample.Lab;
+			Lab referenceLab = this.reference.Lab;
+			Lab secundarySampleLab = secundary.sample.Lab;
+			Lab secundaryReferenceLab = secundary.reference.Lab;
+			double ddL = Multiplier * (sampleLab.L - referenceLab.L) - secundary.Multiplier * (secundarySampleLab.L - secundaryReferenceLab.L);
+			double dda = Multiplier * (sampleLab.a - referenceLab.a) - secundary.Multiplier * (secundarySampleLab.a - secundaryReferenceLab.a);
+			double ddb = Multiplier * (sampleLab.b - referenceLab.b) - secundary.Multiplier * (secundarySampleLab.b - secundaryReferenceLab.b);
+			return Math.Sqrt(ddL * ddL + dda * dda + ddb * ddb);
 		}
 
 		/// <summary>
@@ -727,11 +727,11 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// one comparison per CMF, and their Lab differences are then compared.
 		/// </summary>
 		public static double MI(R sample, R reference, CMF primary, CMF secundary, Geometry geo) {
-			XYZ local1 = primary.Apply(geo, sample);
-			XYZ local2 = primary.Apply(geo, reference);
-			XYZ local3 = secundary.Apply(geo, sample);
-			XYZ local4 = secundary.Apply(geo, reference);
-			return (local1 - local2).MI<XYZ>(local3 - local4);
+			XYZ primarySampleXYZ = primary.Apply(geo, sample);
+			XYZ primaryReferenceXYZ = primary.Apply(geo, reference);
+			XYZ secundarySampleXYZ = secundary.Apply(geo, sample);
+			XYZ secundaryReferenceXYZ = secundary.Apply(geo, reference);
+			return (primarySampleXYZ - primaryReferenceXYZ).MI<XYZ>(secundarySampleXYZ - secundaryReferenceXYZ);
 		}
 
 		/// <summary>
@@ -739,26 +739,26 @@ namespace SELROTEC.GALMEREX.Fractal {
 		/// the CMC scaling terms.
 		/// </summary>
 		public double MIcmc<U>(Compair<U> secundary, LCHweights lch) where U : Coordinate {
-			double local1;
-			double local2;
-			double local3;
-			dLCH(lch, out local1, out local2, out local3);
-			double local4;
-			double local5;
-			double local6;
-			secundary.dLCH(lch, out local4, out local5, out local6);
-			double local7 = Multiplier * local1 - secundary.Multiplier * local4;
-			double local8 = Multiplier * local2 - secundary.Multiplier * local5;
-			double local9 = Multiplier * local3 - secundary.Multiplier * local6;
-			return Math.Sqrt(local7 * local7 + local8 * local8 + local9 * local9);
+			double dL;
+			double dC;
+			double dH;
+			dLCH(lch, out dL, out dC, out dH);
+			double secundaryDL;
+			double secundaryDC;
+			double secundaryDH;
+			secundary.dLCH(lch, out secundaryDL, out secundaryDC, out secundaryDH);
+			double ddL = Multiplier * dL - secundary.Multiplier * secundaryDL;
+			double ddC = Multiplier * dC - secundary.Multiplier * secundaryDC;
+			double ddH = Multiplier * dH - secundary.Multiplier * secundaryDH;
+			return Math.Sqrt(ddL * ddL + ddC * ddC + ddH * ddH);
 		}
 
 		public static double MIcmc(R sample, R reference, CMF primary, CMF secundary, Geometry geo, LCHweights lch) {
-			XYZ local1 = primary.Apply(geo, sample);
-			XYZ local2 = primary.Apply(geo, reference);
-			XYZ local3 = secundary.Apply(geo, sample);
-			XYZ local4 = secundary.Apply(geo, reference);
-			return (local1 - local2).MIcmc<XYZ>(local3 - local4, lch);
+			XYZ primarySampleXYZ = primary.Apply(geo, sample);
+			XYZ primaryReferenceXYZ = primary.Apply(geo, reference);
+			XYZ secundarySampleXYZ = secundary.Apply(geo, sample);
+			XYZ secundaryReferenceXYZ = secundary.Apply(geo, reference);
+			return (primarySampleXYZ - primaryReferenceXYZ).MIcmc<XYZ>(secundarySampleXYZ - secundaryReferenceXYZ, lch);
 		}
 
 		[System.Obsolete("Use ContrastRatioSikkens")]
