@@ -951,8 +951,8 @@ namespace SELROTEC.GALMEREX.Fractal
                 {
                     // Among models of the requested type, the highest Version wins. The result is
                     // null when none match.
-                    if (result == null) result = (Model)model;
-                    else if (result.Version < ((Model)model).Version) result = (Model)model;
+                    if (result == null) result = model;
+                    else if (result.Version < model.Version) result = model;
                 }
             }
             var m = result as TModel;
@@ -980,8 +980,8 @@ namespace SELROTEC.GALMEREX.Fractal
                 // highest Version among them is returned.
                 if (model is TModel && model != null && model.Instrument is TSpectrophotometer)
                 {
-                    if (result == null) result = (Model)model;
-                    else if (result.Version < ((Model)model).Version) result = (Model)model;
+                    if (result == null) result = model;
+                    else if (result.Version < model.Version) result = model;
                 }
             }
             var m = result as TModel;

@@ -374,7 +374,7 @@ namespace SELROTEC.GALMEREX.Fractal
 
                 foreach( string id in ingredients.GetIngredients() )
                 {
-                    Geometries<Spectrum> ingredientCoefficients = (Geometries<Spectrum>)new Geometries<Spectrum>( K.Count );
+                    Geometries<Spectrum> ingredientCoefficients = new Geometries<Spectrum>( K.Count );
 
                     foreach( Geometry geometry in K.GetMatching<Spectrum>( S ) )
                     {

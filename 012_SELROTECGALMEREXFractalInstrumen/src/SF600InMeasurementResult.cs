@@ -188,7 +188,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                 var final = -1;
                 foreach (var item in list)
                 {
-                    var val = ((SF600InMeasurement)this.Originals[item]).Geometries.XYZ(ill).Wade(((SF600InMeasurement)this.Average).Geometries.XYZ(ill), SF600InFactory.WadeSF600In);
+                    var val = this.Originals[item].Geometries.XYZ(ill).Wade(this.Average.Geometries.XYZ(ill), SF600InFactory.WadeSF600In);
                     // A strict comparison keeps the first of equal values; if every value is 0 or
                     // less, the result stays -1.
                     if (val > orig)
@@ -225,7 +225,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             // The same Tag instance goes on the average and on every outlier reading.
             var tag = new Tag("Outlier");
 
-            ((SF600InMeasurement)this.Average).Tags.Add(tag);
+            this.Average.Tags.Add(tag);
 
             // Originals are tagged only when the configuration keeps them; the average is tagged
             // either way.
@@ -236,7 +236,7 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 
             foreach (var item in list)
             {
-                ((SF600InMeasurement)this.Originals[item]).Tags.Add(tag);
+                this.Originals[item].Tags.Add(tag);
             }
         }
 	}
