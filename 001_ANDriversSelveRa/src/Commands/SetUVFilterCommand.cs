@@ -79,11 +79,10 @@ namespace AN.Drivers.SelveRa.Commands
                     _command = "F003";
                     break;
 
-                // Positions from 4 upward are space-padded to width 2, not zero-padded. For
-                // example 7 becomes "F 7" and 12 becomes "F12", both three characters, and 1000
-                // becomes "F1000".
+                // Positions from 4 upward are zero-padded the same way, for example 7 becomes
+                // "F007" and 12 becomes "F012"; 1000 becomes "F1000".
                 default:
-                    string filterIndex = _filterPosition.ToString().PadLeft(2);
+                    string filterIndex = _filterPosition.ToString().PadLeft(3, '0');
                     _command = String.Format("F{0}", filterIndex);
                     break;
             }
