@@ -5116,7 +5116,7 @@ namespace SELROTEC.GALMEREX.Fractal
             Matrix X = new Matrix(Rows, Columns);
             for (int i = 0; i < Rows; i++)
                 for (int j = 0; j < Columns; j++)
-                    X.a[i, j] = a[i, j] - m * Math.Round(a[i, j] / m);
+                    X.a[i, j] = a[i, j] - m * Math.Floor(a[i, j] / m);
             return X;
         }
 

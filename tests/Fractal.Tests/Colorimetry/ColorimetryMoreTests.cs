@@ -252,5 +252,13 @@ namespace Fractal.Tests.Colorimetry
             Assert.Equal(9, Statistics.Percentile(x, 100));
             Assert.Equal(31 / Math.Sqrt(32 * 42), new Statistics.Regression(x, y).Correlation, 12);
         }
+
+        /// <summary>Mod is the modulus x − m floor(x/m): 7 mod 4 = 3, −1 mod 4 = 3, 5.5 mod 4 = 1.5.</summary>
+        [Fact]
+        public void MatrixModIsTheModulus()
+        {
+            var mod = new Matrix(new[] { 7.0, -1.0, 5.5 }).Mod(4);
+            Assert.Equal((3.0, 3.0, 1.5), (mod[0, 0], mod[0, 1], mod[0, 2]));
+        }
     }
 }
