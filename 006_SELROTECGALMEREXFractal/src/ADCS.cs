@@ -47,7 +47,8 @@ namespace SELROTEC.GALMEREX.Fractal
         }
 
         /// <summary>
-        /// The result is a Lab built from the raw sums of the ADCS components, not an ADCS.
+        /// As for HunterLab, the shifted ADCS value is converted to CIE Lab; that conversion is not
+        /// available, so this throws NotSupportedException.
         /// </summary>
         public static Lab operator +(ADCS sample, Compair<ADCS> delta)
         {
@@ -55,7 +56,7 @@ namespace SELROTEC.GALMEREX.Fractal
             {
                 // A null delta is not singled out; its NullReferenceException is rethrown
                 // unchanged.
-                return new Lab(sample.c0 + delta.d0, sample.c1 + delta.d1, sample.c2 + delta.d2, sample.CMF);
+                return new ADCS(sample.c0 + delta.d0, sample.c1 + delta.d1, sample.c2 + delta.d2, sample.CMF).Lab;
             }
             catch (System.Exception ex)
             {
@@ -69,7 +70,7 @@ namespace SELROTEC.GALMEREX.Fractal
         {
             try
             {
-                return new Lab(sample.c0 - delta.d0, sample.c1 - delta.d1, sample.c2 - delta.d2, sample.CMF);
+                return new ADCS(sample.c0 - delta.d0, sample.c1 - delta.d1, sample.c2 - delta.d2, sample.CMF).Lab;
             }
             catch (System.Exception ex)
             {

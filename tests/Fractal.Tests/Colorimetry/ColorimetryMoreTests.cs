@@ -260,5 +260,18 @@ namespace Fractal.Tests.Colorimetry
             var mod = new Matrix(new[] { 7.0, -1.0, 5.5 }).Mod(4);
             Assert.Equal((3.0, 3.0, 1.5), (mod[0, 0], mod[0, 1], mod[0, 2]));
         }
+
+        /// <summary>
+        /// An ADCS shifted by an ADCS difference is not read as Lab: as ADCS.Lab, it reports that
+        /// the ADCS conversion is not available.
+        /// </summary>
+        [Fact]
+        public void AdcsShiftIsNotReadAsLab()
+        {
+            var sample = new ADCS(1, 2, 3, CMF.D65_10);
+            var delta = new ADCS(2, 2, 2, CMF.D65_10) - new ADCS(1, 1, 1, CMF.D65_10);
+            Assert.Throws<NotSupportedException>(() => sample + delta);
+            Assert.Throws<NotSupportedException>(() => sample - delta);
+        }
     }
 }
