@@ -123,7 +123,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                            foreach (var geo in gs.Value)
                            {
                                foreach (var r0 in geo.Value)
-                                   r[k][j++] = r0;
+                                   r[k][j++] = fraction * r0;
                            }
                            k++;
                        }
@@ -243,7 +243,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                                // assumes the gradient spectrum for that geometry has at least as
                                // many points.
                                for (int i = 0; i < wi.Count; i++)
-                                   r[k][j++] = wi[i] * geo.Value[i];
+                                   r[k][j++] = fraction * wi[i] * geo.Value[i];
                            }
                            k++;
                        }
@@ -485,8 +485,8 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                 throw new ArgumentException("Geometries from target and model.Instrument must match.");
             if (background != null && !background.Is<Range>(model.Instrument))
                 throw new ArgumentException("Geometries from background and model.Instrument must match.");
-            // The derivative of Σ(y−t)² with respect to each quantity is 2·Σ(y−t)·∂y. The chain
-            // factor fraction from start + fraction·x is not applied here.
+            // The derivative of Σ(y−t)² with respect to each quantity is 2·Σ(y−t)·∂y, times the
+            // chain factor fraction from start + fraction·x.
             return delegate(double[] x, double y, double precision)
                    {
                        var mix = start + fraction * new Mixture(start.Ingredients, x, model.Unit);
@@ -509,7 +509,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                                d.Multiply(dyi.Value[geo]);
                                r0 += 2 * d.Sum();
                            }
-                           r[x0++] = r0;
+                           r[x0++] = fraction * r0;
                        }
                        return r;
                    };
@@ -606,7 +606,7 @@ namespace SELROTEC.GALMEREX.Fractal.Optimizers
                         d.Multiply(weights[geo]);
                         r0 += 2 * d.Sum();
                     }
-                    r[x0++] = r0;
+                    r[x0++] = fraction * r0;
                 }
                 return r;
             };

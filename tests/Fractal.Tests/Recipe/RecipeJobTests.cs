@@ -164,6 +164,29 @@ namespace Fractal.Tests.Recipe
             Assert.False(double.IsNaN(kma.PredictGradient(Paints.Mix(product, 0.6, 0.3, 0.1), Geo, 0)["Blue"]));
         }
 
+        /// <summary>With start + 0.5·x the gradient adapters give the derivatives in x of their value adapters (central differences).</summary>
+        [Fact]
+        public void GradientAdaptersCarryTheFraction()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var target = km.Predict(Paints.Mix(product, 0.6, 0.3, 0.1));
+            var start = Start(product);
+            double[] x = { 0.2, 0.5, 0.3 };
+            var f = Adapters.Match(start, 0.5, km, target);
+            var residual = Adapters.MatchPaglis(start, 0.5, km, target);
+            var g = Adapters.MatchGradient(start, 0.5, km, target)(x, f(x), 0);
+            var jacobian = Adapters.MatchPaglisGradient(start, 0.5, km)(x, residual(x), 0);
+            for (int i = 0; i < x.Length; i++)
+            {
+                double[] up = (double[])x.Clone(), down = (double[])x.Clone();
+                up[i] += 1e-6;
+                down[i] -= 1e-6;
+                Assert.Equal((f(up) - f(down)) / 2e-6, g[i], 6);
+                Assert.Equal((residual(up)[5] - residual(down)[5]) / 2e-6, jacobian[i][5], 6);
+            }
+        }
+
         /// <summary>
         /// The CMC residuals for Paglis take the hue step the short way round: a target 190° of
         /// hue ahead of the prediction lies 170° behind it, so the hue residual is positive.
