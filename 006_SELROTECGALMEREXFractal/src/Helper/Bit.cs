@@ -700,20 +700,22 @@ namespace SELROTEC.GALMEREX.Fractal.Helper
         /// Swap the endianness of a Single
         /// </summary>
         /// <param name="a">Single</param>
+        /// <returns>Single with its bytes in reverse order</returns>
         [CLSCompliant(false)]
-        public static unsafe void SwapEndianness(float a)
+        public static unsafe float SwapEndianness(float a)
         {
-            SwapEndianness(*(uint*)&a);
+            return ToFloat(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(ToUnsigned(a)));
         }
 
         /// <summary>
         /// Swap the endianness of a Double
         /// </summary>
         /// <param name="a">Double</param>
+        /// <returns>Double with its bytes in reverse order</returns>
         [CLSCompliant(false)]
-        public static unsafe void SwapEndianness(double a)
+        public static unsafe double SwapEndianness(double a)
         {
-            SwapEndianness(*(ulong*)&a);
+            return ToFloat(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(ToUnsigned(a)));
         }
         #endregion
         #endregion

@@ -85,5 +85,15 @@ namespace Fractal.Tests.Colorimetry
             Assert.Equal(new List<double> { 1.5, -2 }, decoder.Decode<List<double>>());
             Assert.Equal(new Range(400, 31, 10), decoder.Decode<Range>());
         }
+
+        /// <summary>
+        /// Swapping the byte order of a Single or a Double reverses its bytes.
+        /// </summary>
+        [Fact]
+        public void SwapEndiannessReversesBytes()
+        {
+            Assert.Equal(4.6006E-41f, SELROTEC.GALMEREX.Fractal.Helper.Bit.SwapEndianness(1f));
+            Assert.Equal(3.03865194161e-319, SELROTEC.GALMEREX.Fractal.Helper.Bit.SwapEndianness(1.0));
+        }
     }
 }
