@@ -128,7 +128,7 @@ namespace SELROTEC.GALMEREX.Fractal {
                 if (forbidden != null && forbidden.Length != 0)
                 {
                     for (int i = 0; i < forbidden.Length; i++)
-                        f.AddRange(Combinatoric.Redirect(Combinatoric.PermutationsCreate(forbidden.Length, true), forbidden[i]));
+                        f.AddRange(Combinatoric.Redirect(Combinatoric.PermutationsCreate(forbidden[i].Length, true), forbidden[i]));
                     f.Sort(fcomp);
                     this.forb = f.ToArray();
                 }

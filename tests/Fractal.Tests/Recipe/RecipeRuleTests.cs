@@ -131,5 +131,26 @@ namespace Fractal.Tests.Recipe
             var text = File.ReadAllText(file);
             Assert.Contains("PAGLIS", text.Substring((int)Math.Min(before, text.Length)));
         }
+
+        static Spitfire<int>.Context Forbidding(params int[][] forbidden)
+        {
+            return new Spitfire<int>.Context(Enumerable.Repeat(Limit.RatioLimited, 4).ToArray(), new bool[4], new int[4], new[] { "all" }, forbidden);
+        }
+
+        static Spitfire<int>.State[] Including(params int[] members)
+        {
+            var states = new Spitfire<int>.State[4];
+            foreach (var m in members)
+                states[m] = Spitfire<int>.State.In;
+            return states;
+        }
+
+        /// <summary>A forbidden set of two members is forbidden however many sets there are.</summary>
+        [Fact]
+        public void ForbiddenPairAmongFewerOrMoreSets()
+        {
+            Assert.True(Forbidding(new[] { 0, 1 }).IsForbidden(Including(1), 0));
+            Assert.True(Forbidding(new[] { 0, 1 }, new[] { 2, 3 }, new[] { 1, 3 }).IsForbidden(Including(1), 0));
+        }
     }
 }
