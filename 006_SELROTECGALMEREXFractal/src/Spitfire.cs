@@ -157,17 +157,14 @@ namespace SELROTEC.GALMEREX.Fractal {
             #region Methods needed by Spitfire
 
             /// <summary>
-            /// Search the position in sorted forb containing the same array as subset
+            /// Search sorted forb for the same array as subset
             /// </summary>
             /// <param name="subset">Array to search for an identical match in forb</param>
             /// <param name="forb">Array to search in for an identical match with subset</param>
-            /// <returns>Index in forb where subset matches. Returns a difference not equal to 0
+            /// <returns>0 if forb holds subset. Returns a difference not equal to 0
             /// if no match is found.</returns>
             public int binarySearch(int[] subset, int[][] forb)
             {
-                // Returns the index of the match, or a nonzero comparison result when there is
-                // none. Callers test only for 0, so a match found at index 0 cannot be told apart
-                // from the comparison result 0.
                 int y = (forb.Length - 1) / 2; // initial position in array
                 int b = 0, e = forb.Length - 1;
                 while (e - b > 1)
@@ -181,13 +178,14 @@ namespace SELROTEC.GALMEREX.Fractal {
                             e = y;
                             break;
                         case 0:
-                            return y;
+                            return 0;
                     }
                     if (e - b == 1 && fcomp.Compare(forb[e], subset) == 0)
-                        return e;
+                        return 0;
                     y = b + (e - b) / 2;
                 }
-                return fcomp.Compare(forb[y], subset);
+                // With two entries the loop never runs, so the last one is compared here too.
+                return fcomp.Compare(forb[y], subset) == 0 ? 0 : fcomp.Compare(forb[e], subset);
             }
 
             /// <summary>

@@ -152,5 +152,14 @@ namespace Fractal.Tests.Recipe
             Assert.True(Forbidding(new[] { 0, 1 }).IsForbidden(Including(1), 0));
             Assert.True(Forbidding(new[] { 0, 1 }, new[] { 2, 3 }, new[] { 1, 3 }).IsForbidden(Including(1), 0));
         }
+
+        /// <summary>A forbidden set is found wherever its ordering sits in the sorted table.</summary>
+        [Fact]
+        public void ForbiddenSetPastTheFirstEntry()
+        {
+            Assert.True(Forbidding(new[] { 0, 1 }, new[] { 2, 3 }, new[] { 1, 3 }).IsForbidden(Including(3), 2));
+            Assert.True(Forbidding(new[] { 0, 1 }).IsForbidden(Including(0), 1));
+            Assert.False(Forbidding(new[] { 0, 1 }).IsForbidden(Including(0), 2));
+        }
     }
 }
