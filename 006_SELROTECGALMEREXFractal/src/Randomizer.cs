@@ -824,8 +824,8 @@ namespace SELROTEC.GALMEREX.Fractal {
     public IEnumerable<T> Shuffled<T>(IList<T> items, int index, int length) {
       // The slice is copied, so the source list is never modified. Items are yielded lazily; each
       // picked slot is refilled with the current front element, as in an inside-out Fisher-Yates.
-      // A list with fewer than 2 items yields nothing.
-      if (items != null && items.Count > 1) {
+      // An empty list yields nothing.
+      if (items != null && items.Count > 0) {
         T[] restore = new T[length];
         for (int i = 0, q = index; i < length; ++i, ++q) restore[i] = items[q];
         for (int qIndex = 0, qCount = length, i; qIndex < restore.Length; ++qIndex, --qCount) {

@@ -132,6 +132,13 @@ namespace Fractal.Tests.Recipe
             Assert.Contains("PAGLIS", text.Substring((int)Math.Min(before, text.Length)));
         }
 
+        /// <summary>Shuffling a list of one item gives that item.</summary>
+        [Fact]
+        public void ShuffledSingleItem()
+        {
+            Assert.Equal(new[] { "White" }, new Randomizer(7u).Shuffled(new[] { "White" }));
+        }
+
         static Spitfire<int>.Context Forbidding(params int[][] forbidden)
         {
             return new Spitfire<int>.Context(Enumerable.Repeat(Limit.RatioLimited, 4).ToArray(), new bool[4], new int[4], new[] { "all" }, forbidden);
