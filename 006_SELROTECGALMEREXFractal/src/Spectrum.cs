@@ -949,7 +949,7 @@ namespace SELROTEC.GALMEREX.Fractal
 						for (; toIterator < result.Length && fromIterator < source.Length; toIterator++, fromIterator++)
 							result[toIterator] = source[fromIterator];
 					}
-					else if (to.Step <= from.Step || to.Step % from.Step != 0)
+					else if (to.Step <= from.Step || to.Step % from.Step != 0 || (to.Offset - from.Offset) % from.Step != 0)
 					{
 						// The first target point inside the source, and the source sample at or before it.
 						var first = to.Offset + toIterator * to.Step;
@@ -960,7 +960,7 @@ namespace SELROTEC.GALMEREX.Fractal
 						toIterator = phinterpol(result, toIterator, fromIterator, source, from.Offset + fromIterator * from.Step, first, Math.Min(from.End, to.End), from.Step, to.Step);
 					}
 					else
-					{	// 'to' is a coarser multiple of 'from': weighted average of the surrounding values.
+					{	// 'to' is a coarser multiple of 'from' on its grid: weighted average of the surrounding values.
 						// Here to.Step is a whole multiple of from.Step, so steps is the number of
 						// source samples per target sample. With steps = 2, weights = 1/4 and
 						// weightLength = 3, giving the triangle [0.25, 0.5, 0.25]; with steps = 3
@@ -976,8 +976,10 @@ namespace SELROTEC.GALMEREX.Fractal
 						for (int j = 0, k = doubleWeights.Length - 1; j <= k; k--, j++)
 							doubleWeights[j] = doubleWeights[k] = weights * (j + 1);
 
-						// fromIterator advances by steps per target sample, so each target sample
+						// fromIterator starts at the source sample of the first target point inside the
+						// source and advances by steps per target sample, so each target sample
 						// lines up with every steps-th source sample.
+						fromIterator = (to.Offset + toIterator * to.Step - from.Offset) / from.Step;
 						for (; fromIterator < source.Length && toIterator < result.Length; toIterator++, fromIterator += steps)
 						{
 							double calculatedTarget = 0;

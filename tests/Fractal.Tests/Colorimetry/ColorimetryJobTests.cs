@@ -35,6 +35,23 @@ namespace Fractal.Tests.Colorimetry
         }
 
         /// <summary>
+        /// Resampling onto a coarser multiple step keeps each target value at its own wavelength,
+        /// off the source grid (415 nm at 20 nm) or starting before the source (400 nm on 410 nm).
+        /// </summary>
+        [Fact]
+        public void ResampleCoarserShiftedGrid()
+        {
+            var off = new Range(415, 15, 20);
+            var r = Spectrum(w => w / 1000.0).GetRanged(off);
+            for (int i = 0; i < off.Count; i++)
+                Assert.Equal(off[i] / 1000.0, r[i], 9);
+            var before = new Range(400, 16, 20);
+            r = Spectrum(w => w / 1000.0, new Range(410, 30, 10)).GetRanged(before);
+            for (int i = 1; i < before.Count - 1; i++)
+                Assert.Equal(before[i] / 1000.0, r[i], 9);
+        }
+
+        /// <summary>
         /// XYZ through every coordinate class and back gives the XYZ again.
         /// </summary>
         [Fact]
