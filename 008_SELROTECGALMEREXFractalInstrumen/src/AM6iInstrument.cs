@@ -1320,12 +1320,10 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
             format = ValidateFilename(format, '_');
             name = ValidateFilename(name, '_');
 
-            // ChangeExtension replaces anything after the last dot. A name "a.b" with the pattern
-            // "{NAME}" becomes "a.png".
-            return Path.ChangeExtension(
-                    format
-                    .Replace("{NAME}", name).Replace("{DATE}", time.ToString("yyyyMMdd")).Replace("{TIME}", time.ToString("HHmmss")).Replace("{ROT}", rotation.ToString(CultureInfo.InvariantCulture))
-                , "png");
+            // ChangeExtension replaces anything after the last dot of the pattern, before the
+            // name goes in. A name "a.b" with the pattern "{NAME}" becomes "a.b.png".
+            return Path.ChangeExtension(format, "png")
+                    .Replace("{NAME}", name).Replace("{DATE}", time.ToString("yyyyMMdd")).Replace("{TIME}", time.ToString("HHmmss")).Replace("{ROT}", rotation.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -1240,15 +1240,16 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 		private static string GetImageFileName(string name, DateTime time, int rotation, string type, string format)
 		{
 			// The format is cleaned before the placeholders are filled, so its braces survive. Any
-			// extension is then replaced with .png, as in "Sample#2_20240131093000_A15.png".
+			// extension of the format is replaced with .png before the name goes in, so a dot in the
+			// name stays, as in "Sample#2_20240131093000_A15.png".
 			format = string.IsNullOrWhiteSpace(format) ? "{NAME}#{ROT}_{DATE}{TIME}_" + type : format.Trim();
 			format = ValidateFilename(format, '_');
 			var filename = ValidateFilename(name, '_');
-			return Path.ChangeExtension(format
+			return Path.ChangeExtension(format, "png")
 				.Replace("{NAME}", filename)
 				.Replace("{DATE}", time.ToString("yyyyMMdd"))
 				.Replace("{TIME}", time.ToString("HHmmss"))
-				.Replace("{ROT}", rotation.ToString(CultureInfo.InvariantCulture)), "png");
+				.Replace("{ROT}", rotation.ToString(CultureInfo.InvariantCulture));
 		}
 
 		#endregion
