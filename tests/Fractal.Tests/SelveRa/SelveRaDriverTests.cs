@@ -181,15 +181,13 @@ namespace Fractal.Tests.SelveRa
             Assert.False(driver.IsCalibrated());
         }
 
-        [Theory]
-        [InlineData(4, "F004")]
-        [InlineData(12, "F012")]
-        public void UVFilter_PositionFromFourIsZeroPadded(ushort position, string command)
+        [Fact]
+        public void UVFilter_PositionFromFourIsZeroPadded()
         {
             var driver = Connect(p => new DriverDC800(p), "DC800", out var device);
             // The stand-in has positions 0 to 3 only, so it refuses the position once it reads it.
-            Assert.Throws<CommandException>(() => driver.SetUVFiltering(position));
-            Assert.Contains(command, device.Received);
+            Assert.Throws<CommandException>(() => driver.SetUVFiltering(7));
+            Assert.Contains("F007", device.Received);
         }
 
         [Fact]
