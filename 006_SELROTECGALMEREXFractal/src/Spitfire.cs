@@ -917,6 +917,9 @@ namespace SELROTEC.GALMEREX.Fractal {
             finalistSum = 0;
             finalist = new uint[this.CurrentRecipe.Length];
             groupFill = new uint[context.Groups.Length];
+            for (var i = 0; i < this.CurrentRecipe.States.Length; i++)
+                if (CurrentRecipe.States[i] == State.In)
+                    groupFill[context.MemberGroup[i]]++;
 
             this.thresholds = new double[classCount];
             for (var i = 0; i < this.thresholds.Length; i++)

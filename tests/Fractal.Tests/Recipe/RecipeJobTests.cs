@@ -237,6 +237,21 @@ namespace Fractal.Tests.Recipe
             Assert.Equal(0, search.Best[2], 3);
         }
 
+        /// <summary>A member included before the search counts towards its group's MaxGroup.</summary>
+        [Fact]
+        public void SpitfireCountsPreselectedMembersInTheirGroup()
+        {
+            var product = Paints.Product();
+            var km = Paints.Km(product);
+            var states = new Search.State[3];
+            states[1] = Search.State.In;
+            // Blue and White share a group; White is In, so Blue stays out, however well it fits.
+            var search = new Search(km, km.Predict(Paints.Mix(product, 0.7, 0.3, 0)), states, new[] { 0, 0, 1 }) { MaxGroup = 1, AllowSkips = new bool[3] };
+            search.Start();
+            Assert.Equal(0, search.Best[0]);
+            Assert.True(search.Best[1] > 0);
+        }
+
         sealed class Search : Spitfire<GeometriesBase<R>>
         {
             static readonly string[] Names = { "Blue", "White", "Yellow" };
@@ -244,9 +259,9 @@ namespace Fractal.Tests.Recipe
             public double[] Best;
             double bestError = double.PositiveInfinity;
 
-            public Search(Model model, GeometriesBase<R> target)
-                : base(1, new Context(Enumerable.Repeat(Limit.RatioLimited, 3).ToArray(), new[] { true, true, true }, new int[3], new[] { "all" }, null),
-                       target, new Recipe(new State[3], new[] { 0.2, 0.5, 0.3 }))
+            public Search(Model model, GeometriesBase<R> target, State[] states = null, int[] groups = null)
+                : base(1, new Context(Enumerable.Repeat(Limit.RatioLimited, 3).ToArray(), new[] { true, true, true }, groups ?? new int[3], new[] { "all", "other" }, null),
+                       target, new Recipe(states ?? new State[3], new[] { 0.2, 0.5, 0.3 }))
             {
                 this.model = model;
             }
