@@ -376,9 +376,13 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                 Configuration.Beep(true);
 
                                 // This polls every 200 ms while holding pad until the pins report
-                                // contact. There is no timeout or cancel here.
+                                // contact; a Waiting answered other than Right cancels it.
                                 while (!IsPanelContactOkay())
+                                {
+                                    if (OnFeedback(FeedbackStatus.Waiting) != FeedbackChoice.Right)
+                                        return cal;
                                     Thread.Sleep(jiffy);
+                                }
 
                                 OnFeedback(FeedbackStatus.Information, "WHITE calibration in progress....");
                                 _driver.CalibrateSpectroWhite();
@@ -391,7 +395,11 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                                             FeedbackOptions.CancelContinue, FeedbackChoice.Right)==FeedbackChoice.Right)
                                         {
                                             while (!IsPanelContactOkay())
+                                            {
+                                                if (OnFeedback(FeedbackStatus.Waiting) != FeedbackChoice.Right)
+                                                    return cal;
                                                 Thread.Sleep(jiffy);
+                                            }
 
                                             OnFeedback(FeedbackStatus.Information, "CAMERA calibration in progress....");
                                             cal = _driver.CalibrateCamera();
@@ -781,9 +789,12 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
                         string imageVault = c.ImageVault;
                         // CreateImageDirectory can throw for an empty ImageVault, which the outer
                         // catch reports as an error. When the operator chooses Ignore it returns
-                        // null and turns c.Pictures off.
+                        // null and turns c.Pictures off; on Abort it returns null and the
+                        // measurement is canceled.
                         if (c.Pictures)
                             imageVault = CreateImageDirectory(c, Model, InstrumentId);
+                        if (c.Pictures && imageVault == null)
+                            return null;
 
                         // The seed is null, so the first entry has no leading separator, for
                         // example "Boot 1.2;FPGA 3.0". DriverVersions takes pad again on this

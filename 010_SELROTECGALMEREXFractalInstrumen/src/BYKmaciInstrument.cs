@@ -370,10 +370,14 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 								_driver.CalibratePins();
 								Configuration.Beep(true);
 
-								// This polls every 200 ms without limit and without any cancel
-								// path, so calibration hangs here until the pins report surface
-								// contact.
-								while (!IsPanelContactOkay()) { Thread.Sleep(jiffy); }
+								// This polls every 200 ms until the pins report surface contact;
+								// a Question answered other than OK cancels the calibration.
+								while (!IsPanelContactOkay())
+								{
+									if (OnFeedback(FeedbackStatus.Question) != FeedbackChoice.OK)
+										return false;
+									Thread.Sleep(jiffy);
+								}
 								OnFeedback(FeedbackStatus.Busy, "WHITE calibration in progress....");
 								_driver.CalibrateSpectroWhite();
 								Configuration.Beep(true);
@@ -386,7 +390,12 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 										if (OnFeedback(FeedbackStatus.Information, "CAMERA calibration standard should be placed according to procedure for CAMERA calibration.", FeedbackOptions.OKCancel) == FeedbackChoice.OK)
 										{
 											// Show message to lower device and wait for surface contact.
-											while (!IsPanelContactOkay()) { Thread.Sleep(jiffy); }
+											while (!IsPanelContactOkay())
+											{
+												if (OnFeedback(FeedbackStatus.Question) != FeedbackChoice.OK)
+													return false;
+												Thread.Sleep(jiffy);
+											}
 
 											OnFeedback(FeedbackStatus.Busy, "CAMERA calibration in progress....");
 											// The return value of CalibrateCamera is overwritten
@@ -698,6 +707,9 @@ namespace SELROTEC.GALMEREX.Fractal.Instruments
 						var imageVault = configCopy.ImageVault;
 						if (configCopy.Pictures)
 							imageVault = CreateImageDirectory(configCopy, Model, instrumentId);
+						// Abort at the image storage prompt leaves Pictures on without a vault.
+						if (configCopy.Pictures && imageVault == null)
+							return null;
 
 						// This builds one string, such as "Boot 1.2;Camera 3.0;...", by joining
 						// each driver component with its version. It is stored with each

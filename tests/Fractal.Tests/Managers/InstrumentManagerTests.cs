@@ -222,17 +222,22 @@ namespace Fractal.Tests.Managers
             }
         }
         /// <summary>
-        /// "Abort to Cancel" at the image-vault prompt: asked once, not again and again.
+        /// "Abort to Cancel" at the image-vault prompt: asked once, not again and again, and
+        /// nothing is measured.
         /// </summary>
-        [Fact]
-        public void AbortAtTheImageVaultPromptIsNotAskedAgain()
+        [Theory]
+        [InlineData("AM6i")]
+        [InlineData("BYK-mac i")]
+        public void AbortAtTheImageVaultPromptIsNotAskedAgain(string model)
         {
-            using (var instrument = AM6iManager.Detect(false).Single())
+            var device = model == "AM6i" ? am6i : byk;
+            device.Readings.Enqueue(Reading(model == "AM6i" ? Am6iCodes : BykCodes, 0.2));
+            using (var instrument = model == "AM6i" ? AM6iManager.Detect(false).Single() : (ICanMeasure<IMeasurement>)BYKmaciManager.Detect(false).Single())
             {
                 Assert.True(instrument.Calibrate());
-                Fast(instrument.Configuration, 1);
-                instrument.Configuration.Pictures = true;
-                instrument.Configuration.ImageVault = "no-root";
+                dynamic configuration = Fast((MeasureConfiguration)instrument.Configuration, 1);
+                configuration.Pictures = true;
+                configuration.ImageVault = "no-root";
                 int vaultPrompts = 0;
                 instrument.Feedback += (sender, e) =>
                 {
@@ -245,6 +250,34 @@ namespace Fractal.Tests.Managers
 
                 Assert.Null(instrument.Measure("Panel"));
                 Assert.Equal(1, vaultPrompts);
+                Assert.Single(device.Readings);
+            }
+        }
+
+        /// <summary>
+        /// Waiting at the white standard for surface contact that never comes: the host's answer
+        /// to the wait's poll cancels the calibration.
+        /// </summary>
+        [Theory]
+        [InlineData("AM6i")]
+        [InlineData("BYK-mac i")]
+        public async System.Threading.Tasks.Task CancelWhileWaitingForContactStopsTheCalibration(string model)
+        {
+            var device = model == "AM6i" ? am6i : byk;
+            using (var instrument = model == "AM6i" ? AM6iManager.Detect(false).Single() : (ICanMeasure<IMeasurement>)BYKmaciManager.Detect(false).Single())
+            {
+                instrument.Feedback += (sender, e) =>
+                {
+                    if (e.Information != null && e.Information.StartsWith("WHITE calibration standard"))
+                        device.Contact = false;
+                    if (e.Status == FeedbackStatus.Waiting || e.Status == FeedbackStatus.Question)
+                        e.Response = FeedbackChoice.Cancel;
+                };
+                var calibration = System.Threading.Tasks.Task.Run(() => instrument.Calibrate());
+                bool ended = await System.Threading.Tasks.Task.WhenAny(calibration, System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(10))) == calibration;
+                device.Contact = true;
+                Assert.True(ended);
+                Assert.False(await calibration);
             }
         }
     }
